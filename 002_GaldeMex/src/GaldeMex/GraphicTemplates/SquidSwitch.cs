@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace GaldeMex.GraphicTemplates
+{
+    public class SquidSwitch : Switch
+    {
+        public SquidSwitch()
+        {
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using SQLite;
+
+namespace SquidShared
+{
+    public class ActiveModel : ISquidTable<ActiveModel>
+    {
+        public int DisplayIndex;
+        public bool isOkForSquidMobile;
+
+    }
+}

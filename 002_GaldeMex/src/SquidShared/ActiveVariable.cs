@@ -1,0 +1,13 @@
+using SQLite;
+
+namespace SquidShared
+{
+    public class ActiveVariable : ISquidTable<ActiveVariable>
+    {
+        public int DisplayIndex;
+        public bool isOkForSquidMobile;
+        public float scaleMax;
+        public string chartMode;
+
+    }
+}

@@ -1,0 +1,10 @@
+using SQLite;
+
+namespace SquidShared
+{
+    public class Display : ISquidTable<Display>
+    {
+        public int ID_VAR_FK;
+        public int ID_TYPE_FK;
+    }
+}

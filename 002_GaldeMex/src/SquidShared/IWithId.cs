@@ -1,0 +1,11 @@
+namespace SquidShared
+{
+    public interface IWithId
+    {
+        int id
+        {
+            get;
+            set;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace SquidShared
+{
+    public enum ModelGeneralType
+    {
+        Unknown,
+        Air,Sea
+        
+    }
+}

@@ -1,0 +1,10 @@
+namespace SquidShared
+{
+    public class Purchase : ISquidTable<Purchase>
+    {
+        public string Log;
+        public Purchase()
+        {
+        }
+    }
+}

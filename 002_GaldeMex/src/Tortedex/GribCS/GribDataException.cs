@@ -1,0 +1,10 @@
+using GLWorldView;
+using System;
+
+namespace Tortedex.GribCS
+{
+    public class GribDataException : Exception
+    {
+        public GribDataException(string message) : base(message) { }
+    }
+}
