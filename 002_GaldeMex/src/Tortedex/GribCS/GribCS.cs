@@ -89,11 +89,11 @@ namespace Tortedex.GribCS
         {
             if (Grib2Input != null)
             {
-                return Grib2Input.GetRecord(0).GDS.Dx;
+                return Grib2Input.GetRecord(0).GDS.Dy;
             }
             else
             {
-                return (float)Grib1Input.GetRecord(0).GDS.Dx;
+                return (float)Grib1Input.GetRecord(0).GDS.Dy;
             }
         }
 
@@ -101,11 +101,11 @@ namespace Tortedex.GribCS
         {
             if (Grib2Input != null)
             {
-                return Grib2Input.GetRecord(0).GDS.Dy;
+                return Grib2Input.GetRecord(0).GDS.Dx;
             }
             else
             {
-                return (float)Grib1Input.GetRecord(0).GDS.Dy;
+                return (float)Grib1Input.GetRecord(0).GDS.Dx;
             }
         }
 

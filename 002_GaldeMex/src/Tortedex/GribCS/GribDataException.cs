@@ -1,4 +1,3 @@
-using GLWorldView;
 using System;
 
 namespace Tortedex.GribCS
