@@ -10,6 +10,7 @@ namespace FeedbackLibrary
     public static class Feedback
     {
         private static ErroModel erroModel;
+        public static Func<string, string> Server = url => url;
 
         public static void SendFeedback(Exception e)
         {
@@ -36,7 +37,7 @@ namespace FeedbackLibrary
 
                 System.Console.WriteLine($"Feedback: {json}");
 
-                var result = MyClient.PostAsync(new Uri("https://crash-collector.example/crash/report"), data).Result;
+                var result = MyClient.PostAsync(new Uri(Server("https://crash-collector.example/crash/report")), data).Result;
 
                 System.Console.WriteLine($"Finished: {result}");
             } catch(Exception erro) { }

@@ -213,7 +213,7 @@ namespace GLWorldView
 
         public static string GetTileFullUrl(TileDescription tileDesc, int variant)
         {
-            return GetTileUrl(tileDesc, variant) + tileDesc.z + "/" + tileDesc.x + "/" + tileDesc.y;
+            return GaldeMex.Constants.Server(GetTileUrl(tileDesc, variant) + tileDesc.z + "/" + tileDesc.x + "/" + tileDesc.y);
         }
 
         public static string GetTileExt(TileDescription tileDesc, bool intermediateTile, int variant)

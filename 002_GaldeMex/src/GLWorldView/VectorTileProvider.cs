@@ -1,4 +1,3 @@
-using Android.Locations;
 using GLData;
 using NGraphics;
 using NGraphicsExt;

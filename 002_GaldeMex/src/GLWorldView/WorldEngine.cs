@@ -10,14 +10,12 @@ using NGraphics;
 using OpenTK;
 using OpenTK.Graphics.ES20;
 using XTouch;
-using static GLWorldView.WorldPrecision;
 using Delta = XTouch.XTouchDragEvent;
 using Pinch = XTouch.XTouchPinchEvent;
 using Point = XTouch.XTouchTapEvent;
 using System.Runtime.CompilerServices;
 using System.IO;
 using Newtonsoft.Json.Linq;
-using AuditApp;
 using NGraphicsExt;
 using GaldeMex.Shared.Data;
 using GaldeMex;
@@ -2045,8 +2043,8 @@ namespace GLWorldView
                 GL.BindTexture(TextureTarget.Texture2D, openGLBuffer);
                 GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)TextureMinFilter.Linear);
                 GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)TextureMagFilter.Linear);
-                GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)TextureWrapMode.MirroredRepeat);
-                GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)TextureWrapMode.MirroredRepeat);
+                GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)All.MirroredRepeat);
+                GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)All.MirroredRepeat);
                 byte[] VertexData = TextureBuffer[DataBuffer];
                 GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.Rgba, TileTextureSize, TileTextureSize, 0, PixelFormat.Rgba, PixelType.UnsignedByte, VertexData);
                 CheckGLState();
@@ -2673,7 +2671,9 @@ namespace GLWorldView
             }
             GL.AttachShader(locShaderProgram, VertexShader);
             GL.AttachShader(locShaderProgram, FragmentShader);
-            GL.BindAttribLocation(locShaderProgram, 0, "vPosition");
+            GL.BindAttribLocation(locShaderProgram, 0, "iPosition");
+            GL.BindAttribLocation(locShaderProgram, 1, "iNormal");
+            GL.BindAttribLocation(locShaderProgram, 2, "iTexCoord");
             GL.LinkProgram(locShaderProgram);
             int linked = 0;
             GL.GetProgram(locShaderProgram, All.LinkStatus, out linked);
@@ -2710,12 +2710,6 @@ namespace GLWorldView
                 GL.Uniform1(cSampler, 0);
                 GL.Uniform1(dSampler, 1);
                 CheckGLState();
-                GL.BindAttribLocation(locShaderProgram, 0, "iPosition");
-                CheckGLState();
-                GL.BindAttribLocation(locShaderProgram, 1, "iNormal");
-                CheckGLState();
-                GL.BindAttribLocation(locShaderProgram, 2, "iTexCoord");
-                CheckGLState();
 
                 for (int i = 0; i < 96; i++)
                 {
@@ -2729,7 +2723,7 @@ namespace GLWorldView
 
         private void CheckGLState()
         {
-            if (GL.GetErrorCode() != ErrorCode.NoError)
+            if (GL.GetError() != ErrorCode.NoError)
             {
                 throw new Exception("GL Error");
             }

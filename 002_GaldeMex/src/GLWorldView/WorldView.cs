@@ -1,13 +1,9 @@
 using System;
-using GaldeMex.NControls;
-using GaldeMex.NControls.Extensions;
 using XTouch;
 using Xamarin.Forms;
 using System.Collections.Generic;
 using OpenTK.Graphics.ES20;
 using NGraphics;
-using GaldeMex.NControls.Data;
-using GaldeMex.Extensions;
 
 namespace GLWorldView
 {

@@ -118,7 +118,7 @@ namespace GaldeMex
 
         public void UpdateDisplay()
         {
-            if (CommonParam.Instance.EMAIL == "freeapp@vendor.example")
+            if (CommonParam.Instance.EMAIL == "freeapp@mail.example")
             {
                 stkGBMail.IsEnabled = false;
                 stkGBMail.Opacity = 0.2;

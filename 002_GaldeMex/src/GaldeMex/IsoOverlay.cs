@@ -112,7 +112,7 @@ namespace GaldeMex
 
                 for (int k = 0; k < InternalResolution; k++)
                 {
-                    var lat = miscentMinLat + (k) * deltaY;
+                    double lat = miscentMinLat + (k) * deltaY;
                     if (lat < minLat)
                         lat = minLat;
                     if (lat > maxLat)

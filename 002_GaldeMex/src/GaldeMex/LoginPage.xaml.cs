@@ -27,9 +27,9 @@ namespace GaldeMex
         {
             if (CommonParam.Instance.EMAIL == null)
             {
-                CommonParam.Instance.EMAIL = "freeapp@dorroza.be";
+                CommonParam.Instance.EMAIL = "freeapp@mail.example";
             }
-            if (Controller.DirectLoggedIn() && CommonParam.Instance.EMAIL != "freeapp@dorroza.be" && !CommonParam.Instance.EMAIL.EndsWith("@users.dorroza.be"))
+            if (Controller.DirectLoggedIn() && CommonParam.Instance.EMAIL != "freeapp@mail.example" && !CommonParam.Instance.EMAIL.EndsWith("@users.dorroza.be"))
             {
                 infoForm.IsVisible = true;
                 logInForm.IsVisible = false;
@@ -82,7 +82,7 @@ namespace GaldeMex
                 if (await Controller.CheckLogin(email.Text, password.Text,true))
                 {
                     await Navigation.PopModalAsync();
-                    if (CommonParam.Instance.APPSTOREEMAIL != null && CommonParam.Instance.APPSTOREEMAIL != CommonParam.Instance.EMAIL && CommonParam.Instance.EMAIL != "freeapp@dorroza.be")
+                    if (CommonParam.Instance.APPSTOREEMAIL != null && CommonParam.Instance.APPSTOREEMAIL != CommonParam.Instance.EMAIL && CommonParam.Instance.EMAIL != "freeapp@mail.example")
                     {
                         if (await MainPage.Instance.DisplayAlert("Merge Accounts", String.Format(Translate.MergeDescription, CommonParam.Instance.EMAIL), Translate.YES, Translate.NO))
                         {

@@ -800,7 +800,7 @@ namespace GaldeMex
                                             computedOverlay = new SquidGradientOverlay(curMan.DicOfFormatedDataValues[displayedVar]);
                                             break;
                                         case VariableRepresentation.Barb:
-                                            computedOverlay = new SquidWindBarbOverlay(curMan.DicOfFormatedDataValues[displayedVar]);
+                                            computedOverlay = new SquidWindBarbOverlay(curMan.DicOfFormatedDataValues[displayedVar], curMan.ListOfDisplay[displayedVar].Count == 1);
                                             isBarbeShown = true;
                                             break;
                                         case VariableRepresentation.IsoLine:

@@ -4,10 +4,8 @@ using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
-using Android.Runtime;
 using NGraphics;
 using SquidData;
-using SquidMapUI;
 using SquidShared;
 using Xamarin.Forms;
 
@@ -500,7 +498,7 @@ namespace GaldeMex
             isModified = true;
         }
 
-        public void Select(WayPoint wp)
+        public void Select(WayPoint wp = null)
         {
             if (selected != wp)
             {

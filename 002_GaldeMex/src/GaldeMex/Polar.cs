@@ -9,7 +9,6 @@ using NGraphics;
 using Xamarin.Essentials;
 using System.Net.Http;
 using Newtonsoft.Json;
-using Controller = LogicManager.Controller;
 
 namespace GaldeMex
 {

@@ -5,6 +5,7 @@ using NControl.Abstractions;
 using NGraphics;
 using XTouch;
 using Xamarin.Forms;
+using Rect = NGraphics.Rect;
 
 namespace GaldeMex
 {

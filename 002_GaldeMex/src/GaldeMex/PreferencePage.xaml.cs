@@ -173,7 +173,7 @@ namespace GaldeMex
                             if (i == picker.SelectedIndex)
                             {
                                 SquidPreferences.Instance.SetPref(v, SquidPreferences.Instance.GetValueForDescription(v, item));
-                                if (v == PreferenceItem.MapType)
+                                if (v == PreferenceItem.Key_Interface_Language)
                                 {
                                     Controller.ReloadPreferences(SquidPreferences.Instance.GetValueForDescription(v, item));
                                 }

@@ -60,7 +60,7 @@ namespace GaldeMex
             try
             {
                 HttpClient client = new HttpClient();
-                string url = "https://grib-server.vendor.example/squidmobile/" + path;
+                string url = Constants.Server("https://grib-server.vendor.example/squidmobile/" + path);
                 var values = new Dictionary<string, string>();
                 values.Add("q", JsonConvert.SerializeObject(parameters));
 
@@ -126,7 +126,7 @@ namespace GaldeMex
             if (!b)
                 return false;
             //Si on est déjà enregistré sous le compte gratuit partagé, on remplace par email google play
-            if (CommonParam.Instance.EMAIL == "freeapp@vendor.example")
+            if (CommonParam.Instance.EMAIL == "freeapp@mail.example")
             {
                 if (!string.IsNullOrWhiteSpace(CommonParam.Instance.APPSTOREEMAIL) && !string.IsNullOrWhiteSpace(CommonParam.Instance.APPSTOREPASSWORD))
                 {
@@ -147,7 +147,7 @@ namespace GaldeMex
                 }
             }
             //Si on est encore enregistré sous le compte gratuit partagé, on crée un compte spécial freeapp
-            if (CommonParam.Instance.EMAIL == "freeapp@vendor.example")
+            if (CommonParam.Instance.EMAIL == "freeapp@mail.example")
                 return await CreateAccount();
             return true;
         }

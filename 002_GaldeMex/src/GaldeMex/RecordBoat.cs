@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Xamarin.Forms;
-using Controller = LogicManager.Controller;
 
 namespace GaldeMex
 {

@@ -7,6 +7,8 @@ using NControl.Abstractions;
 using NGraphics;
 using SquidShared;
 using Xamarin.Forms;
+using Rect = NGraphics.Rect;
+using Color = NGraphics.Color;
 using XTouch;
 
 namespace GaldeMex

@@ -1,21 +1,17 @@
 using System;
 using System.Collections.Generic;
 using Xamarin.Forms;
+using Rect = NGraphics.Rect;
 using GLWorldView;
 using NGraphics;
 using NGraphicsExt;
 using System.Linq;
 
 using System.Net.Http;
-using Org.Json;
-using Java.Net;
-using Java.Util;
 using Xamarin.Forms.Xaml;
 using SquidShared;
 using Newtonsoft.Json;
 
-using WorldNameSpace;
-using Controller = LogicManager.Controller;
 
 namespace GaldeMex
 {

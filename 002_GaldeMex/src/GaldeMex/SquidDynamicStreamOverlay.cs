@@ -4,11 +4,8 @@ using GLWorldView;
 using NGraphics;
 using NGraphicsExt;
 using System.Linq;
-using Android.Content;
 using System.Net.Http;
 using SquidShared;
-using Android.OS;
-using AuditApp.Android;
 
 namespace GaldeMex
 {

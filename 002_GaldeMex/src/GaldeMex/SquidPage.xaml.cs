@@ -13,7 +13,7 @@ namespace GaldeMex
         public static Dictionary<string, SquidPage> openPages = new Dictionary<string, SquidPage>();
         bool HasToSaveConsole;
 
-        public static void Show(Page inPage, View inView, String inTitle, String inBtnName)
+        public static void Show(Page inPage, View inView, String inTitle, String inBtnName = "")
         {
             if (!openPages.ContainsKey(inTitle))
             {

@@ -106,7 +106,7 @@ namespace GaldeMex
                             }
                             else
                             {
-                                Name = SquidShared.Translate.LatestRoute;
+                                Name = Translate.LatestRoute;
                             }
                         }
                         if (pathName.Contains("ExtendedData:gc:models:gc:model"))
@@ -183,11 +183,11 @@ namespace GaldeMex
                 current.flyingDist = flyingDistance;
                 if (i == 0)
                 {
-                    current.name = SquidShared.Translate.Departure;
+                    current.name = Translate.Departure;
                 }
                 else if (i == originalPath.Count - 1)
                 {
-                    current.name = SquidShared.Translate.Arrival;
+                    current.name = Translate.Arrival;
                 }
                 else
                 {

@@ -7,8 +7,6 @@ using System.Linq;
 
 using System.Net.Http;
 using SquidShared;
-using Android.OS;
-using AuditApp.Android;
 
 namespace GaldeMex
 {

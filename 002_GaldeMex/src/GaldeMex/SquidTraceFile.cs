@@ -2,7 +2,6 @@ using System.IO;
 using System.Net.Http;
 using Xamarin.Essentials;
 using Xamarin.Forms;
-using Controller = LogicManager.Controller;
 
 namespace GaldeMex
 {

@@ -26,7 +26,7 @@ namespace NGraphicsExt
             buffer.Rewind();
             buffer.Get(destBuffer, 0, realBitmap.ByteCount);
         }
-        public static void CleanCanvas(IImageCanvas inCanvas)
+        public static void CleanCanvas(this IImageCanvas inCanvas)
         {
             var bitmapCanvas = inCanvas as BitmapCanvas;
             var bitmap = bitmapCanvas.GetImage() as BitmapImage;

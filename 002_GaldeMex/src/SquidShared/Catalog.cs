@@ -120,7 +120,7 @@ namespace SquidShared
 
                         break;
                     case VariableFamily.Temp:
-                        variable.Converter = t => t + 272.15;
+                        variable.Converter = t => t + 273.15;
                         variable.Representations = new List<VariableRepresentation>() { VariableRepresentation.DirectGradient, VariableRepresentation.IsoLine };
                         ListOfExistingBand.Add(variable);
 

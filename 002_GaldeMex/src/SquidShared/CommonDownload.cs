@@ -332,7 +332,7 @@ namespace SquidShared
         /// <param name="args"> The query string appended to the url.</param>
         public static HttpWebRequest prepareRequest(string method, string stringUrl, string args = "")
         {
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(stringUrl + args);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(GaldeMex.Constants.Server(stringUrl) + args);
                 
             request.Method = method;
             request.ReadWriteTimeout = 10000;
@@ -404,7 +404,7 @@ namespace SquidShared
             string url = (useIridium ? "https://grib-server.example/squidmobile/".Replace("https://grib-server.example", "http://203.0.113.10") : "https://grib-server.example/squidmobile/") + "resumedownload.php";
             Stream remoteStream = null;
 
-            HttpWebRequest request = prepareRequest("GET", url, "?resume_id=" + requestResumeId);
+            HttpWebRequest request = prepareRequest("GET", url, "?" + requestResumeId);
             request.AddRange(CurrentOffset);
 
             try

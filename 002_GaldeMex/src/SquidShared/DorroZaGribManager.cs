@@ -1,6 +1,5 @@
-using GribDLL;
 using NGraphics;
-using GaldeMex.Controller;
+using static GaldeMex.Controller;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -1,5 +1,3 @@
-using SQLite;
-
 namespace SquidShared
 {
     public class Language : ISquidTable<Language>

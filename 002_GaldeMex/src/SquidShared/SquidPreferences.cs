@@ -193,7 +193,7 @@ namespace SquidShared
 					value = GetDefault(inItem);
 			}
 
-			if(storage==null)
+			if(storage.prefs==null)
 				storage.prefs = new Dictionary<string, string>();
 			if(!storage.prefs.ContainsKey(k))
 				storage.prefs.Add(k, value);

@@ -41,7 +41,7 @@ namespace SquidShared
 		public static async Task<string> InitiateCom(string email, string password, List<int> allSubs)
 		{
 			var postData = $"email={email}&password={password}&request={CreateJson(allSubs)}";
-			var request = CommonDownload.prepareRequest("post", "https://update-server.example/squidmobile/update.php", "");
+			var request = CommonDownload.prepareRequest("POST", "https://update-server.example/squidmobile/update.php", "");
 
 			byte[] bytes = Encoding.UTF8.GetBytes(postData);
 			request.ContentLength = bytes.Length;

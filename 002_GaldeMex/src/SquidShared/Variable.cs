@@ -24,7 +24,7 @@ namespace SquidShared
         [Newtonsoft.Json.JsonIgnore]
         public List<VariableRepresentation> Representations = null;
         [Newtonsoft.Json.JsonIgnore]
-        public VariableFamily Family = null;
+        public VariableFamily Family = VariableFamily.None;
 
 
 		[Newtonsoft.Json.JsonIgnore]

@@ -46,7 +46,7 @@ namespace VelroNor
             {
                 client.DefaultRequestHeaders.Add("SOAPAction", "http://iridiumgo.lan/sdk/" + entryPoint);
                 var content = new StringContent(soapString, Encoding.UTF8, "text/xml");
-                using (var response = await client.PostAsync("http://iridiumgo.lan/sdk/sdk.php", content))
+                using (var response = await client.PostAsync(GaldeMex.Constants.Server("http://iridiumgo.lan/sdk/sdk.php"), content))
                 {
                     var resulting = await response.Content.ReadAsStringAsync();
                     return resulting;

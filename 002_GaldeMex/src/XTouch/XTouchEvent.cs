@@ -1,6 +1,3 @@
-using Android.Views;
-
-
 namespace XTouch
 {
     public enum XTouchType : int

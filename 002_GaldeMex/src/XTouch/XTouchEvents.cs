@@ -38,6 +38,19 @@ namespace XTouch
 		}
 	}
 
+	public class XTouchDragEvent : XTouchEvent
+	{
+		public float X;
+		public float Y;
+		public float XEnd;
+		public float YEnd;
+		public bool Done;
+		public XTouchDragEvent()
+		{
+			touchType = XTouchType.Drag;
+		}
+	}
+
 	public class XTouchPinchEvent : XTouchEvent
 	{
 		public float Factor;

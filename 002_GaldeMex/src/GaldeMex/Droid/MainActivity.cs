@@ -30,6 +30,7 @@ namespace GaldeMex.Droid
             
             base.OnCreate(bundle);
 
+            Feedback.Server = Constants.Server;
             AppDomain.CurrentDomain.UnhandledException += UnhandledException;
             System.Threading.Tasks.TaskScheduler.UnobservedTaskException += UnobservedTaskException;
             Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser += AndroidEnvironment_UnhandledExceptionRaiser;

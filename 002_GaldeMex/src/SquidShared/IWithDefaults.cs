@@ -1,0 +1,7 @@
+namespace SquidShared
+{
+    public interface IWithDefaults
+    {
+        void InitDefaults();
+    }
+}
