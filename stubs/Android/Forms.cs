@@ -150,6 +150,17 @@ namespace Xamarin.Forms.Platform.Android
             app.DescendantAdded += (s, e) => Add(e.Element);
             app.ModalPushed += (s, e) => Show(e.Modal);
             app.ModalPopped += (s, e) => e.Modal.SendDisappearing();
+            // no one taps a dialog here: it is logged and dismissed, as by the back button
+            MessagingCenter.Subscribe<Page, AlertArguments>(app, Page.AlertSignalName, (p, a) =>
+            {
+                Console.WriteLine($"alert: {a.Title}: {a.Message} [{a.Accept}/{a.Cancel}] dismissed");
+                a.SetResult(false);
+            });
+            MessagingCenter.Subscribe<Page, ActionSheetArguments>(app, Page.ActionSheetSignalName, (p, a) =>
+            {
+                Console.WriteLine($"action sheet: {a.Title} [{string.Join("/", a.Buttons)}] dismissed");
+                a.SetResult(a.Cancel);
+            });
             app.PropertyChanged += (s, e) =>
             {
                 if (e.PropertyName == nameof(Application.MainPage)) Show(app.MainPage);
