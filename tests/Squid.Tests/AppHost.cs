@@ -36,6 +36,18 @@ namespace Squid.Tests
             }
         }
 
+        // The stand-in server in this process on a free loopback port, SQUID_SERVER pointed at it.
+        public static void StartServer()
+        {
+            lock (gate)
+            {
+                if (Environment.GetEnvironmentVariable("SQUID_SERVER") != null) return;
+                var server = SquidServer.Server.Create(new[] { "--urls", "http://127.0.0.1:0" });
+                server.StartAsync().Wait();
+                Environment.SetEnvironmentVariable("SQUID_SERVER", server.Urls.First());
+            }
+        }
+
         public static T OnUI<T>(Func<T> f)
         {
             T result = default;
@@ -46,6 +58,8 @@ namespace Squid.Tests
             if (error != null) throw error;
             return result;
         }
+
+        public static void OnUI(Action a) => OnUI(() => { a(); return 0; });
 
         public static void WaitFor(Func<bool> condition, string what, int seconds = 30)
         {
