@@ -27,7 +27,7 @@ namespace Squid.Tests
             AppHost.StartServer();
             AppHost.Start();
             AppHost.WaitFor(() => Application.Current?.MainPage is MainPage, "the main page");
-            AppHost.WaitFor(() => !Application.Current.MainPage.Navigation.ModalStack.Any(), "the start's pages to close", 60);
+            AppHost.WaitFor(() => UpdatePage.LastUpdate != System.DateTime.MinValue && !Application.Current.MainPage.Navigation.ModalStack.Any(), "the start's update to close", 60);
             var page = AppHost.OnUI(() => { var p = new LoginPage(); Application.Current.MainPage.Navigation.PushModalAsync(p); return p; });
 
             Submit(page, "skipper@example.org", "wrong");
