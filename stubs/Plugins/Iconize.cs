@@ -84,7 +84,28 @@ namespace Plugin.Iconize.Fonts
 {
     public sealed class FontAwesomeModule : IconModule
     {
-        public FontAwesomeModule() : base("FontAwesome", "FontAwesome", "fontawesome.ttf", new IIcon[] { new Icon("fa-refresh", '\uf021') })
+        public FontAwesomeModule() : base("FontAwesome", "FontAwesome", "fontawesome.ttf", new IIcon[]
+            {
+                new Icon("fa-refresh", '\uf021'),
+                new Icon("fa-arrow-left", '\uf060'),
+                new Icon("fa-book", '\uf02d'),
+                new Icon("fa-clock-o", '\uf017'),
+                new Icon("fa-cog", '\uf013'),
+                new Icon("fa-crosshairs", '\uf05b'),
+                new Icon("fa-ellipsis-h", '\uf141'),
+                new Icon("fa-ellipsis-v", '\uf142'),
+                new Icon("fa-eraser", '\uf12d'),
+                new Icon("fa-file-o", '\uf016'),
+                new Icon("fa-list", '\uf03a'),
+                new Icon("fa-location-arrow", '\uf124'),
+                new Icon("fa-map", '\uf279'),
+                new Icon("fa-play", '\uf04b'),
+                new Icon("fa-road", '\uf018'),
+                new Icon("fa-share-alt", '\uf1e0'),
+                new Icon("fa-shopping-cart", '\uf07a'),
+                new Icon("fa-trash", '\uf1f8'),
+                new Icon("fa-user", '\uf007'),
+            })
         {
         }
     }
