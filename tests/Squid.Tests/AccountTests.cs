@@ -24,10 +24,7 @@ namespace Squid.Tests
         [Fact]
         public void OrdinaryAccountLogsInAndCatalogueFills()
         {
-            AppHost.StartServer();
-            AppHost.Start();
-            AppHost.WaitFor(() => Application.Current?.MainPage is MainPage, "the main page");
-            AppHost.WaitFor(() => UpdatePage.LastUpdate != System.DateTime.MinValue && !Application.Current.MainPage.Navigation.ModalStack.Any(), "the start's update to close", 60);
+            AppHost.Ready();
             var page = AppHost.OnUI(() => { var p = new LoginPage(); Application.Current.MainPage.Navigation.PushModalAsync(p); return p; });
 
             Submit(page, "skipper@example.org", "wrong");

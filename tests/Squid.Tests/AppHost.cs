@@ -5,6 +5,9 @@ using System.Reflection;
 using System.Threading;
 using Android.App;
 using Android.Content;
+using GaldeMex;
+using Xamarin.Forms;
+using Xamarin.Forms.Internals;
 using Xunit;
 
 namespace Squid.Tests
@@ -30,6 +33,7 @@ namespace Squid.Tests
                 new Thread(() =>
                 {
                     Host.Init();
+                    MessagingCenter.Subscribe<Page, AlertArguments>(recorder, Page.AlertSignalName, (p, a) => { lock (Alerts) Alerts.Add(a.Title + ": " + a.Message); });
                     Host.Post(() => Activity.Launch(main, new Intent("android.intent.action.MAIN")));
                     Host.Run();
                 }) { IsBackground = true }.Start();
@@ -46,6 +50,45 @@ namespace Squid.Tests
                 server.StartAsync().Wait();
                 Environment.SetEnvironmentVariable("SQUID_SERVER", server.Urls.First());
             }
+        }
+
+        // Server, app and the start's catalogue update done: the state every job test begins from.
+        public static void Ready()
+        {
+            StartServer();
+            Start();
+            WaitFor(() => Application.Current?.MainPage is MainPage, "the main page");
+            WaitFor(() => UpdatePage.LastUpdate != DateTime.MinValue && !Application.Current.MainPage.Navigation.ModalStack.Any(), "the start's update to close", 60);
+        }
+
+        // The dialogs the app showed, "title: message", in order.
+        public static readonly System.Collections.Generic.List<string> Alerts = new System.Collections.Generic.List<string>();
+        static readonly object recorder = new object(), answerer = new object();
+
+        // Answers the app's dialogs in place of the host, which dismisses them, until disposed.
+        public static IDisposable Answering(bool accept, string sheetChoice = null)
+        {
+            OnUI(() =>
+            {
+                MessagingCenter.Unsubscribe<Page, AlertArguments>(Application.Current, Page.AlertSignalName);
+                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(Application.Current, Page.ActionSheetSignalName);
+                MessagingCenter.Subscribe<Page, AlertArguments>(answerer, Page.AlertSignalName, (p, a) => a.SetResult(accept));
+                MessagingCenter.Subscribe<Page, ActionSheetArguments>(answerer, Page.ActionSheetSignalName, (p, a) => a.SetResult(sheetChoice ?? a.Cancel));
+            });
+            return new Undo(() => OnUI(() =>
+            {
+                MessagingCenter.Unsubscribe<Page, AlertArguments>(answerer, Page.AlertSignalName);
+                MessagingCenter.Unsubscribe<Page, ActionSheetArguments>(answerer, Page.ActionSheetSignalName);
+                MessagingCenter.Subscribe<Page, AlertArguments>(Application.Current, Page.AlertSignalName, (p, a) => a.SetResult(false));
+                MessagingCenter.Subscribe<Page, ActionSheetArguments>(Application.Current, Page.ActionSheetSignalName, (p, a) => a.SetResult(a.Cancel));
+            }));
+        }
+
+        sealed class Undo : IDisposable
+        {
+            readonly Action action;
+            public Undo(Action action) => this.action = action;
+            public void Dispose() => action();
         }
 
         public static T OnUI<T>(Func<T> f)

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using GaldeMex;
 using Xamarin.Forms;
@@ -8,14 +9,15 @@ namespace Squid.Tests
     [Collection("app")]
     public class StartTests
     {
-        // No server answers: SplashScreen -> MainActivity -> App -> MainPage; the free account is taken
-        // offline and, with no model in the catalogue yet, the catalogue update page comes over it.
+        // As stubs/start runs it: SplashScreen -> MainActivity -> App -> MainPage; with no model in the
+        // catalogue yet, the catalogue update page comes over it and closes once the update is done.
         [Fact]
         public void StartsToMainPageWithCatalogueUpdateOverIt()
         {
+            AppHost.StartServer();
             AppHost.Start();
             AppHost.WaitFor(() => Application.Current?.MainPage is MainPage, "the main page");
-            AppHost.WaitFor(() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() is UpdatePage, "the update page", 60);
+            AppHost.WaitFor(() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault() is UpdatePage || UpdatePage.LastUpdate != DateTime.MinValue, "the update page", 60);
         }
     }
 }
