@@ -148,8 +148,10 @@ namespace Xamarin.Forms.Platform.Android
         internal static void Attach(Application app)
         {
             app.DescendantAdded += (s, e) => Add(e.Element);
+            // as Android's platform: the page under a modal disappears while it is shown and appears again when it closes
+            app.ModalPushing += (s, e) => Top(app)?.SendDisappearing();
             app.ModalPushed += (s, e) => Show(e.Modal);
-            app.ModalPopped += (s, e) => e.Modal.SendDisappearing();
+            app.ModalPopped += (s, e) => { e.Modal.SendDisappearing(); Top(app)?.SendAppearing(); };
             // no one taps a dialog here: it is logged and dismissed, as by the back button
             MessagingCenter.Subscribe<Page, AlertArguments>(app, Page.AlertSignalName, (p, a) =>
             {
@@ -167,6 +169,8 @@ namespace Xamarin.Forms.Platform.Android
             };
             Show(app.MainPage);
         }
+
+        static Page Top(Application app) => app.MainPage?.Navigation.ModalStack.LastOrDefault() ?? app.MainPage;
 
         static void Show(Page page)
         {

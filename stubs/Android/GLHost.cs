@@ -20,7 +20,17 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 return IntPtr.Zero;
             });
+            // As on Android, a GL call made where no context is current does nothing: until a window's
+            // context loads the real entry points, each one points at a function that returns 0.
+            var points = (IntPtr[])typeof(OpenTK.Graphics.ES20.GL).GetField("EntryPoints", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            for (int i = 0; i < points.Length; i++)
+            {
+                if (points[i] == IntPtr.Zero) points[i] = Marshal.GetFunctionPointerForDelegate(noContext);
+            }
         }
+
+        delegate IntPtr NoContextCall();
+        static readonly NoContextCall noContext = () => IntPtr.Zero;
 
         readonly OpenGLView view;
         GameWindow window;

@@ -33,6 +33,8 @@ namespace SquidServer
             builder.WebHost.UseUrls("http://127.0.0.1:" + port);
             var app = builder.Build();
             Directory.CreateDirectory(Cache);
+            // One line per call in the server log (no query: it can hold a password).
+            app.Use(async (c, next) => { await next(); Console.WriteLine($"{c.Request.Method} {c.Request.Path} {c.Response.StatusCode}"); });
 
             app.MapGet("/squidmobile/authentication.php", Authenticate);
             app.MapPost("/squidmobile/update.php", async (HttpRequest c) => Results.Text(Update(Form(await Body(c)).GetValueOrDefault("request")), "application/json"));
@@ -45,7 +47,7 @@ namespace SquidServer
             {
                 string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "outbox");
                 Directory.CreateDirectory(dir);
-                File.WriteAllText(Path.Combine(dir, "crash-" + DateTime.UtcNow.ToString("yyyyMMdd-HHmmss-fff") + ".json"), await Body(c));
+                File.WriteAllText(Path.Combine(dir, "crash-" + DateTime.UtcNow.ToString("yyyyMMdd-HHmmss-fff") + "-" + Guid.NewGuid().ToString("N")[..6] + ".json"), await Body(c));
                 Console.WriteLine("crash report stored in " + dir);
                 return Results.Ok();
             });

@@ -305,6 +305,7 @@ namespace GaldeMex
                         queriesList.Children.Remove(loading);
                         nameEntry.Text = loadingName.Text;
                         download = file;
+                        fileId = file.id;
                         DownloadArea();
                     };
 
@@ -371,10 +372,10 @@ namespace GaldeMex
                 ISquidTable<AreaDownloadFile>.All.Add(download);
             }
 
+            var id = download.id.ToString();
             var gestureDone = new TapGestureRecognizer();
             gestureDone.Tapped += async (s, e) =>
             {
-                var id = ISquidTable<AreaDownloadFile>.All.First(x => x.name == loadingName.Text).id.ToString();
                 var wantToDelete = false;
                 Device.BeginInvokeOnMainThread(async () =>
                 {

@@ -594,7 +594,7 @@ namespace GaldeMex
         /// they are refused. If there is still no e-mail, it uses the built-in free account. It
         /// then logs in with the password when there is no token, or refreshes the existing token.
         /// A refused password clears the credentials and starts the check again, which leads to the
-        /// next fallback.
+        /// next fallback; a refused free account, the last one, ends the check as not logged in.
         /// </summary>
         public static async Task<bool> LoggedIn()
         {
@@ -636,10 +636,16 @@ namespace GaldeMex
                 {
                     if (!await GetToken(false))
                     {
+                        bool wasFree = CommonParam.Instance.EMAIL == "freeapp@mail.example";
                         CommonParam.Instance.EMAIL = null;
                         CommonParam.Instance.PASSWORD = null;
                         CommonParam.Instance.TOKEN = null;
 
+                        if (wasFree)
+                        {
+                            IsLoggedIn = false;
+                            return false;
+                        }
                         return await LoggedIn();
                     }
                     else
@@ -1271,12 +1277,13 @@ namespace GaldeMex
         }
 
         /// <summary>
-        /// Answers true whenever any grid step is loaded in the file set.
+        /// Answers true when a grid step is loaded and a loaded grid covers the point.
         /// </summary>
         public static bool IsMeteogramAvailable(double latitude, double longitude)
         {
             if (SquidMultipleFiles.Instance.AllAvailableGRIDSteps != null &&
-                SquidMultipleFiles.Instance.AllAvailableGRIDSteps.Count > 0)
+                SquidMultipleFiles.Instance.AllAvailableGRIDSteps.Count > 0 &&
+                SquidMultipleFiles.Instance.ListOfLoadedGribFiles.Values.Any(t => t.GribFile.Get2dPositionDataWithCoordinates(latitude, longitude) != null))
             {
                 return true;
             }

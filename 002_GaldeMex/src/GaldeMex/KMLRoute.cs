@@ -24,6 +24,9 @@ namespace GaldeMex
             AddPath(inFile.marks, false);
             var step = SquidMultipleFiles.Instance.CurrentStep ?? DateTime.MinValue;
             var pos = inFile.marks.LastOrDefault(t => t.date <= step) ?? inFile.marks.First();
+            inFile.effectiveDate = pos.date;
+            if (inFile == SquidMultipleFiles.Instance.Tracked)
+                BoatInfoView.Instance.Update();
             drawing.Add(new GWPin(pos.lat, pos.lng, color, 4, 1.02));
         }
 

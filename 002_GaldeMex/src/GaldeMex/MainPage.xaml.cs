@@ -301,9 +301,9 @@ namespace GaldeMex
         {
             if (Controller.ImportedFile != null)
             {
+                string imported = Controller.ImportedFile;
                 try
                 {
-                    string imported = Controller.ImportedFile;
                     Controller.ImportedFile = null;
                     List<string> tmp = new List<string>();
                     tmp.Add(imported);
@@ -339,7 +339,7 @@ namespace GaldeMex
                 {
                     try
                     {
-                        System.IO.File.Delete(Controller.ImportedFile);
+                        System.IO.File.Delete(imported);
                     }
                     catch { }
                     this.DisplayAlert("Error", "Incompatible file.", "Cancel");

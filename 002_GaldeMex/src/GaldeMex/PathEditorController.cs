@@ -178,7 +178,7 @@ namespace GaldeMex
         {
             var polFile = polarFiles[inName];
             if (polFile.Item2)
-                return System.IO.File.ReadAllLines(polFile.Item1);
+                return System.IO.File.ReadAllLines(polFile.Item1).Where(t => !String.IsNullOrWhiteSpace(t)).ToArray();
             else
                 return SquidDataReader.ReadFile("polars/" + polFile.Item1).Split('\n').Where(t => !String.IsNullOrWhiteSpace(t)).ToArray();
         }

@@ -15,7 +15,7 @@ namespace GaldeMex
         {
             try
             {
-                var dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "outbox");
+                var dir = Path.Combine(Android.App.Host.Home, "outbox");
                 Directory.CreateDirectory(dir);
                 var file = Path.Combine(dir, kind + "-" + DateTime.UtcNow.ToString("yyyyMMddHHmmssfff") + ".txt");
                 File.WriteAllText(file, "host stand-in (" + kind + "): nothing was sent\n" + text + "\n");

@@ -63,6 +63,7 @@ namespace GaldeMex
                 stkEditPolar.IsVisible = true;
             else
                 stkEditPolar.IsVisible = false;
+            btnSharePolar.IsVisible = Controller.PathEdit.GetPolarFullPath() != null;
 
             plrView.Invalidate();
 

@@ -124,6 +124,7 @@ namespace GaldeMex
                 btn.IsEnabled = false;
                 btn.Opacity = .3;
                 Controller.ResetPreferences();
+                dicPick.Clear(); // closing saves the page's choices: after a reset there are none to save
                 this.Navigation.PopModalAsync();
             };
             stkPref.Children.Add(btn);

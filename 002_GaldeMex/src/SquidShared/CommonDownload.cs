@@ -146,7 +146,7 @@ namespace SquidShared
                 while (CurrentIndex < CurrentXmlRequest.Count)
                 {
                     CurrentOffset = Math.Max(CurrentOffset - 100, 0);
-                    if (download(CurrentXmlRequest[CurrentIndex], CurrentRequestedFileName[CurrentIndex], CurrentFileServer))
+                    if (download(CurrentXmlRequest[CurrentIndex], CurrentRequestedFileName[CurrentIndex], CurrentFileServer) && !stopDownload)
                     {
                         downloadedSomething = true;
                         pauseDownload = false;

@@ -99,7 +99,8 @@ namespace GaldeMex.Droid
 
         private void UnobservedTaskException(object sender, System.Threading.Tasks.UnobservedTaskExceptionEventArgs e)
         {
-            Feedback.SendFeedback((Exception)e.Exception);
+            // the AggregateException is never thrown, so it has no stack trace: report the fault it holds
+            Feedback.SendFeedback(e.Exception.InnerException ?? e.Exception);
         }
 
         private void UnhandledException(object sender, UnhandledExceptionEventArgs e)
