@@ -91,6 +91,11 @@ namespace Squid.Tests
             public void Dispose() => action();
         }
 
+        public static void Tap(View v) => v.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(v);
+
+        // The element and everything below it.
+        public static System.Collections.Generic.IEnumerable<Element> Tree(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Tree));
+
         public static T OnUI<T>(Func<T> f)
         {
             T result = default;

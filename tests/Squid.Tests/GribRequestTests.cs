@@ -14,6 +14,8 @@ using SquidShared;
 using Xamarin.Forms;
 using Xunit;
 
+using static Squid.Tests.AppHost;
+
 namespace Squid.Tests
 {
     // What reached the in-process stand-in server: each request, the body its endpoint read, and the answer.
@@ -90,7 +92,6 @@ namespace Squid.Tests
     [Collection("app")]
     public class GribRequestTests
     {
-        static void Tap(View v) => v.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(v);
         static void Click(Button b) => ((IButtonController)b).SendClicked();
         static IReadOnlyList<Page> Modals() => Application.Current.MainPage.Navigation.ModalStack;
         static SquidPage Sheet(string title) => Modals().OfType<SquidPage>().LastOrDefault(p => p.FindByName<Label>("lblTitle").Text == title);

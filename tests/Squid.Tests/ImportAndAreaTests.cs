@@ -13,6 +13,8 @@ using SquidShared;
 using Xamarin.Forms;
 using Xunit;
 
+using static Squid.Tests.AppHost;
+
 namespace Squid.Tests
 {
     [Collection("app")]
@@ -22,8 +24,6 @@ namespace Squid.Tests
         static string AreaDir(int id) => Path.Combine(Personal, "Area", id.ToString());
         static string[] TilesOf(int id) => Directory.Exists(AreaDir(id)) ? Directory.GetFiles(AreaDir(id)) : new string[0];
 
-        static IEnumerable<Element> Tree(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Tree));
-        static void Tap(View v) => v.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(v);
 
         // What Android does when a file is opened with the app: the splash activity gets the file's
         // Intent (it copies the file into the app's folder and sets Controller.ImportedFile), then ends.

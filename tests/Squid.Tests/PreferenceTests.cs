@@ -11,14 +11,14 @@ using SquidShared;
 using Xamarin.Forms;
 using Xunit;
 
+using static Squid.Tests.AppHost;
+
 namespace Squid.Tests
 {
     [Collection("app")]
     public class PreferenceTests
     {
-        static IEnumerable<Element> Tree(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(Tree));
 
-        static void Tap(View v) => v.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(v);
 
         // The settings page as the toolbox's cog opens it.
         static PreferencePage OpenSettings()
