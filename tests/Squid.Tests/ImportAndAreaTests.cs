@@ -83,9 +83,9 @@ namespace Squid.Tests
             {
                 AppHost.OnUI(() =>
                 {
-                    // the route first: unloading the GRIB while the route is tracked queues an info panel
-                    // update that reads the tracked route when it runs (BoatInfoView.Update)
-                    foreach (var f in Enumerable.Reverse(imported))
+                    // in the order "delete all files" unloads them: the GRIB first queues an info panel update
+                    // (BoatInfoView.Update) that runs after the tracked route is gone
+                    foreach (var f in imported)
                     {
                         SquidMultipleFiles.Instance.Remove(f);
                         File.Delete(f);
@@ -93,6 +93,7 @@ namespace Squid.Tests
                     Controller.PathEdit.LoadPolars();
                     Controller.CleanUpGrib();
                 });
+                AppHost.OnUI(() => Assert.Null(SquidMultipleFiles.Instance.Tracked));
                 Directory.Delete(dir, true);
             }
         }

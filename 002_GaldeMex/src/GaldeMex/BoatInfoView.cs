@@ -181,9 +181,11 @@ namespace GaldeMex
 			// When nothing is tracked, the panel keeps its previous text and visibility.
 			if (SquidShared.SquidMultipleFiles.Instance.Tracked != null) {
 				// The changes are queued onto the main thread, so Update may be called from
-				// another thread. The tracked values are read when the queued action runs.
+				// another thread. The tracked values are read when the queued action runs, so the
+				// check is made again there: the route may have been unloaded in between.
 				Device.BeginInvokeOnMainThread(() =>
 			   {
+				   if (SquidShared.SquidMultipleFiles.Instance.Tracked == null) return;
 				   if (currentMode != InfoMode.AllVariables)
 				   {
 					   nameLBL.IsVisible = false;
