@@ -84,12 +84,14 @@ namespace Squid.Tests
             }));
         }
 
-        sealed class Undo : IDisposable
+        internal sealed class Undo : IDisposable
         {
             readonly Action action;
             public Undo(Action action) => this.action = action;
             public void Dispose() => action();
         }
+
+        public static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "data", name);
 
         public static void Tap(View v) => v.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(v);
 

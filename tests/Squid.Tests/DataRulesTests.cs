@@ -8,6 +8,8 @@ using SkiaSharp;
 using SquidShared;
 using Xunit;
 
+using static Squid.Tests.AppHost;
+
 namespace Squid.Tests
 {
     // The app's data as App() prepares it: HOME (AppHost), assets, Controller.Init.
@@ -28,8 +30,6 @@ namespace Squid.Tests
     [Collection("app")]
     public class DataRulesTests
     {
-        private static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "data", name);
-
         [Fact]
         public void ItemsAndTablesComeBackFromAFreshLoad()
         {

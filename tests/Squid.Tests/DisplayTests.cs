@@ -13,6 +13,8 @@ using Xamarin.Forms;
 using XTouch;
 using Xunit;
 
+using static Squid.Tests.AppHost;
+
 namespace Squid.Tests
 {
     // Issue 7 items 5-7: a GRIB on the globe (VariableDrawer, toolbar map modes, touch), the time panel,
@@ -21,7 +23,6 @@ namespace Squid.Tests
     public class DisplayTests
     {
         static readonly DateTime T0 = new DateTime(2024, 1, 15, 6, 0, 0, DateTimeKind.Utc);
-        static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "data", name);
         static MainPage Page => MainPage.Instance;
         static RelativeLayout Base => Page.FindByName<RelativeLayout>("OverlayBase");
         static WorldEngine Engine => WorldEngine.Instance;

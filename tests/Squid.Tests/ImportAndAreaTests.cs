@@ -44,13 +44,13 @@ namespace Squid.Tests
         {
             AppHost.Ready();
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "squid-import-" + Guid.NewGuid().ToString("N"))).FullName;
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "data", "t_simple.grb2"), Path.Combine(dir, "Imported_Forecast.grb2"));
+            File.Copy(Data("t_simple.grb2"), Path.Combine(dir, "Imported_Forecast.grb2"));
             var imported = new List<string>();
             try
             {
                 foreach (var name in new[] { "Imported_Forecast.grb2", "Channel_Crossing.kml", "My_Dinghy.pol" })
                 {
-                    string source = File.Exists(Path.Combine(dir, name)) ? Path.Combine(dir, name) : Path.Combine(AppContext.BaseDirectory, "data", name);
+                    string source = File.Exists(Path.Combine(dir, name)) ? Path.Combine(dir, name) : Data(name);
                     string path = OpenWithApp(source);
                     Assert.Equal(Path.Combine(Personal, name), path);
                     imported.Add(path);
@@ -107,7 +107,7 @@ namespace Squid.Tests
             AppHost.Ready();
             string first = Path.Combine(Personal, "My_Dinghy.pol");
             string dir = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "squid-import-" + Guid.NewGuid().ToString("N"))).FullName;
-            File.Copy(Path.Combine(AppContext.BaseDirectory, "data", "My_Dinghy.pol"), first);
+            File.Copy(Data("My_Dinghy.pol"), first);
             File.Copy(first, Path.Combine(dir, "My-Dinghy.pol"));
             string second = null;
             try

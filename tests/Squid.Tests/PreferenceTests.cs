@@ -175,11 +175,11 @@ namespace Squid.Tests
                         for (int i = 0; i < 3; i++)
                         {
                             string name = $"pref_{q}_{i}.grb2";
-                            File.Copy(Path.Combine(AppContext.BaseDirectory, "data", "t_simple.grb2"), Path.Combine(dir, name));
+                            File.Copy(Data("t_simple.grb2"), Path.Combine(dir, name));
                             GribFile.All.Add(new GribFile { id = GribFile.CreateID(), filename = name, name = name, when = DateTime.Now, queryID = query.id });
                         }
                     }
-                    File.Copy(Path.Combine(AppContext.BaseDirectory, "data", "t_simple.grb2"), Path.Combine(dir, "orphan.grb2"));
+                    File.Copy(Data("t_simple.grb2"), Path.Combine(dir, "orphan.grb2"));
                     File.WriteAllText(Path.Combine(dir, "route.kml"), "<kml/>");
                     Route.All.Add(new Route { id = Route.CreateID(), Name = "pref" });
                     DBManager.SaveTable<Query>();

@@ -11,6 +11,8 @@ using Xamarin.Forms;
 using XTouch;
 using Xunit;
 
+using static Squid.Tests.AppHost;
+
 namespace Squid.Tests
 {
     [Collection("app")]
@@ -37,9 +39,7 @@ namespace Squid.Tests
             });
         }
 
-        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
-
-        static T Find<T>(Element root, Func<T, bool> match = null) where T : Element => All(root).OfType<T>().FirstOrDefault(match ?? (t => true));
+        static T Find<T>(Element root, Func<T, bool> match = null) where T : Element => Tree(root).OfType<T>().FirstOrDefault(match ?? (t => true));
 
         static void Tap(View v)
         {

@@ -10,6 +10,8 @@ using SquidShared;
 using Xamarin.Forms;
 using Xunit;
 
+using static Squid.Tests.AppHost;
+
 namespace Squid.Tests
 {
     [Collection("app")]
@@ -53,29 +55,18 @@ namespace Squid.Tests
             }));
         }
 
-        sealed class Undo : IDisposable
-        {
-            readonly Action action;
-            public Undo(Action action) => this.action = action;
-            public void Dispose() => action();
-        }
-
-        static void TapView(View v) => v.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(v);
-
         // Presses the button or text button showing this text.
         static void Click(Element root, string text)
         {
-            var v = All(root).OfType<View>().First(b => (b as Button)?.Text == text || (b is TextButton t && t.Text == text));
+            var v = Tree(root).OfType<View>().First(b => (b as Button)?.Text == text || (b is TextButton t && t.Text == text));
             if (v is Button b)
                 ((IButtonController)b).SendClicked();
             else
-                TapView(v);
+                Tap(v);
         }
 
-        static IEnumerable<Element> All(Element e) => new[] { e }.Concat(((IElementController)e).LogicalChildren.SelectMany(All));
-
         // Visible label texts in order.
-        static List<string> Texts(Element e) => All(e).OfType<Label>().Where(l => l.IsVisible && ((View)l.Parent).IsVisible).Select(l => l.Text).ToList();
+        static List<string> Texts(Element e) => Tree(e).OfType<Label>().Where(l => l.IsVisible && ((View)l.Parent).IsVisible).Select(l => l.Text).ToList();
 
         // The text after a row's caption.
         static string Row(List<string> texts, string caption) => texts[texts.IndexOf(caption) + 1];
@@ -101,7 +92,7 @@ namespace Squid.Tests
         static void Toolbox(string name)
         {
             var v = FloatingToolbox.Instance.FindByName<View>(name);
-            TapView(v is SquidButton b ? b.buttonImage : v);
+            Tap(v is SquidButton b ? b.buttonImage : v);
         }
 
         static double Nm(string s) => double.Parse(s, CultureInfo.InvariantCulture);
@@ -115,7 +106,7 @@ namespace Squid.Tests
             AppHost.OnUI(() => Click(Shown<RoutePage>(), Translate.CreateNewPath));
             AppHost.WaitFor(() => Shown<RoutePage>() == null && MainPage.Instance.currentMode == SquidMode.RouteEdit, "route editing");
             AppHost.OnUI(() => { foreach (var p in points) TapGlobe(p.lat, p.lng); });
-            AppHost.OnUI(() => TapView(RoutingTools().Last()));
+            AppHost.OnUI(() => Tap(RoutingTools().Last()));
             AppHost.WaitFor(() => Shown<RoutePage>() != null, "the routing page for the missing settings");
             var page = Shown<RoutePage>();
             AppHost.OnUI(() =>
@@ -155,7 +146,7 @@ namespace Squid.Tests
             AppHost.WaitFor(() => MainPage.Instance.glView.Overlays.OfType<KMLRoute>().Any(), "the route on the globe");
 
             // Leaving route editing follows the boat along the route: the panel shows where it is at each step.
-            AppHost.OnUI(() => TapView(RoutingTools()[0]));
+            AppHost.OnUI(() => Tap(RoutingTools()[0]));
             AppHost.WaitFor(() => MainPage.Instance.currentMode == SquidMode.FollowBoat && InfoPanel().Children.Contains(BoatInfoView.Instance), "following the boat");
             AppHost.WaitFor(() => Texts(BoatInfoView.Instance).Contains("46°12'00\"N"), "the boat at the departure");
             AppHost.OnUI(() => { SquidMultipleFiles.Instance.MoveToNextStep(); SquidMultipleFiles.Instance.MoveToNextStep(); });
@@ -183,7 +174,7 @@ namespace Squid.Tests
             AppHost.WaitFor(() => Shown<RoutePage>() == null && SquidMultipleFiles.Instance.Tracked?.filePath == route.filePath, "the selected file loaded");
             AppHost.OnUI(() => Toolbox("routeBtn"));
             AppHost.WaitFor(() => Shown<RoutePage>() != null, "the routing page");
-            AppHost.OnUI(() => TapView(All(Row0()).OfType<SquidButtonSmall>().Single().buttonImage));
+            AppHost.OnUI(() => Tap(Tree(Row0()).OfType<SquidButtonSmall>().Single().buttonImage));
             Assert.False(File.Exists(route.filePath));
             Assert.Empty(AppHost.OnUI(() => Shown<RoutePage>().FindByName<StackLayout>("stkViewOld").Children.OfType<RouteFileView>()
                 .Where(v => ((SquidRoutingFile)v.BindingContext).filePath == route.filePath)));
