@@ -116,7 +116,6 @@ namespace Android.Content
     [Flags]
     public enum ActivityFlags
     {
-        ClearTop = 0x4000000,
         NewTask = 0x10000000,
         ReorderToFront = 0x20000,
         NewDocument = 0x80000,
@@ -186,10 +185,7 @@ namespace Android.Content.PM
 
     public enum LaunchMode
     {
-        Multiple,
-        SingleTop,
-        SingleTask,
-        SingleInstance,
+        SingleTop = 1,
     }
 
     public enum Permission
@@ -217,8 +213,6 @@ namespace Android.Util
     public class DisplayMetrics
     {
         public float Density => Host.Density;
-        public int WidthPixels => (int)(Host.WidthDip * Density);
-        public int HeightPixels => (int)(Host.HeightDip * Density);
     }
 }
 

@@ -8,7 +8,6 @@ namespace Android.Graphics
         public byte R, G, B, A;
         public Color(int r, int g, int b, int a) => (R, G, B, A) = ((byte)r, (byte)g, (byte)b, (byte)a);
         public static Color Transparent => new Color(0, 0, 0, 0);
-        public int ToArgb() => A << 24 | R << 16 | G << 8 | B;
     }
 
     public class Bitmap
@@ -59,13 +58,9 @@ namespace Android.Graphics.Drawables
 
     public class GradientDrawable : Drawable
     {
-        public float CornerRadius { get; private set; }
-        public Color Color { get; private set; }
-        public int StrokeWidth { get; private set; }
-        public Color StrokeColor { get; private set; }
-        public void SetCornerRadius(float radius) => CornerRadius = radius;
-        public void SetColor(Color color) => Color = color;
-        public void SetStroke(int width, Color color) => (StrokeWidth, StrokeColor) = (width, color);
+        public void SetCornerRadius(float radius) { }
+        public void SetColor(Color color) { }
+        public void SetStroke(int width, Color color) { }
     }
 }
 
@@ -75,7 +70,6 @@ namespace Java.Nio
     {
         protected byte[] array;
         public int Position { get; set; }
-        public int Capacity => array.Length;
 
         public Buffer Rewind()
         {

@@ -28,11 +28,9 @@ namespace Android.Views
         Up = 1,
         Move = 2,
         Cancel = 3,
-        PointerDown = 5,
         PointerUp = 6,
         Mask = 0xff,
         PointerIndexMask = 0xff00,
-        PointerIndexShift = 8,
     }
 
     public class MotionEvent
@@ -41,18 +39,11 @@ namespace Android.Views
 
         public MotionEvent(MotionEventActions action, float[] xs, float[] ys) => (Action, this.xs, this.ys) = (action, xs, ys);
 
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, new[] { x }, new[] { y });
-
         public MotionEventActions Action { get; }
         public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
         public int ActionIndex => (int)(Action & MotionEventActions.PointerIndexMask) >> 8;
         public int PointerCount => xs.Length;
-        public float X => xs[0];
-        public float Y => ys[0];
-        public float GetX() => xs[0];
-        public float GetY() => ys[0];
         public float GetX(int pointerIndex) => xs[pointerIndex];
         public float GetY(int pointerIndex) => ys[pointerIndex];
-        public int GetPointerId(int pointerIndex) => pointerIndex;
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for NControl: a Forms view drawn through an NGraphics canvas (Android renderer included)
+// Stand-in for NControl: a Forms view drawn through an NGraphics canvas into the image it keeps; the Android renderer is only an empty Init
 using System;
 using System.Collections.Generic;
 using NGraphics;

@@ -86,17 +86,29 @@ namespace Plugin.Geolocator
 
         public Task<Position> GetPositionAsync(TimeSpan timeout) => Task.FromResult(Read());
 
+        // As on a phone: a fix is reported every minTime once the boat has moved minDistance metres from the last one reported.
         public Task<bool> StartListeningAsync(TimeSpan minTime, double minDistance)
         {
-            timer ??= new Timer(_ =>
+            if (timer == null)
             {
-                var p = Read();
-                if (p != null)
+                Position last = null;
+                timer = new Timer(_ =>
                 {
-                    Device.BeginInvokeOnMainThread(() => PositionChanged?.Invoke(this, new PositionEventArgs(p)));
-                }
-            }, null, TimeSpan.Zero, minTime);
+                    var p = Read();
+                    if (p != null && (last == null || Metres(last, p) >= minDistance))
+                    {
+                        last = p;
+                        Device.BeginInvokeOnMainThread(() => PositionChanged?.Invoke(this, new PositionEventArgs(p)));
+                    }
+                }, null, TimeSpan.Zero, minTime);
+            }
             return Task.FromResult(true);
+        }
+
+        static double Metres(Position a, Position b)
+        {
+            double r = Math.PI / 180, h = Math.Pow(Math.Sin((b.Latitude - a.Latitude) * r / 2), 2) + Math.Cos(a.Latitude * r) * Math.Cos(b.Latitude * r) * Math.Pow(Math.Sin((b.Longitude - a.Longitude) * r / 2), 2);
+            return 2 * 6371000 * Math.Asin(Math.Min(1, Math.Sqrt(h)));
         }
 
         public Task<bool> StopListeningAsync()

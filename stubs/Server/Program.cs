@@ -29,7 +29,7 @@ namespace SquidServer
             var builder = WebApplication.CreateBuilder(args);
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             var urls = builder.Configuration["urls"];
-            int port = string.IsNullOrEmpty(urls) ? 5080 : new Uri(urls.Split(';')[0].Replace("*", "x").Replace("+", "x")).Port;
+            int port = string.IsNullOrEmpty(urls) ? 5080 : new Uri(urls.Split(';')[0]).Port;
             builder.WebHost.UseUrls("http://127.0.0.1:" + port);
             var app = builder.Build();
             Directory.CreateDirectory(Cache);
@@ -169,17 +169,14 @@ namespace SquidServer
                 File.WriteAllBytes(Path.Combine(Cache, id), data);
         }
 
-        // The rest of a file already made, from the Range the app sends (or ?offset=).
+        // The rest of a file already made, from the Range the app sends; the last resume_id given names it.
         static IResult Resume(HttpContext c)
         {
-            string id = new string(((string)c.Request.Query["resume_id"] ?? "").Where(char.IsLetterOrDigit).ToArray());
+            string id = new string((c.Request.Query["resume_id"].LastOrDefault() ?? "").Where(char.IsLetterOrDigit).ToArray());
             string path = Path.Combine(Cache, id);
             if (id.Length == 0 || !File.Exists(path))
                 return Results.NotFound();
-            byte[] data = File.ReadAllBytes(path);
-            if (long.TryParse(c.Request.Query["offset"], out long off) && off < data.Length)
-                return Results.Bytes(data[(int)off..], "application/octet-stream");
-            return Results.Bytes(data, "application/octet-stream", enableRangeProcessing: true);
+            return Results.Bytes(File.ReadAllBytes(path), "application/octet-stream", enableRangeProcessing: true);
         }
 
         // The Iridium GO box: version, signal and internet call state, and the task that opens or closes the call.

@@ -22,7 +22,7 @@ namespace SquidServer
             string name, text;
             try
             {
-                (name, text) = Route(XElement.Parse(form["xml"]));
+                (name, text) = Route(XElement.Parse(form["xml"]), Server.Account(form.GetValueOrDefault("email"), form.GetValueOrDefault("password"), form.GetValueOrDefault("token")));
             }
             catch (Exception e)
             {
@@ -38,8 +38,10 @@ namespace SquidServer
 
         static double Num(XElement e, string n, double def) => double.TryParse((string)e.Descendants(n).FirstOrDefault(), NumberStyles.Float, Inv, out double v) ? v : def;
 
-        static (string, string) Route(XElement x)
+        static (string, string) Route(XElement x, string account)
         {
+            if (account == null)
+                throw new ArgumentException("The account is not known: log in again");
             var pe = x.Element("polar");
             var rows = ((string)pe).Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
                 .Select(r => r.Split(',').Select(v => double.Parse(v, Inv)).ToArray()).ToList();
@@ -57,6 +59,8 @@ namespace SquidServer
             var zone = Server.Rows("forecastArea").FirstOrDefault(z => models.Contains(z["routingName"].GetString()));
             if (zone == null)
                 throw new ArgumentException("No weather model covers this route");
+            if (!Server.Rows("forecastLicense").Any(r => r["forecastAreaId"].GetInt32() == zone["id"].GetInt32() && Server.FreeSubs.Contains(r["subscriptionId"].GetInt32())))
+                throw new ArgumentException("No subscription of this account licenses the area " + zone["label"].GetString());
             double zt = zone["top"].GetDouble(), zl = zone["left"].GetDouble(), zb = zone["bottom"].GetDouble(), zr = zone["right"].GetDouble();
             if (pts.Any(p => p.lat > zt || p.lat < zb || (p.lon - zl + 720) % 360 > zr - zl))
                 throw new ArgumentException("The route leaves the area of the weather model");

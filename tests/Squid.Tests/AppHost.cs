@@ -91,6 +91,14 @@ namespace Squid.Tests
             public void Dispose() => action();
         }
 
+        // A paid subscription held by the test only (the billing stand-in never grants one), removed on dispose.
+        public static IDisposable PaidSubscription()
+        {
+            var sub = OnUI(() => new SquidShared.UserSub { id = SquidShared.UserSub.CreateID(), ID_SUB_FK = 2, isFree = false, FIN = DateTime.UtcNow.AddDays(30) });
+            OnUI(() => SquidShared.UserSub.All.Add(sub));
+            return new Undo(() => OnUI(() => SquidShared.UserSub.All.Remove(sub)));
+        }
+
         public static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "data", name);
 
         public static void Tap(View v) => v.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(v);

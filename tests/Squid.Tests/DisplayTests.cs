@@ -513,13 +513,13 @@ namespace Squid.Tests
                 AppHost.WaitFor(() => Step.Text == "Mon 15 Jan 06:00", "the chosen step");
                 Assert.Empty(AppHost.OnUI(() => Base.Children.OfType<TimestepSelector>().ToList()));
 
-                // Local time on a device at UTC+3: the selector's switch shows the steps 3 hours later.
+                // Local time on a device at UTC+3 (kept in the store): the selector's switch shows the steps 3 hours later.
                 Environment.SetEnvironmentVariable("TZ", "Etc/GMT-3");
                 TimeZoneInfo.ClearCachedData();
                 Tap(Step);
                 selector = AppHost.OnUI(() => Base.Children.OfType<TimestepSelector>().Single());
                 AppHost.OnUI(() => ((StackLayout)((StackLayout)((ScrollView)selector.Content).Content).Children[0]).Children.OfType<Switch>().Single().IsToggled = true);
-                Assert.Equal("LOC", AppHost.OnUI(() => SquidPreferences.Instance.GetString(PreferenceItem.Key_TimeMode)));
+                Assert.Equal(("LOC", "LOC"), AppHost.OnUI(() => (SquidPreferences.Instance.GetString(PreferenceItem.Key_TimeMode), new SquidPreferences().GetString(PreferenceItem.Key_TimeMode))));
                 Assert.Equal(new[] { "Mon 15 Jan 09:00", "Mon 15 Jan 12:00", "Mon 15 Jan 15:00" }, Dates().Select(l => l.Text));
                 Tap(Dates()[2]);
                 AppHost.WaitFor(() => Step.Text == "Mon 15 Jan 15:00", "the last step in local time");

@@ -162,14 +162,20 @@ namespace Squid.Tests
             });
         }
 
-        // The variables page opened from the GRIB page: None, then the variables of these aliases.
-        static void Variables(GribPage page, params string[] aliases)
+        // The list of the variables page opened from the GRIB page.
+        static ListView VariableList(GribPage page)
         {
             AppHost.OnUI(() => Tap(page.FindByName<TextButton>("txtVariable")));
             AppHost.WaitFor(() => Sheet(Translate.Selectyourvariables) != null, "the variables page");
+            return AppHost.OnUI(() => ((VariablesPage)((ContentView)Sheet(Translate.Selectyourvariables).FindByName<ContentView>("baseView").Content).Content).FindByName<ListView>("lstVariableName"));
+        }
+
+        // The variables page: None, then the variables of these aliases.
+        static void Variables(GribPage page, params string[] aliases)
+        {
+            var list = VariableList(page);
             AppHost.OnUI(() =>
             {
-                var list = ((VariablesPage)((ContentView)Sheet(Translate.Selectyourvariables).FindByName<ContentView>("baseView").Content).Content).FindByName<ListView>("lstVariableName");
                 Click(((StackLayout)list.Parent).Children.OfType<StackLayout>().First().Children.OfType<Button>().Last());
                 foreach (var a in ((IEnumerable<VariableAdapter>)list.ItemsSource).Where(a => aliases.Contains(a.myVar.Alias)))
                     a.isChecked = true;
@@ -181,7 +187,9 @@ namespace Squid.Tests
         static void Ok(string title) => AppHost.OnUI(() => Tap(Sheet(title).FindByName<TextButton>("txtButton")));
 
         // Job 3: the area from the box editor, a model, the 48h preset then custom steps, two variables
-        // and a name give the estimate shown; Save stores the request and lists it; the listed request
+        // and a name give the estimate shown; Save stores the request (and a copy of its own for
+        // auto-download) and lists it, and the variables page
+        // shows its variables on and takes one off; the listed request
         // loads back over an edited one and its trash deletes it from the table and the store.
         [Fact]
         public void RequestIsComposedSavedListedLoadedAndDeleted()
@@ -217,14 +225,27 @@ namespace Squid.Tests
                     page.FindByName<Entry>("entName").Text = "Biscay";
                     Assert.Equal("0, 6, 12, 84", Controller.CurrentQuery.Steps);
                     Assert.Equal(Translate.Estimate + "830B", page.FindByName<Label>("lblEstim").Text);
+                    page.FindByName<Switch>("swtAutoDownload").IsToggled = true;
                     Click(page.FindByName<StackLayout>("stackButtons").Children.OfType<Button>().Single(b => b.Text == Translate.Save));
                     Query saved = Query.All.Single(t => t.Name == "Biscay");
                     id = saved.id;
+                    Assert.NotEqual(id, Query.All.Single(t => t.IsAutoDownload).id);
                     Assert.Equal((48.0, -8.0, 42.0, 2.0, "GLOBAL", "0, 6, 12, 84"), (saved.LatitudeNW, saved.LongitudeNW, saved.LatitudeSE, saved.LongitudeSE, saved.model.LIB, saved.Steps));
                     Assert.Equal(new[] { "10u,10v", "prmsl" }, saved.Variables.Select(v => v.Alias));
                     Assert.Contains(DBManager.LoadTable<Query>(), t => t.Name == "Biscay");
                     Assert.Single(page.FindByName<StackLayout>("stkViewSearch").Children.OfType<QueryView>(), v => v.BindingContext == saved);
-
+                });
+                var list = VariableList(page);
+                AppHost.OnUI(() =>
+                {
+                    var items = (IEnumerable<VariableAdapter>)list.ItemsSource;
+                    Assert.Equal(new[] { "10u,10v", "prmsl" }, items.Where(a => a.isChecked).Select(a => a.myVar.Alias));
+                    items.Single(a => a.myVar.Alias == "prmsl").isChecked = false;
+                    Assert.Equal(new[] { "10u,10v" }, Controller.CurrentQuery.Variables.Select(v => v.Alias));
+                });
+                Ok(Translate.Selectyourvariables);
+                AppHost.OnUI(() =>
+                {
                     page.FindByName<Entry>("entName").Text = "edited";
                     Click(page.FindByName<Button>("twentyfour"));
                 });
@@ -245,6 +266,7 @@ namespace Squid.Tests
             }
             finally
             {
+                Cleanup(AppHost.OnUI(() => Query.All.FirstOrDefault(t => t.IsAutoDownload)?.id ?? -1), prefs);
                 Cleanup(id, prefs);
             }
         }
@@ -362,7 +384,7 @@ namespace Squid.Tests
                 AppHost.WaitFor(() => GribFile.All.Any(f => f.queryID == id), "the resumed file");
                 var get = log.Hits("/squidmobile/resumedownload.php").Single();
                 string resumeId = post.Text.Split('&').Single(f => f.StartsWith("resume_id=")).Substring(10);
-                Assert.Equal("?&resume_id=" + resumeId, get.Query);
+                Assert.Equal("?resume_id=&resume_id=" + resumeId, get.Query);
                 long from = long.Parse(get.Range.Substring("bytes=".Length).TrimEnd('-'));
                 Assert.True(from > 0 && from <= paused);
                 Assert.Equal((206, post.Length - from), (get.Status, get.Length));
@@ -549,7 +571,7 @@ namespace Squid.Tests
             AppHost.Ready();
             var prefs = Prefs();
             using var log = new ServerLog();
-            var paid = new UserSub { id = UserSub.CreateID(), ID_SUB_FK = 2, isFree = false, FIN = DateTime.Today.AddDays(30) };
+            IDisposable paid = null;
             int id = -1;
             try
             {
@@ -564,7 +586,7 @@ namespace Squid.Tests
                 Assert.NotNull(AppHost.OnUI(() => Sheet(Translate.GRIB)));
                 Close(Translate.GRIB);
 
-                AppHost.OnUI(() => UserSub.All.Add(paid));
+                paid = AppHost.PaidSubscription();
                 page = OpenOn(44, 5, 40, 10);
                 AppHost.OnUI(() =>
                 {
@@ -583,7 +605,7 @@ namespace Squid.Tests
             }
             finally
             {
-                AppHost.OnUI(() => UserSub.All.Remove(paid));
+                paid?.Dispose();
                 Cleanup(id, prefs);
             }
         }

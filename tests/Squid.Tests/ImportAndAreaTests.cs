@@ -242,7 +242,8 @@ namespace Squid.Tests
 
         // Resume and cancel act on their own row: of two interrupted downloads, resuming the first
         // completes that one (the other keeps its progress); cancelling a new download that bears the
-        // name of an older area deletes the new one and leaves the older area and its tiles.
+        // name of an older area deletes the new one and leaves the older area and its tiles; a new name
+        // then makes a new area with its own tiles.
         [Fact]
         public void ResumeAndCancelActOnTheirOwnArea()
         {
@@ -283,12 +284,16 @@ namespace Squid.Tests
                 Assert.False(Row(a).isDeleted);
                 Assert.Empty(TilesOf(c));
                 Assert.True(File.Exists(Path.Combine(AreaDir(a), $"map.10-{harbour.Item1}-{harbour.Item2}.png")));
+                Download(page, "Cove");
+                int d = Newest("Cove");
+                AppHost.WaitFor(() => Row(d).percentage == 1 && !AreaDownloadsPage.isDownloading, "the new area", 60);
+                Assert.True(File.Exists(Path.Combine(AreaDir(d), $"map.10-{other.Item1}-{other.Item2}.png")));
                 Close();
             }
             finally
             {
                 if (AppHost.OnUI(Sheet) != null) Close();
-                Restore(query, new[] { "Harbour", "Bay" });
+                Restore(query, new[] { "Harbour", "Bay", "Cove" });
             }
         }
     }

@@ -111,10 +111,36 @@ namespace Squid.Tests
                 Assert.Equal(picked, "#" + earth.R.ToString("X2") + earth.G.ToString("X2") + earth.B.ToString("X2"));
 
                 Assert.NotEqual("not reloaded", Translate.Meteogram);
-                Assert.Equal("EN", Controller.ActiveLanguageKey); // no French texts ship: English stands in
+                Assert.Equal("FR", Controller.ActiveLanguageKey);
                 var stored = StoredPrefs();
                 Assert.Equal(("FR", "km/h", "°F", "Dd", "5000", picked), (stored["Key_Interface_Language"], stored["Key_Variable_Wind_Speed"],
                     stored["Key_Variable_Temp"], stored["Key_Map_Coordinate_Format"], stored["Key_TimeSteps"], stored["Key_EarthColor"]));
+            }
+            finally
+            {
+                CloseSettings();
+                RestorePrefs(saved);
+            }
+        }
+
+        // French chosen on the settings page and the page closed as the user does: the app's texts,
+        // the settings page opened again included, are those of translateFR.json.
+        [Fact]
+        public void FrenchChosenInSettingsTranslatesTheApp()
+        {
+            AppHost.Ready();
+            var saved = StoredPrefs();
+            var french = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Assets", "translateFR.json")));
+            try
+            {
+                var page = OpenSettings();
+                Choose(page, Translate.Language, Translate.French);
+                AppHost.OnUI(() => Tap(Tree(Application.Current.MainPage.Navigation.ModalStack.Last()).OfType<GaldeMex.ImageButton>().First()));
+                WaitClosed(page);
+
+                Assert.Equal(("FR", (string)french["Settings"]), (Controller.ActiveLanguageKey, Translate.Settings));
+                page = OpenSettings();
+                AppHost.OnUI(() => Assert.Contains(Tree(page).OfType<Label>(), l => l.Text == (string)french["Language"]));
             }
             finally
             {

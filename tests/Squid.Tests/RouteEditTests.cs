@@ -21,22 +21,19 @@ namespace Squid.Tests
         // Routing is paid: a paid subscription row only for the time of the test.
         sealed class Paid : IDisposable
         {
-            readonly UserSub sub;
+            readonly IDisposable sub = AppHost.PaidSubscription();
             readonly RoutingSettings settings = DBManager.LoadItem<RoutingSettings>();
 
-            public Paid()
+            public void Dispose()
             {
-                sub = new UserSub { id = UserSub.CreateID(), ID_SUB_FK = 1, isFree = false, FIN = DateTime.UtcNow.AddDays(30) };
-                AppHost.OnUI(() => UserSub.All.Add(sub));
+                sub.Dispose();
+                AppHost.OnUI(() =>
+                {
+                    DBManager.SaveItem(settings);
+                    Controller.PathEdit = new PathEditorController();
+                    MainPage.Instance.SetMode(SquidMode.Weather);
+                });
             }
-
-            public void Dispose() => AppHost.OnUI(() =>
-            {
-                UserSub.All.Remove(sub);
-                DBManager.SaveItem(settings);
-                Controller.PathEdit = new PathEditorController();
-                MainPage.Instance.SetMode(SquidMode.Weather);
-            });
         }
 
         static T Find<T>(Element root, Func<T, bool> match = null) where T : Element => Tree(root).OfType<T>().FirstOrDefault(match ?? (t => true));

@@ -24,35 +24,36 @@ namespace Squid.Tests
         // the editor's settings, the mode, the compass and the toolbox.
         static IDisposable Routing(bool paid = true)
         {
-            var sub = new UserSub { id = UserSub.CreateID(), ID_SUB_FK = 2, isFree = false, FIN = DateTime.UtcNow.AddDays(30) };
             var e = Controller.PathEdit;
             var settings = DBManager.LoadItem<RoutingSettings>();
             var (wind, sea, polar, maxTWA, mail) = (e.windModel, e.seaModel, e.polarName, e.maxTWA, e.isMail);
             var routes = Route.All.ToList();
             var files = Directory.GetFiles(Constants.GribPath, "*.kml").ToList();
             bool toolbox = AppHost.OnUI(() => FloatingToolbox.Instance.IsVisible);
-            if (paid)
-                AppHost.OnUI(() => UserSub.All.Add(sub));
-            return new Undo(() => AppHost.OnUI(() =>
+            var sub = paid ? AppHost.PaidSubscription() : null;
+            return new Undo(() =>
             {
-                var nav = Application.Current.MainPage.Navigation;
-                foreach (var page in nav.ModalStack.OfType<SquidPage>().Reverse())
-                    nav.PopModalAsync();
-                UserSub.All.Remove(sub);
-                FloatingToolbox.Instance.IsVisible = toolbox;
-                if (MainPage.Instance.IsCompasActive())
-                    MainPage.Instance.SwitchCompass();
-                foreach (var f in SquidMultipleFiles.Instance.ListOfLoadedRoutingFiles.Keys.ToList())
-                    SquidMultipleFiles.Instance.Remove(f);
-                MainPage.Instance.SetMode(SquidMode.Weather);
-                foreach (var f in Directory.GetFiles(Constants.GribPath, "*.kml").Except(files))
-                    File.Delete(f);
-                Route.All.RemoveAll(r => !routes.Contains(r));
-                DBManager.SaveTable<Route>();
-                e.NewRoute();
-                (e.windModel, e.seaModel, e.polarName, e.maxTWA, e.isMail) = (wind, sea, polar, maxTWA, mail);
-                DBManager.SaveItem(settings);
-            }));
+                sub?.Dispose();
+                AppHost.OnUI(() =>
+                {
+                    var nav = Application.Current.MainPage.Navigation;
+                    foreach (var page in nav.ModalStack.OfType<SquidPage>().Reverse())
+                        nav.PopModalAsync();
+                    FloatingToolbox.Instance.IsVisible = toolbox;
+                    if (MainPage.Instance.IsCompasActive())
+                        MainPage.Instance.SwitchCompass();
+                    foreach (var f in SquidMultipleFiles.Instance.ListOfLoadedRoutingFiles.Keys.ToList())
+                        SquidMultipleFiles.Instance.Remove(f);
+                    MainPage.Instance.SetMode(SquidMode.Weather);
+                    foreach (var f in Directory.GetFiles(Constants.GribPath, "*.kml").Except(files))
+                        File.Delete(f);
+                    Route.All.RemoveAll(r => !routes.Contains(r));
+                    DBManager.SaveTable<Route>();
+                    e.NewRoute();
+                    (e.windModel, e.seaModel, e.polarName, e.maxTWA, e.isMail) = (wind, sea, polar, maxTWA, mail);
+                    DBManager.SaveItem(settings);
+                });
+            });
         }
 
         // Presses the button or text button showing this text.
@@ -195,6 +196,23 @@ namespace Squid.Tests
             string alert = Translate.ErrorWithRoute + ": " + string.Format(Translate.RoutingErrorRetry, "The polar is empty");
             AppHost.WaitFor(() => { lock (AppHost.Alerts) return AppHost.Alerts.Contains(alert); }, "the server's reason", 60);
             Assert.Empty(Directory.GetFiles(Constants.GribPath, "*.err"));
+            Assert.Empty(SquidMultipleFiles.Instance.ListOfLoadedRoutingFiles);
+        }
+
+        // The app counts on its paid subscription alone, whose Mediterranean the server does not license
+        // to the account (it grants the free one only): the route is refused with that reason.
+        [Fact]
+        public void RouteInAnAreaTheAccountDoesNotLicenseIsRefused()
+        {
+            AppHost.Ready();
+            using var state = Routing();
+            var free = AppHost.OnUI(() => UserSub.All.Where(s => s.ID_SUB_FK == 1).ToList());
+            AppHost.OnUI(() => UserSub.All.RemoveAll(free.Contains));
+            using var back = new Undo(() => AppHost.OnUI(() => UserSub.All.AddRange(free)));
+            var page = DrawRoute((43.0, 5.0), (41.0, 9.0));
+            AppHost.OnUI(() => Click(page, Translate.ComputeRoute));
+            string alert = Translate.ErrorWithRoute + ": " + string.Format(Translate.RoutingErrorRetry, "No subscription of this account licenses the area Mediterranean");
+            AppHost.WaitFor(() => { lock (AppHost.Alerts) return AppHost.Alerts.Contains(alert); }, "the licence reason", 60);
             Assert.Empty(SquidMultipleFiles.Instance.ListOfLoadedRoutingFiles);
         }
 

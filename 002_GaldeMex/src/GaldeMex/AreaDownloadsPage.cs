@@ -187,6 +187,7 @@ namespace GaldeMex
 
             SaveArea.Clicked += async (object s, EventArgs e) =>
             {
+                download = null;
                 DownloadArea();
             };
 

@@ -832,6 +832,7 @@ namespace GaldeMex
                 DeleteQuery(query);
             }
             Query newQuery = CopyQuery(CurrentQuery);
+            newQuery.id = ISquidTable<Query>.CreateID();
             newQuery.IsAutoDownload = true;
             newQuery.Name = "AutoDownload";
             newQuery.GribList.Clear();

@@ -81,6 +81,7 @@ namespace GaldeMex
 				SquidPreferences.Instance.SetPref(PreferenceItem.Key_TimeMode, "LOC");
 			else
 				SquidPreferences.Instance.SetPref(PreferenceItem.Key_TimeMode, "UTC");
+			SquidPreferences.Instance.SavePrefs();
 
 			GenerateData();
 		}

@@ -28,23 +28,20 @@ namespace GaldeMex
         {
             get
             {
-                return Controller.CurrentQuery.Variables.Contains(myVar);
+                return Controller.CurrentQuery.Variables.Any(t => t.id == myVar.id);
             }
             set
             {
                 if (value)
                 {
-                    if (!Controller.CurrentQuery.Variables.Contains(myVar))
+                    if (!isChecked)
                     {
                         Controller.CurrentQuery.Variables.Add(myVar);
                     }
                 }
                 else
                 {
-                    if (Controller.CurrentQuery.Variables.Contains(myVar))
-                    {
-                        Controller.CurrentQuery.Variables.Remove(myVar);
-                    }
+                    Controller.CurrentQuery.Variables.RemoveAll(t => t.id == myVar.id);
                 }
             }
 

@@ -404,7 +404,7 @@ namespace SquidShared
             string url = (useIridium ? "https://grib-server.example/squidmobile/".Replace("https://grib-server.example", "http://203.0.113.10") : "https://grib-server.example/squidmobile/") + "resumedownload.php";
             Stream remoteStream = null;
 
-            HttpWebRequest request = prepareRequest("GET", url, "?" + requestResumeId);
+            HttpWebRequest request = prepareRequest("GET", url, "?resume_id=" + requestResumeId);
             request.AddRange(CurrentOffset);
 
             try
@@ -474,6 +474,10 @@ namespace SquidShared
             while ((CurrentOffset < CurrentFileContents.Length) && !stopDownload)
             {
                 offsettemp = this.remoteStream.Read(buffreader, 0, buffreader.Length);
+                if (stopDownload)
+                {
+                    break;
+                }
                 Array.Copy(buffreader, 0, CurrentFileContents, CurrentOffset, offsettemp);
                 CurrentOffset = CurrentOffset + offsettemp;
                 pBarMove(Convert.ToInt32(CurrentOffset), null);

@@ -45,7 +45,10 @@ namespace SquidShared
                             if (entry.DataStream != null && (file.EndsWith(".kml") || file.EndsWith(".err")))
                             {
                                 entry.ExtractToFile(file, true);
-                                path ??= file;
+                                if (path == null)
+                                {
+                                    path = file;
+                                }
                             }
                         }
                     }

@@ -27,8 +27,7 @@ namespace SquidShared
             string file = FileOf<T>();
             lock (fileLock)
             {
-                File.WriteAllText(file + ".tmp", JsonConvert.SerializeObject(data, Constants.jsonSettings));
-                File.Move(file + ".tmp", file, true);
+                File.WriteAllText(file, JsonConvert.SerializeObject(data, Constants.jsonSettings));
             }
         }
 

@@ -10,7 +10,17 @@ namespace SquidShared
 
         public int id { get; set; }
 
-        public static List<T> All => all ??= DBManager.LoadTable<T>();
+        public static List<T> All
+        {
+            get
+            {
+                if (all == null)
+                {
+                    all = DBManager.LoadTable<T>();
+                }
+                return all;
+            }
+        }
 
         public static int CreateID()
         {

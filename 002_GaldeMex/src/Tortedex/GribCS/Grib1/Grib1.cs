@@ -41,10 +41,21 @@ namespace Tortedex.GribCS.Grib1
 
         public bool bmsExists() => bms;
 
-        private static double Hours(int unit) => unit switch
+        private static double Hours(int unit)
         {
-            0 => 1 / 60.0, 2 => 24, 10 => 3, 11 => 6, 12 => 12, 13 => 0.25, 14 => 0.5, 254 => 1 / 3600.0, _ => 1
-        };
+            switch (unit)
+            {
+                case 0: return 1 / 60.0;
+                case 2: return 24;
+                case 10: return 3;
+                case 11: return 6;
+                case 12: return 12;
+                case 13: return 0.25;
+                case 14: return 0.5;
+                case 254: return 1 / 3600.0;
+                default: return 1;
+            }
+        }
     }
 
     public class Grib1GridDefinitionSection
@@ -77,9 +88,9 @@ namespace Tortedex.GribCS.Grib1
 
     internal sealed class Grib1Record : IGrib1Record
     {
-        public Grib1ProductDefinitionSection PDS { get; init; }
-        public Grib1GridDefinitionSection GDS { get; init; }
-        public long DataOffset { get; init; }
+        public Grib1ProductDefinitionSection PDS { get; set; }
+        public Grib1GridDefinitionSection GDS { get; set; }
+        public long DataOffset { get; set; }
         internal long BmsOffset;
     }
 

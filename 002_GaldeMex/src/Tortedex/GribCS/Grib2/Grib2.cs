@@ -91,10 +91,19 @@ namespace Tortedex.GribCS.Grib2
                 ForecastTime = (int)((Time(U(b, 35, 2), b[36], b[37], b[38], b[39], b[40]) - refTime) / 3600);
         }
 
-        private static double Hours(int unit) => unit switch
+        private static double Hours(int unit)
         {
-            0 => 1 / 60.0, 2 => 24, 10 => 3, 11 => 6, 12 => 12, 13 => 1 / 3600.0, _ => 1
-        };
+            switch (unit)
+            {
+                case 0: return 1 / 60.0;
+                case 2: return 24;
+                case 10: return 3;
+                case 11: return 6;
+                case 12: return 12;
+                case 13: return 1 / 3600.0;
+                default: return 1;
+            }
+        }
     }
 
     public class Grib2DataRepresentationSection
@@ -109,11 +118,11 @@ namespace Tortedex.GribCS.Grib2
 
     internal sealed class Grib2Record : IGrib2Record
     {
-        public Grib2IndicatorSection Is { get; init; }
-        public Grib2IdentificationSection ID { get; init; }
-        public Grib2GridDefinitionSection GDS { get; init; }
-        public Grib2ProductDefinitionSection PDS { get; init; }
-        public Grib2DataRepresentationSection DRS { get; init; }
+        public Grib2IndicatorSection Is { get; set; }
+        public Grib2IdentificationSection ID { get; set; }
+        public Grib2GridDefinitionSection GDS { get; set; }
+        public Grib2ProductDefinitionSection PDS { get; set; }
+        public Grib2DataRepresentationSection DRS { get; set; }
         internal long GdsOffset, PdsOffset;
         public long getGdsOffset() => GdsOffset;
         public long getPdsOffset() => PdsOffset;
@@ -187,13 +196,15 @@ namespace Tortedex.GribCS.Grib2
                 byte[] bms = Section(fs, p += drs.Length, 4);
                 byte[] data = Section(fs, p + bms.Length, 4);
                 int n = (int)U(drs, 6, 4), t = (int)U(drs, 10, 2), nb = drs[19];
-                double[] x = t switch
+                double[] x;
+                switch (t)
                 {
-                    0 => Simple(data, n, nb),
-                    2 or 3 => Complex(drs, data, n, t),
-                    40 => Jpeg(data, n, nb),
-                    _ => throw new GribDataException("GRIB2 data template 5." + t)
-                };
+                    case 0: x = Simple(data, n, nb); break;
+                    case 2:
+                    case 3: x = Complex(drs, data, n, t); break;
+                    case 40: x = Jpeg(data, n, nb); break;
+                    default: throw new GribDataException("GRIB2 data template 5." + t);
+                }
                 if (bms[5] != 0 && bms[5] != 255) throw new GribDataException("GRIB2 bitmap " + bms[5]);
                 return Grid(x, bms[5] == 0 ? bms : null, 7, gds.Nx, gds.Ny, (gds.ScanMode & 0x40) != 0,
                     BitConverter.Int32BitsToSingle((int)U(drs, 12, 4)), Math.Pow(2, S(drs, 16, 2)), Math.Pow(10, S(drs, 18, 2)));
@@ -264,7 +275,9 @@ namespace Tortedex.GribCS.Grib2
             int[] v;
             try
             {
-                v = new Jpeg2000Decoder().Decode(data[5..], n);
+                byte[] stream = new byte[data.Length - 5];
+                Array.Copy(data, 5, stream, 0, stream.Length);
+                v = new Jpeg2000Decoder().Decode(stream, n);
             }
             catch (Exception e)
             {
