@@ -288,6 +288,7 @@ namespace Squid.Tests
                 int d = Newest("Cove");
                 AppHost.WaitFor(() => Row(d).percentage == 1 && !AreaDownloadsPage.isDownloading, "the new area", 60);
                 Assert.True(File.Exists(Path.Combine(AreaDir(d), $"map.10-{other.Item1}-{other.Item2}.png")));
+                Assert.Single(Rows(page, "Cove"));
                 Close();
             }
             finally
