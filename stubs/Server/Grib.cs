@@ -81,9 +81,9 @@ namespace SquidServer
             var zone = Server.Rows("forecastArea").FirstOrDefault(z => z["name"].GetString() == (string)a?.Attribute("name"));
             if (zone == null)
                 return Results.NotFound();
-            var licence = Server.Rows("forecastLicense").Where(r => r["forecastAreaId"].GetInt32() == zone["id"].GetInt32()).ToList();
-            if (!licence.Any(r => Server.FreeSubs.Contains(r["subscriptionId"].GetInt32())))
+            if (!Server.Licensed(zone))
                 return Results.StatusCode(403);
+            var licence = Server.Rows("forecastLicense").Where(r => r["forecastAreaId"].GetInt32() == zone["id"].GetInt32()).ToList();
             var model = Server.Rows("weatherModel").First(m => m["id"].GetInt32() == licence[0]["weatherModelId"].GetInt32());
             double res = model["resolution"].GetDouble();
             var steps = ((string)x.Element("steps") ?? "0").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(s => int.Parse(s.Trim())).Distinct().OrderBy(s => s).ToList();

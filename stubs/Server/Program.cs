@@ -101,6 +101,10 @@ namespace SquidServer
         // Only free subscriptions (id < 2, as the app counts them) are ever granted.
         public static readonly int[] FreeSubs = { 1 };
 
+        // Whether a subscription an account holds licenses a catalogue zone.
+        public static bool Licensed(Dictionary<string, JsonElement> zone) =>
+            Rows("forecastLicense").Any(r => r["forecastAreaId"].GetInt32() == zone["id"].GetInt32() && FreeSubs.Contains(r["subscriptionId"].GetInt32()));
+
         static IResult Authenticate(HttpContext c)
         {
             var q = c.Request.Query;

@@ -59,7 +59,7 @@ namespace SquidServer
             var zone = Server.Rows("forecastArea").FirstOrDefault(z => models.Contains(z["routingName"].GetString()));
             if (zone == null)
                 throw new ArgumentException("No weather model covers this route");
-            if (!Server.Rows("forecastLicense").Any(r => r["forecastAreaId"].GetInt32() == zone["id"].GetInt32() && Server.FreeSubs.Contains(r["subscriptionId"].GetInt32())))
+            if (!Server.Licensed(zone))
                 throw new ArgumentException("No subscription of this account licenses the area " + zone["label"].GetString());
             double zt = zone["top"].GetDouble(), zl = zone["left"].GetDouble(), zb = zone["bottom"].GetDouble(), zr = zone["right"].GetDouble();
             if (pts.Any(p => p.lat > zt || p.lat < zb || (p.lon - zl + 720) % 360 > zr - zl))

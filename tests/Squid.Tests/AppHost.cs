@@ -94,8 +94,12 @@ namespace Squid.Tests
         // A paid subscription held by the test only (the billing stand-in never grants one), removed on dispose.
         public static IDisposable PaidSubscription()
         {
-            var sub = OnUI(() => new SquidShared.UserSub { id = SquidShared.UserSub.CreateID(), ID_SUB_FK = 2, isFree = false, FIN = DateTime.UtcNow.AddDays(30) });
-            OnUI(() => SquidShared.UserSub.All.Add(sub));
+            var sub = OnUI(() =>
+            {
+                var s = new SquidShared.UserSub { id = SquidShared.UserSub.CreateID(), ID_SUB_FK = 2, isFree = false, FIN = DateTime.UtcNow.AddDays(30) };
+                SquidShared.UserSub.All.Add(s);
+                return s;
+            });
             return new Undo(() => OnUI(() => SquidShared.UserSub.All.Remove(sub)));
         }
 
