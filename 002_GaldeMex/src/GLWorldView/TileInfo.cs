@@ -238,7 +238,7 @@ namespace GLWorldView
                     int yy = 0;
                     if (indexes.TryRemove(keys[currentIndex], out yy))
                     {
-                        if (data is IDisposable)
+                        if (data[currentIndex] is IDisposable)
                         {
                             ((IDisposable) data[currentIndex]).Dispose();
                         }

@@ -103,10 +103,10 @@ namespace GLWorldView
         public static Tuple<float, float> WorldToTexture(float lon, float lat, int tileX, int tileY, int z, bool isNorm = true)
         {
 
-            if (lat > 85) return WorldToTexture(lon, 85, tileX, tileY, z, true);
-            if (lat < -85) return WorldToTexture(lon, -85, tileX, tileY, z, true);
+            if (lat > 85) return WorldToTexture(lon, 85, tileX, tileY, z, isNorm);
+            if (lat < -85) return WorldToTexture(lon, -85, tileX, tileY, z, isNorm);
 
-            if (lon == 180) return WorldToTexture(179.9999f, lat, tileX, tileY, z, true);
+            if (lon == 180) return WorldToTexture(179.9999f, lat, tileX, tileY, z, isNorm);
 
             if (isNorm)
             {
@@ -147,7 +147,7 @@ namespace GLWorldView
         {
             var pitch = Math.Asin(y);
             var temproll = x / Math.Cos(pitch);          
-            if (temproll > 1) throw new Exception("Not on a sphere!");
+            if (temproll > 1 || temproll < -1) throw new Exception("Not on a sphere!");
             var roll = Math.Asin(temproll);
 
             if (z < 0)

@@ -243,7 +243,7 @@ namespace GLWorldView
 					if (isAnimatedOverlayRunning && !glWorld.isRefreshingOverlays)
 					{
 						sinceLastOverlay++;
-						if (sinceLastOverlay > AnimatedOverlayDelay / 50 && glWorld.pausedOverlayQueue)
+						if (sinceLastOverlay > AnimatedOverlayDelay / 100 && glWorld.pausedOverlayQueue)
 						{
 							if (!doublePaused)
 							{

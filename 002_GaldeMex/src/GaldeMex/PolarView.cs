@@ -191,7 +191,7 @@ namespace GaldeMex
 
         void DrawCurve(List<PathOp> operations, double previousAngle, double previousStrength, double angle, double strength)
         {
-            if ((angle - previousAngle) > Math.PI / 40)
+            if (Math.Abs(angle - previousAngle) > Math.PI / 40)
             {
                 DrawCurve(operations, previousAngle, previousStrength, (angle + previousAngle) / 2, (strength + previousStrength) / 2);
                 DrawCurve(operations, (angle + previousAngle) / 2, (strength + previousStrength) / 2, angle, strength);

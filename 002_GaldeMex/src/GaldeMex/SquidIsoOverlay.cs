@@ -31,7 +31,7 @@ namespace GaldeMex
             else {
                 var levelArray = OverlayHelper.GetGradientLevels(values.Variable);
                 var min = levelArray.Min();
-                int curveCountRequired = (int)((levelArray.Max() - min) / isoDelta);
+                int curveCountRequired = (int)((levelArray.Max() - min) / isoDelta) + 1;
                 LevelCurves = new double[curveCountRequired];
 
                 for (int i = 0; i < curveCountRequired; i++)

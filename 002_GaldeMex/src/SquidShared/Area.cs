@@ -50,7 +50,7 @@ namespace SquidShared
         
         public Point[] getOtherPoints()
         {
-            return new Point[]{new Point(nwLat, seLon), new Point(seLat, nwLon)};
+            return new Point[]{new Point(seLon, nwLat), new Point(nwLon, seLat)};
         }
 
         private string changeDoubleSeparator(double value)

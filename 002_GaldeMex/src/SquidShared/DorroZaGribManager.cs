@@ -152,10 +152,12 @@ namespace SquidShared
         {
             await Task.Run(() =>
             {
-                var value = LoadFormatedValues(CurrentStep);
+                var step = CurrentStep;
+                var value = LoadFormatedValues(step);
                 lock (DicOfFormatedDataValues)
                 {
-                    DicOfFormatedDataValues = value;
+                    if (step == CurrentStep)
+                        DicOfFormatedDataValues = value;
                 }
             });
         }

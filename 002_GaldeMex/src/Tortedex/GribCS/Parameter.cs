@@ -639,8 +639,8 @@ namespace Tortedex.GribCS
                 case 1:
                     this.number = 1;
                     this.description = "Scaled Albedo";
-                    this.unit = "SALBEDO";
-                    this.name = "";
+                    this.unit = "Numeric";
+                    this.name = "SALBEDO";
                     break;
                 // Worked example: Parameter(2, 0, 3) gives SBTMP with unit "Numeric", which marks
                 // a plain number.
@@ -2392,7 +2392,7 @@ namespace Tortedex.GribCS
                 case 0:
                     this.number = 0;
                     this.description = "Wind Direction (from which blowing)";
-                    this.unit = "  true";
+                    this.unit = "degree true";
                     this.name = "WDIR";
                     break;
                 // Wind speed is in "m s-1". Multiplying by about 1.944 gives knots, so 10 m s-1 is
