@@ -18,7 +18,7 @@ namespace FeedbackLibrary
             {
                 if (e.StackTrace.Contains("--- End of managed Java.Lang.RuntimeException stack trace ---")) return;
 
-                HttpClient MyClient = new HttpClient();
+                using HttpClient MyClient = new HttpClient();
 
                 if (erroModel == null)
                     CreatErrorModel();

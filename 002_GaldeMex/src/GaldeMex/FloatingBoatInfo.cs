@@ -220,7 +220,7 @@ namespace GaldeMex
                 task.ContinueWith(t => {
                     InternalPositionChanged(t.Result.Latitude, t.Result.Longitude);
 
-                });
+                }, System.Threading.Tasks.TaskContinuationOptions.OnlyOnRanToCompletion);
                 InitialLocationTask = task;
 
                 if (IsTracking)

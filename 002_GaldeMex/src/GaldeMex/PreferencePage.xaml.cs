@@ -111,8 +111,8 @@ namespace GaldeMex
             var btn = new Button { Text = Translate.DeleteAllFiles, HorizontalOptions = LayoutOptions.FillAndExpand};
             btn.Clicked += (sender, e) =>
             {
-                btn.IsEnabled = false;
-                btn.Opacity = .3;
+                ((Button)sender).IsEnabled = false;
+                ((Button)sender).Opacity = .3;
                 Controller.ResetAllUserFiles();
                 this.Navigation.PopModalAsync();
             };
@@ -121,8 +121,8 @@ namespace GaldeMex
             btn = new Button { Text = Translate.ResetPrefs, HorizontalOptions = LayoutOptions.FillAndExpand };
             btn.Clicked += (sender, e) =>
             {
-                btn.IsEnabled = false;
-                btn.Opacity = .3;
+                ((Button)sender).IsEnabled = false;
+                ((Button)sender).Opacity = .3;
                 Controller.ResetPreferences();
                 dicPick.Clear(); // closing saves the page's choices: after a reset there are none to save
                 this.Navigation.PopModalAsync();

@@ -77,7 +77,7 @@ namespace GaldeMex
             }
             if (msg == null)
             {
-                pb.ProgressTo(progress / max, 250, Easing.Linear);
+                pb.ProgressTo(max > 0 ? progress / max : 0, 250, Easing.Linear);
                 lbl.Text = Controller.HumanReadable(progress) + " / " + Controller.HumanReadable(max);
             }
             else

@@ -39,7 +39,7 @@ namespace GaldeMex
 
             var currentValue = "";
             bool hasDorroZaValue = false;
-            XmlTextReader reader = new XmlTextReader(filePath);
+            using XmlTextReader reader = new XmlTextReader(filePath);
             reader.XmlResolver = null;
             var path = new List<string>();
             var myModels = new List<string>();

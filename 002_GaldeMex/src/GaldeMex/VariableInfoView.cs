@@ -20,7 +20,7 @@ namespace GaldeMex
 
 		public Color? myColor;
 
-		InfoMode previousMode = InfoMode.Unknown;
+		InfoMode? previousMode = null;
 		bool shouldDiff = false;
 
 		StackLayout stkData = new StackLayout();
@@ -133,7 +133,7 @@ namespace GaldeMex
 		{
 			vari = null;
 			man = null;
-			this.previousMode = InfoMode.Unknown;
+			this.previousMode = null;
 		}
 
 		public void Update(InfoMode inMode, double latitude, double longitude, DateTime? specificTime = null)

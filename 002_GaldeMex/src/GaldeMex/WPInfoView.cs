@@ -163,6 +163,7 @@ namespace GaldeMex
 					{
 						valueLBL[tt].Text = "N/A";
 						unitLBL[tt].Text = "";
+						stacks[tt].IsVisible = true;
 
 					}
 				}

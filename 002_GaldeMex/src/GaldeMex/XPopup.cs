@@ -35,8 +35,10 @@ namespace GaldeMex
 				HorizontalOptions = LayoutOptions.FillAndExpand
 			};
 
+			bool answered = false;
 			okBtn.Clicked += async (s, e) => {
 				var result = (txtInput.Text ?? "").Replace(',', '.');
+				answered = true;
 				await navigation.PopModalAsync();
 
 				try
@@ -56,6 +58,7 @@ namespace GaldeMex
 			};
 
 			cancelBtn.Clicked += async (s, e) => {
+				answered = true;
 				await navigation.PopModalAsync();
 				tcs.SetResult(null);
 			};
@@ -79,6 +82,7 @@ namespace GaldeMex
 
 			var page = new ContentPage();
 			page.Content = stack;
+			page.Disappearing += (s, e) => { if (!answered) tcs.TrySetResult(null); };
 			navigation.PushModalAsync(page);
 			txtInput.Focus();
 			return tcs.Task;

@@ -61,7 +61,7 @@ namespace SquidShared
             int index = 1;
             while (index < inList.Count)
             {
-                double TWA = double.Parse(inList[index].First());
+                double TWA = double.Parse(inList[index].First(), PathEditorController.formatInfo);
                 if (TWA < minTWA || TWA > maxTWA)
                 {
                     inList.RemoveAt(index);
@@ -124,7 +124,7 @@ namespace SquidShared
         {
             CleanUpPath();
             string routeName = string.IsNullOrEmpty(Controller.PathEdit.routeName) ? "Latest Route" : Controller.PathEdit.routeName;
-            AddTag("<route name=\"" + routeName + "\">");
+            AddTag("<route name=\"" + System.Security.SecurityElement.Escape(routeName) + "\">");
             indent += 2;
             for (int i = 0; i < Controller.PathEdit.current.Count; i++)
             {

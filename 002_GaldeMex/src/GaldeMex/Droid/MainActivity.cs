@@ -31,8 +31,11 @@ namespace GaldeMex.Droid
             base.OnCreate(bundle);
 
             Feedback.Server = Constants.Server;
+            AppDomain.CurrentDomain.UnhandledException -= UnhandledException;
             AppDomain.CurrentDomain.UnhandledException += UnhandledException;
+            System.Threading.Tasks.TaskScheduler.UnobservedTaskException -= UnobservedTaskException;
             System.Threading.Tasks.TaskScheduler.UnobservedTaskException += UnobservedTaskException;
+            Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser -= AndroidEnvironment_UnhandledExceptionRaiser;
             Android.Runtime.AndroidEnvironment.UnhandledExceptionRaiser += AndroidEnvironment_UnhandledExceptionRaiser;
 
             DeviceInfo.Assets = this.Assets;
@@ -92,18 +95,18 @@ namespace GaldeMex.Droid
             PermissionsImplementation.Current.OnRequestPermissionsResult(requestCode, permissions, grantResults);
         }
 
-        private void AndroidEnvironment_UnhandledExceptionRaiser(object sender, Android.Runtime.RaiseThrowableEventArgs e)
+        private static void AndroidEnvironment_UnhandledExceptionRaiser(object sender, Android.Runtime.RaiseThrowableEventArgs e)
         {
             Feedback.SendFeedback((Exception)e.Exception);
         }
 
-        private void UnobservedTaskException(object sender, System.Threading.Tasks.UnobservedTaskExceptionEventArgs e)
+        private static void UnobservedTaskException(object sender, System.Threading.Tasks.UnobservedTaskExceptionEventArgs e)
         {
             // the AggregateException is never thrown, so it has no stack trace: report the fault it holds
             Feedback.SendFeedback(e.Exception.InnerException ?? e.Exception);
         }
 
-        private void UnhandledException(object sender, UnhandledExceptionEventArgs e)
+        private static void UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
             Feedback.SendFeedback((Exception)e.ExceptionObject);
         }

@@ -48,6 +48,7 @@ namespace GaldeMex.Droid
                     {
                         name = returnCursor.GetString(columnIndex);
                     }
+                    returnCursor.Close();
                 }
                 catch { }
 
@@ -65,9 +66,9 @@ namespace GaldeMex.Droid
                             System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal),
                             fileName);
                         //input stream from SAF folder
-                        System.IO.Stream fileInput = ContentResolver.OpenInputStream(Intent.Data);
+                        using System.IO.Stream fileInput = ContentResolver.OpenInputStream(Intent.Data);
                         //output stream to internal folder
-                        System.IO.FileStream fileOutput = System.IO.File.Create(filePath);
+                        using System.IO.FileStream fileOutput = System.IO.File.Create(filePath);
                         //write data from SAF stream to internal memory
                         fileInput.CopyTo(fileOutput);
                         fileOutput.Close();

@@ -33,7 +33,11 @@ namespace XShape.Droid
             switch (e.PropertyName)
             {
                 case "BorderThickness":
+                case "BorderColor":
                     gradientDrawable.SetStroke((int)(((XShapeView)Element).BorderThickness * Resources.DisplayMetrics.Density), ((XShapeView)Element).OutlineColor.ToAndroid());
+                    break;
+                case "BackgroundColor":
+                    gradientDrawable.SetColor(((XShapeView)Element).BackgroundColor.ToAndroid());
                     break;
                 case "Rounded":
                     gradientDrawable.SetCornerRadius((float)((XShapeView)Element).Rounded * Resources.DisplayMetrics.Density);
