@@ -33,10 +33,10 @@ namespace SquidServer
             builder.WebHost.UseUrls("http://127.0.0.1:" + port);
             var app = builder.Build();
             Directory.CreateDirectory(Cache);
-            // One line per call in the server log (no query: it can hold a password).
+            // One line per call in the server log (no query).
             app.Use(async (c, next) => { await next(); Console.WriteLine($"{c.Request.Method} {c.Request.Path} {c.Response.StatusCode}"); });
 
-            app.MapGet("/squidmobile/authentication.php", Authenticate);
+            app.MapPost("/squidmobile/authentication.php", async (HttpRequest c) => Authenticate(c.HttpContext, Form(await Body(c))));
             app.MapPost("/squidmobile/update.php", async (HttpRequest c) => Results.Text(Update(Form(await Body(c)).GetValueOrDefault("request")), "application/json"));
             app.MapPost("/squidmobile/gribrequest.php", async (HttpRequest c) => Grib.Request(c.HttpContext, Form(await Body(c))));
             app.MapGet("/squidmobile/resumedownload.php", Resume);
@@ -105,11 +105,9 @@ namespace SquidServer
         public static bool Licensed(Dictionary<string, JsonElement> zone) =>
             Rows("forecastLicense").Any(r => r["forecastAreaId"].GetInt32() == zone["id"].GetInt32() && FreeSubs.Contains(r["subscriptionId"].GetInt32()));
 
-        static IResult Authenticate(HttpContext c)
+        static IResult Authenticate(HttpContext c, Dictionary<string, string> form)
         {
-            var q = c.Request.Query;
-            string token = q.ContainsKey("token") ? (string)q["token"] : null;
-            string email = Account(q["email"], q["password"], token);
+            string email = Account(form.GetValueOrDefault("email"), form.GetValueOrDefault("password"), form.GetValueOrDefault("token"));
             if (email == null)
                 return Results.Text("{\"authentification\":false}", "application/json");
             c.Response.Headers["GC-Token"] = Token(email);

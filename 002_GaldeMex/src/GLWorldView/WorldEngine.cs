@@ -2521,8 +2521,6 @@ namespace GLWorldView
 
         private void WalkGenerateSubTile(int x, int y)
         {
-            if (x < 0) { x = 0; y = 0; }
-
             Tuple<int, int, int> currentPair = new Tuple<int, int, int>(x, y, TileZoomLevel);
 
             int side = 1 << TileZoomLevel;

@@ -914,7 +914,7 @@ namespace GaldeMex
             CurrentQuery.Steps = String.Join(", ", allSteps);
 
             // Keep only one autodownload query
-            var allDbQuery = ISquidTable<Query>.All.Where(t => t.IsAutoDownload && t.id != CurrentQuery.id);
+            var allDbQuery = ISquidTable<Query>.All.Where(t => t.IsAutoDownload && t.id != CurrentQuery.id).ToList();
             foreach (var q in allDbQuery)
             {
                 DeleteQuery(q);

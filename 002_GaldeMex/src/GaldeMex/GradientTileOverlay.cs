@@ -11,7 +11,7 @@ namespace GaldeMex
 		static double refTime = 0;
 
 		protected Func<double, double, Color?> Get;
-		byte[] internalData = new byte[internalSize * internalSize * 4];
+		static byte[] internalData = new byte[internalSize * internalSize * 4];
 
 		protected GradientTileOverlay() : base()
 		{}

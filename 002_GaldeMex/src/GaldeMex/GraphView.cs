@@ -110,7 +110,7 @@ namespace GaldeMex
 					refY = inDrag.Y;
 					refStart = start;
 				}
-				var offset = -(inDrag.XEnd - inDrag.X) / hourThickness;
+				var offset = -(inDrag.XEnd - inDrag.X) * screenFactor / hourThickness;
 				var ti = end - start;
 				start = refStart.AddHours(offset);
 				end = refStart.AddHours(offset).Add(ti);
@@ -289,7 +289,7 @@ namespace GaldeMex
 			var unit = "";
 			foreach (var tm in allTimes)
 			{
-				if (y >= (mainHeader - rowHeight) * screenFactor && y < rect.Height)
+				if (y * screenFactor >= (mainHeader - rowHeight) * screenFactor && y * screenFactor < rect.Height)
 				{
 					var tmp = itm.meteo.MeteogramList.Where(t => t.Step == tm).FirstOrDefault();
 					if (tmp != null && tmp.IsDefined)

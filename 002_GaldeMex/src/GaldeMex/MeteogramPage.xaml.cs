@@ -219,7 +219,7 @@ namespace GaldeMex
         {
             if (selected.vstyle != VisualStyle.plot)
             {
-                if ((availableColors.Count > 0))
+                if ((availableColors.Count > 0) || selected.info.myColor != null)
                 {
                     SwitchToGraphMode();
                     selected.info.Select(true);
@@ -275,7 +275,7 @@ namespace GaldeMex
         {
             if (selected.vstyle != VisualStyle.bar)
             {
-                if ((availableColors.Count > 0))
+                if ((availableColors.Count > 0) || selected.info.myColor != null)
                 {
                     SwitchToGraphMode();
                     selected.info.Select(true);
@@ -409,6 +409,11 @@ namespace GaldeMex
 
             Device.BeginInvokeOnMainThread(() =>
             {
+                // Shown again: the variables of the previous showing give their colours back.
+                foreach (GraphDisplay disp in displays.Where(t => t.info.myColor != null))
+                    availableColors.Add((Color)disp.info.myColor);
+                displays.Clear();
+                stkVariables.Children.Clear();
                 foreach (Variable vari in orderedSet)
                 {
                     foreach (DorroZaGribManager man in allVars[vari])

@@ -568,8 +568,11 @@ namespace GaldeMex
         }
         public void LoadRoute(Route inRoute)
         {
+            selected = null;
+            movingMark = null;
             current = inRoute.points;
             routeName = inRoute.Name;
+            isModified = true;
         }
         public List<Model> GetAvailableModels(VariableRepresentation inRep)
         {

@@ -112,8 +112,8 @@ namespace GaldeMex
 
 		private void Select(double x, double y) 
 		{
-			var col = (int)((x - headerWidth - columnInit) / columnWidth);
-			var row = (int)((y - header - rowInit) / rowHeight);
+			var col = (int)Math.Floor((x - headerWidth - columnInit) / columnWidth);
+			var row = (int)Math.Floor((y - header - rowInit) / rowHeight);
 
 			try 
 			{
@@ -144,7 +144,7 @@ namespace GaldeMex
 		private void DrawData(ICanvas canvas, Rect rect) 
 		{
 			columnStart = columnInit;
-			columnWidth = columnWidthBase * screenFactor;
+			columnWidth = columnWidthBase;
 			header = rowHeight;
 
 			for (int a = 0; a < file.origwindSpeedsKTS.Count; a++) 

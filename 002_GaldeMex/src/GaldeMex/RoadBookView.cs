@@ -54,6 +54,7 @@ namespace GaldeMex
             file = inFile;
             allTimes = inFile.marks.Select(t => t.date).OrderBy(t => t).ToList();
             selected = inFile.effectiveDate > DateTime.MinValue ? inFile.effectiveDate : DateTime.UtcNow;
+            rowHeight = Device.Idiom == TargetIdiom.Phone ? 32 : 40;
             if (allTimes.Contains(selected))
                 rowInit = -allTimes.IndexOf(selected) * rowHeight;
 
@@ -414,14 +415,14 @@ namespace GaldeMex
         private void DrawColumn(int idx, ICanvas canvas, Rect rect)
         {
 
-            double width = (columnWidths[idx]) * screenFactor;
+            double width = columnWidths[idx];
 
             double row = rowInit + mainHeader;
             int maxLength = 0;
             string textMax = "";
             foreach (var item in allTimes)
             {
-                if (row >= (mainHeader - rowHeight) * screenFactor && row < rect.Height)
+                if (row * screenFactor >= (mainHeader - rowHeight) * screenFactor && row * screenFactor < rect.Height)
                 {
                     if (item == selected)
                     {

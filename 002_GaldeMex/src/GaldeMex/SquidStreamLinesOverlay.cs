@@ -51,6 +51,7 @@ namespace GaldeMex
             if (area.Size != currentSize) {
                 currentSize = area.Size;
 				buffer = NGraphicsHelper.OverlayCanvas(currentSize);
+				lastZoom = -1; // the new buffer is drawn
             }
 
 			bool requiresuUpdate = true;

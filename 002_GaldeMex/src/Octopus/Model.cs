@@ -37,9 +37,13 @@ namespace Octopus
             this.steps = new Dictionary <string,List<int>>(steps);
         }
 
-        public Model(Model model) : this(model.name, model.id, model.stepDt, model.stepTo, model.stepFrom)
+        public Model(Model model) : this(model.name, model.id)
         {
-
+            this.stepDt = model.stepDt == null ? null : new List<int>(model.stepDt);
+            this.stepFrom = model.stepFrom == null ? null : new List<int>(model.stepFrom);
+            this.stepTo = model.stepTo == null ? null : new List<int>(model.stepTo);
+            this.precision = model.precision;
+            this.steps = model.steps == null ? null : new Dictionary<string, List<int>>(model.steps);
         }
 
         public override bool Equals(object obj)

@@ -100,11 +100,12 @@ namespace SquidShared
 
             do
             {
-                while (!restartDownload)
+                while (!restartDownload && !forceQuit)
                 {
                     Task.Delay(500).Wait();
                 }
-                DownloadRunner();
+                if (!forceQuit)
+                    DownloadRunner();
             } while (pauseDownload && !forceQuit);
 
             if (useIridium && iridium != null)
@@ -262,7 +263,7 @@ namespace SquidShared
                         restartDownload = true;
                     }                    
                 }
-                while (!stopDownload && !retour)
+                while (!stopDownload && !retour && CurrentFileContents != null)
                 {
                     if (CurrentOffset > 0 && CurrentOffset == CurrentFileContents.Length)
                     {
@@ -478,6 +479,10 @@ namespace SquidShared
                 {
                     break;
                 }
+                if (offsettemp == 0)
+                {
+                    throw new Exception();
+                }
                 Array.Copy(buffreader, 0, CurrentFileContents, CurrentOffset, offsettemp);
                 CurrentOffset = CurrentOffset + offsettemp;
                 pBarMove(Convert.ToInt32(CurrentOffset), null);
@@ -501,7 +506,7 @@ namespace SquidShared
 
         private string[] getDownloadedFileName(WebResponse response, string caption)
         {
-            string fileName = response.Headers["Content-Disposition"].StartsWith("attachment; filename=") ? response.Headers["Content-Disposition"].Substring("attachment; filename=".Length) : "error.txt";
+            string fileName = (response.Headers["Content-Disposition"] ?? "").StartsWith("attachment; filename=") ? response.Headers["Content-Disposition"].Substring("attachment; filename=".Length) : "error.txt";
             string mdpHash = response.Headers["Content-MD5"];
 
             if (Path.GetExtension(fileName).Equals(".bz2"))
@@ -571,7 +576,8 @@ namespace SquidShared
                 {
                     var c = iridium;
                     iridium = null;
-                    c.CloseInternetConnection();
+                    if (c != null)
+                        c.CloseInternetConnection();
                 }
 
                 Instance.forceQuit = true;

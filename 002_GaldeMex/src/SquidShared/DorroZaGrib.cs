@@ -45,7 +45,7 @@ namespace SquidShared
             long now = (int)System.DateTime.UtcNow.Subtract(new System.DateTime(1970, 1, 1)).TotalSeconds;
             long minimumStep = 0;
 
-            for (int i = 0; i < this.GribInput.GetRecordCount()-1; i++)
+            for (int i = 0; i < this.GribInput.GetRecordCount(); i++)
             {
                 //Get the step in second
                 var currentStep = this.GribInput.GetRecord(i).getRefTime() + this.GribInput.GetRecord(i).getForcastTime() * 3600;
@@ -66,7 +66,7 @@ namespace SquidShared
             long now = (int)System.DateTime.UtcNow.Subtract(new System.DateTime(1970, 1, 1)).TotalSeconds;
             long maximumStep = now*2;
 
-            for (int i = 0; i < this.GribInput.GetRecordCount()-1; i++)
+            for (int i = 0; i < this.GribInput.GetRecordCount(); i++)
             {
                 var currentStep = this.GribInput.GetRecord(i).getRefTime() + this.GribInput.GetRecord(i).getForcastTime() * 3600;
                 if ((currentStep >= now) && (maximumStep > currentStep))
@@ -237,11 +237,11 @@ namespace SquidShared
                                 }
                             }
                             return false;
-                        }).getValues()[positionData];
+                        })?.getValues()[positionData] ?? -9999;
 
                         double speed = GetSpeed(value, value2);
                         double direction = variable.Param1.ToUpper().StartsWith("V") ? GetDirection(value, value2) : GetDirection(value2, value);
-                        item = new MeteogramItem(step, variable, value != -9999, speed, direction);
+                        item = new MeteogramItem(step, variable, value != -9999 && value2 != -9999, speed, direction);
                     }
                     else
                     {

@@ -34,13 +34,19 @@ namespace SquidShared
                 string args;
                 if (token == null)
                 {
-                    args = "?email=" + Uri.EscapeDataString(email ?? "") + "&password=" + Uri.EscapeDataString(password ?? ""); 
+                    args = "email=" + Uri.EscapeDataString(email ?? "") + "&password=" + Uri.EscapeDataString(password ?? "");
                 }
                 else
                 {
-                    args = "?token=" + Uri.EscapeDataString(token);
+                    args = "token=" + Uri.EscapeDataString(token);
                 }
-                HttpWebRequest request = CommonDownload.prepareRequest("GET", "https://grib-server.example/squidmobile/authentication.php", args);
+                HttpWebRequest request = CommonDownload.prepareRequest("POST", "https://grib-server.example/squidmobile/authentication.php");
+                byte[] body = System.Text.Encoding.ASCII.GetBytes(args);
+                request.ContentLength = body.Length;
+                using (Stream requestStream = request.GetRequestStream())
+                {
+                    requestStream.Write(body, 0, body.Length);
+                }
 
                 JsonTextReader reader = new JsonTextReader(new StringReader(GetResponse(request)));
 

@@ -40,7 +40,7 @@ namespace SquidShared
 
 		public static async Task<string> InitiateCom(string email, string password, List<int> allSubs)
 		{
-			var postData = $"email={email}&password={password}&request={CreateJson(allSubs)}";
+			var postData = $"email={Uri.EscapeDataString(email ?? "")}&password={Uri.EscapeDataString(password ?? "")}&request={Uri.EscapeDataString(CreateJson(allSubs))}";
 			var request = CommonDownload.prepareRequest("POST", "https://update-server.example/squidmobile/update.php", "");
 
 			byte[] bytes = Encoding.UTF8.GetBytes(postData);
@@ -105,17 +105,25 @@ namespace SquidShared
 
 		private static void GetTables(JArray result)
 		{
-			try
+			bool failed = false;
+			foreach (var t in result)
 			{
-				foreach (var t in result)
+				try
 				{
 					GetTable(t as JContainer);
 				}
+				catch (Exception e)
+				{
+					failed = true;
+					System.Console.WriteLine("Problem with update of a table : " + e.Message);
+				}
 			}
-			catch
+			// The versions stay as stored, so the rows of a table that failed are asked for again.
+			if (failed)
 			{
+				ISquidTable<UpdateVersion>.All.Clear();
+				ISquidTable<UpdateVersion>.All.AddRange(DBManager.LoadTable<UpdateVersion>());
 			}
-
 		}
 
 		private static void GetTable(JContainer table)

@@ -354,7 +354,8 @@ string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?>
 
                 await WaitForInternet();
             }
-            ConnectionStatus = "Connected to Internet";
+            if (!ShouldStopEverything)
+                ConnectionStatus = "Connected to Internet";
         }
 
         public async Task CloseInternetConnection()

@@ -53,7 +53,7 @@ namespace XColorP
             {
                 Color c = GetColor(inX, inY);
                 double sum = c.Red + c.Green + c.Blue;
-                if (sum < 1)
+                if (sum > 0 && sum < 1)
                 {
                     c.Red *= (1 / sum);
                     c.Green *= (1 / sum);
@@ -121,6 +121,7 @@ namespace XColorP
             currentColor = inHexValue;
             currentColorValue = new Color(currentColor);
             fixedLuminosity = Math.Max(currentColorValue.Red, Math.Max(currentColorValue.Green, currentColorValue.Blue));
+            this.Invalidate();
         }
 
         public String GetColor()

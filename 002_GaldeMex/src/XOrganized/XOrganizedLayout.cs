@@ -137,6 +137,7 @@ namespace XOrganized
                             return;
                         }
                     }
+                    lay.Children.Clear();
                     foreach (View v in Children)
                     {
                         lay.Children.Add(v, new Point(0, 0));
