@@ -36,12 +36,14 @@ namespace Squid.Tests
         static void WaitClosedAndUpdated(DateTime before) =>
             AppHost.WaitFor(() => UpdatePage.LastUpdate > before && !Application.Current.MainPage.Navigation.ModalStack.Any(), "the page to close and the update after it", 60);
 
-        // Empty fields give their reasons; the ordinary account logs in, the account page then shows
-        // it with its subscription; logging off goes back to the shared free account with the server's token.
+        // Empty fields give their reasons; the ordinary account logs in (its password in the body of a
+        // POST, not in the address), the account page then shows it with its subscription; logging off
+        // goes back to the shared free account with the server's token.
         [Fact]
         public async Task LoginShowsSubscriptionsAndLogOffReturnsToFreeAccount()
         {
             AppHost.Ready();
+            using var log = new ServerLog();
             // From the free account the start logs in with (another test may have left a person logged in).
             Assert.True(await AppHost.OnUI(() => Controller.CheckLogin(null, null, false)).WaitAsync(TimeSpan.FromSeconds(30)));
             var page = OpenAccount();
@@ -55,6 +57,9 @@ namespace Squid.Tests
             var before = UpdatePage.LastUpdate;
             Submit(page, "skipper@example.org", "skipper");
             WaitClosedAndUpdated(before);
+            var logins = log.Hits("/squidmobile/authentication.php");
+            Assert.All(logins, h => Assert.Equal(("POST", ""), (h.Method, h.Query ?? "")));
+            Assert.Contains(logins, h => h.Text == "email=skipper%40example.org&password=skipper");
 
             page = OpenAccount();
             var shown = AppHost.OnUI(() => (page.FindByName<StackLayout>("infoForm").IsVisible, page.FindByName<StackLayout>("logInForm").IsVisible,
@@ -93,6 +98,53 @@ namespace Squid.Tests
             Assert.Equal(("OCEAN", 0.25f), AppHost.OnUI(() => Model.All.Where(m => m.id == 3).Select(m => (m.LIB, m.PRECISION)).Single()));
             Assert.Contains(DBManager.LoadTable<Model>(), m => m.id == 3 && m.LIB == "OCEAN");
             Assert.Equal(1, AppHost.OnUI(() => UpdateVersion.All.Single(v => v.TABLE_NAME == "weatherModel").NUMBER_LAST_MOD));
+
+            // The account goes form-encoded: a password with &, + and % reaches the server whole.
+            using (var log = new ServerLog())
+            {
+                var account = AppHost.OnUI(() => (CommonParam.Instance.EMAIL, CommonParam.Instance.PASSWORD));
+                AppHost.OnUI(() => (CommonParam.Instance.EMAIL, CommonParam.Instance.PASSWORD) = ("sea+1@example.org", "p&ss+w%rd"));
+                try
+                {
+                    Assert.True(AppHost.OnUI(() => Update.StartUpdate()).Wait(TimeSpan.FromSeconds(30)));
+                }
+                finally
+                {
+                    AppHost.OnUI(() => (CommonParam.Instance.EMAIL, CommonParam.Instance.PASSWORD) = account);
+                }
+                var form = log.Hits("/squidmobile/update.php").Single().Text.Split('&').Select(f => f.Split('=', 2)).ToDictionary(f => f[0], f => Uri.UnescapeDataString(f.Length > 1 ? f[1] : ""));
+                Assert.Equal(("sea+1@example.org", "p&ss+w%rd"), (form["email"], form["password"]));
+                Assert.Contains("\"tables\"", form["request"]);
+            }
+
+            // A catalogue row that cannot be read leaves the other tables updated and its table's
+            // version as stored, so that the row is asked for again.
+            string data = SquidServer.Server.Data, broken = Directory.CreateTempSubdirectory("squid-data").FullName;
+            try
+            {
+                foreach (var f in Directory.GetFiles(data))
+                    File.Copy(f, Path.Combine(broken, Path.GetFileName(f)));
+                var catalog = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(data, "catalog.json")));
+                catalog["subscription"].AsArray().Add(System.Text.Json.Nodes.JsonNode.Parse("[\"x\", \"Broken\", \"\", 1]"));
+                File.WriteAllText(Path.Combine(broken, "catalog.json"), catalog.ToJsonString());
+                SquidServer.Server.Data = broken;
+                AppHost.OnUI(() =>
+                {
+                    Model.All.RemoveAll(m => m.id == 3);
+                    UpdateVersion.All.RemoveAll(v => v.TABLE_NAME == "weatherModel" || v.TABLE_NAME == "subscription");
+                    DBManager.SaveTable<Model>();
+                    DBManager.SaveTable<UpdateVersion>();
+                });
+                Assert.True(AppHost.OnUI(() => Update.StartUpdate()).Wait(TimeSpan.FromSeconds(30)));
+                Assert.Contains(AppHost.OnUI(() => Model.All.ToList()), m => m.id == 3);
+                Assert.DoesNotContain(DBManager.LoadTable<UpdateVersion>(), v => v.TABLE_NAME == "subscription");
+            }
+            finally
+            {
+                SquidServer.Server.Data = data;
+                Directory.Delete(broken, true);
+            }
+            Assert.True(AppHost.OnUI(() => Update.StartUpdate()).Wait(TimeSpan.FromSeconds(30)));
 
             AppHost.OnUI(() =>
             {

@@ -134,6 +134,25 @@ namespace Squid.Tests
         }
     }
 
+    // The texts and rectangles a view draws, in device pixels (text measured by a real canvas).
+    public sealed class DrawnCanvas : NGraphics.ICanvas
+    {
+        readonly NGraphics.ICanvas measure = NGraphics.Platforms.Current.CreateImageCanvas(new NGraphics.Size(1, 1));
+        public readonly System.Collections.Generic.List<(string text, NGraphics.Rect frame)> Texts = new System.Collections.Generic.List<(string, NGraphics.Rect)>();
+        public readonly System.Collections.Generic.List<(NGraphics.Rect frame, NGraphics.Brush brush)> Rectangles = new System.Collections.Generic.List<(NGraphics.Rect, NGraphics.Brush)>();
+
+        public void SaveState() { }
+        public void RestoreState() { }
+        public void Rotate(double degrees) { }
+        public NGraphics.Size MeasureText(string text, NGraphics.Font font) => measure.MeasureText(text, font);
+        public void DrawText(string text, NGraphics.Rect frame, NGraphics.Font font, NGraphics.TextAlignment alignment = NGraphics.TextAlignment.Left, NGraphics.Pen pen = null, NGraphics.Brush brush = null) => Texts.Add((text, frame));
+        public void DrawPath(System.Collections.Generic.IEnumerable<NGraphics.PathOp> ops, NGraphics.Pen pen = null, NGraphics.Brush brush = null) { }
+        public void DrawRectangle(NGraphics.Rect frame, NGraphics.Size corner, NGraphics.Pen pen = null, NGraphics.Brush brush = null) => Rectangles.Add((frame, brush));
+        public void DrawRectangle(NGraphics.Rect frame, NGraphics.Pen pen = null, NGraphics.Brush brush = null) => Rectangles.Add((frame, brush));
+        public void DrawEllipse(NGraphics.Rect frame, NGraphics.Pen pen = null, NGraphics.Brush brush = null) { }
+        public void DrawImage(NGraphics.IImage image, NGraphics.Rect frame, double alpha = 1) { }
+    }
+
     [CollectionDefinition("app", DisableParallelization = true)]
     public class AppCollection { }
 }

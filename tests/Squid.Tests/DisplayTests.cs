@@ -185,6 +185,21 @@ namespace Squid.Tests
             var list = AppHost.OnUI(() => info.FindByName<StackLayout>("stkVariables"));
             var meteogramButton = AppHost.OnUI(() => Base.Children.OfType<SquidButton>().Single(b => b.Icon == "statistics.png"));
             string kts = AppHost.OnUI(() => SquidPreferences.Instance.GetString(PreferenceItem.Key_Variable_Wind_Speed));
+            (SquidPage, MeteogramPage, List<GraphDisplay>) Meteogram()
+            {
+                Tap(meteogramButton);
+                SquidPage page = null;
+                AppHost.WaitFor(() => (page = Application.Current.MainPage.Navigation.ModalStack.OfType<SquidPage>().LastOrDefault()) != null, "the meteogram page");
+                var shown = AppHost.OnUI(() => (MeteogramPage)Field<XSafeZoneView>(page, "content").Content);
+                var list = Field<List<GraphDisplay>>(shown, "displays");
+                AppHost.WaitFor(() => list.Count == 3, "the meteogram's variables");
+                return (page, shown, list);
+            }
+            void Close(SquidPage page)
+            {
+                Tap(AppHost.OnUI(() => page.FindByName<StackLayout>("titleBar").Children.OfType<GaldeMex.ImageButton>().First()));
+                AppHost.WaitFor(() => !Application.Current.MainPage.Navigation.ModalStack.Contains(page), "the meteogram to close");
+            }
             using (var g = new Gribs(("t_simple.grb2", "Europe_20240115_06.grb2")))
             {
                 CentreOn(47.5, -4.5, 3);
@@ -203,12 +218,18 @@ namespace Squid.Tests
                 Assert.Empty(seen[InfoMode.Nothing]);
                 Assert.Equal(new[] { "584 " + kts + " 315°" }, seen[InfoMode.ActiveVariables]);
 
-                Tap(meteogramButton);
-                SquidPage sheet = null;
-                AppHost.WaitFor(() => (sheet = Application.Current.MainPage.Navigation.ModalStack.OfType<SquidPage>().LastOrDefault()) != null, "the meteogram page");
-                var met = AppHost.OnUI(() => (MeteogramPage)Field<XSafeZoneView>(sheet, "content").Content);
-                var displays = Field<List<GraphDisplay>>(met, "displays");
-                AppHost.WaitFor(() => displays.Count == 3, "the meteogram's variables");
+                var (sheet, met, displays) = Meteogram();
+                // Shown again (a page over it closed): the same variables, their colours kept.
+                var palette = Field<List<Xamarin.Forms.Color>>(met, "availableColors");
+                int free = AppHost.OnUI(() => palette.Count);
+                AppHost.OnUI(() =>
+                {
+                    met.GetType().GetField("isLoading", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(met, true);
+                    ((IPageController)sheet).SendDisappearing();
+                    ((IPageController)sheet).SendAppearing();
+                });
+                AppHost.WaitFor(() => !Field<bool>(met, "isLoading"), "the meteogram computed again");
+                Assert.Equal((3, 3, free), AppHost.OnUI(() => (displays.Count, Field<StackLayout>(met, "stkVariables").Children.Count, palette.Count)));
                 GraphDisplay Disp(string p1) => displays.Single(d => d.info.vari.Param1 == p1);
                 Assert.Equal(new[] { "1002 hPa", "21.1 kg/m2", "584 " + kts + " 315°" }, displays.Select(d => Shown(d.info)).OrderBy(t => t));
                 Assert.Equal((VisualStyle.plot, VisualStyle.none, VisualStyle.none), AppHost.OnUI(() => (Disp("UGRD").vstyle, Disp("PRMSL").vstyle, Disp("APCP").vstyle)));
@@ -240,17 +261,47 @@ namespace Squid.Tests
                 Assert.Equal((VisualStyle.none, VisualStyle.numeric, VisualStyle.none), AppHost.OnUI(() => (Disp("UGRD").vstyle, Disp("PRMSL").vstyle, Disp("APCP").vstyle)));
                 var numbers = Graph();
                 Assert.Equal(0, Count(numbers, Green) + Count(numbers, Violet));
+                // On a screen of density 2 the number of every step is drawn, the first one under the header too.
+                float density = GaldeMex.Droid.DeviceInfo.Density;
+                var drawn = new DrawnCanvas();
+                try
+                {
+                    GaldeMex.Droid.DeviceInfo.Density = 2;
+                    var dense = AppHost.OnUI(() => new GraphView(displays));
+                    AppHost.OnUI(() =>
+                    {
+                        dense.Draw(new DrawnCanvas(), new NGraphics.Rect(0, 0, 1400, 800));
+                        dense.Draw(drawn, new NGraphics.Rect(0, 0, 1400, 800));
+                    });
+                }
+                finally
+                {
+                    GaldeMex.Droid.DeviceInfo.Density = density;
+                }
+                Assert.Equal(3, drawn.Texts.Count(t => t.frame.X > 240 && double.TryParse(t.text, out _)));
                 Choose("PRMSL", "noneTool");
                 Assert.All(displays, d => Assert.Equal(VisualStyle.none, d.vstyle));
 
-                Tap(AppHost.OnUI(() => sheet.FindByName<StackLayout>("titleBar").Children.OfType<GaldeMex.ImageButton>().First()));
-                AppHost.WaitFor(() => !Application.Current.MainPage.Navigation.ModalStack.Contains(sheet), "the meteogram to close");
+                Close(sheet);
 
                 // Centre off the GRIB (20N 30E): the message, no meteogram.
                 CentreOn(20, 30, 3);
                 NoMeteogram(meteogramButton);
             }
             NoMeteogram(meteogramButton);
+
+            // A file whose last step holds the wind's U but not its V: the meteogram shows the wind
+            // undefined there.
+            string noV = Path.Combine(AppHost.Home, "t_simple_noV.grb2");
+            var simple = File.ReadAllBytes(Data("t_simple.grb2"));
+            File.WriteAllBytes(noV, simple.Take(4580).Concat(simple.Skip(5164)).ToArray()); // the VGRD message of step 6 h left out
+            using (var g = new Gribs((noV, "Europe_20240115_06.grb2")))
+            {
+                CentreOn(47.5, -4.5, 3);
+                var (sheet, met, displays) = Meteogram();
+                Assert.Equal(new[] { true, true, false }, displays.Single(d => d.info.vari.HasTwoParam).meteo.MeteogramList.Select(m => m.IsDefined));
+                Close(sheet);
+            }
             CentreOn(0, 0, 1);
         }
 
@@ -408,6 +459,17 @@ namespace Squid.Tests
                 // Far out: satellite tiles (neither detailed nor vector); pinched in 100 times: detailed.
                 CentreOn(45, 0, 1);
                 Assert.Equal((false, false), AppHost.OnUI(() => (Engine.isDetailedMode, Engine.isOffline)));
+
+                // Over the date line the globe's tiles are found on both sides of it.
+                CentreOn(0, -179.5, 3);
+                var used = AppHost.OnUI(() =>
+                {
+                    typeof(WorldEngine).GetMethod("WalkGeneration", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Engine, null);
+                    return Field<System.Collections.Concurrent.ConcurrentDictionary<Tuple<int, int, int>, bool>>(Engine, "UseFullTiles").Where(t => t.Value).Select(t => t.Key).ToList();
+                });
+                Assert.Contains(used, t => t.Item1 == 0);
+                Assert.Contains(used, t => t.Item1 == (1 << t.Item3) - 1);
+                CentreOn(45, 0, 1);
                 Finger(XTouchPhase.Down, (100, 300));
                 Finger(XTouchPhase.Move, (100, 300), (102, 300));
                 Finger(XTouchPhase.Move, (50, 300), (250, 300));
@@ -594,6 +656,34 @@ namespace Squid.Tests
             Assert.Equal(190 * r + 160 * (1 - r), px.Green, 6.0);
             Assert.Equal(60 * r + 40 * (1 - r), px.Blue, 6.0);
             Assert.True(Painted(Tile(overlays.OfType<SquidWindBarbOverlay>().Single(), 45.5, 0.5, 5).bmp) > 100);
+
+            // With a second gradient on, quick tiles raise the precision of all gradients: both still draw.
+            Toggle(sw[(pressure, Gradient)], true);
+            var gradients = AppHost.OnUI(() => Page.glView.Overlays.OfType<SquidGradientOverlay>().ToList());
+            Assert.Equal(2, gradients.Count);
+            AppHost.OnUI(() =>
+            {
+                Engine.CheckOverlays();
+                gradients[0].SetTime(1);
+                Engine.CheckOverlays();
+            });
+            Assert.All(gradients, o => Assert.True(Painted(Tile(o, 49.75, -4.5, 8).bmp) > 1000));
+            AppHost.OnUI(() =>
+            {
+                gradients[0].SetTime(1000);
+                Engine.CheckOverlays();
+            });
+            Toggle(sw[(pressure, Gradient)], false);
+
+            // Stream lines drawn again at a new size of the view, the map unmoved.
+            Toggle(sw[(wind, Stream)], true);
+            var stream = AppHost.OnUI(() => Page.glView.Overlays.OfType<SquidStreamLinesOverlay>().Single());
+            SKBitmap Lines(int w, int h) => AppHost.OnUI(() => Render(w, h, c => stream.Draw(c, new NGraphics.Rect(0, 0, w, h), Engine, Engine.WorldZoom, false, false, 1)));
+            CentreOn(47, -3, 3);
+            for (int i = 0; i < 3; i++)
+                Assert.True(Painted(Lines(400, 600)) > 100);
+            Assert.True(Painted(Lines(600, 400)) > 100);
+            Toggle(sw[(wind, Stream)], false);
 
             // Isoline spacing button: 100 Pa steps to 200 Pa, shown as 2 hPa, and the isolines come on.
             var isoRow = AppHost.OnUI(() => sw[(pressure, Iso)].Parent as StackLayout);

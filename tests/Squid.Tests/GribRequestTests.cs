@@ -132,6 +132,41 @@ namespace Squid.Tests
             picker.SelectedIndex = picker.Items.IndexOf(Model.All.Single(m => m.LIB == model).CleanName);
         }
 
+        // In place of the stand-in server until disposed: every answer is the same error page, with or
+        // without its length.
+        static IDisposable ErrorPages(bool withLength)
+        {
+            var free = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            free.Start();
+            string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)free.LocalEndpoint).Port + "/";
+            free.Stop();
+            var listener = new System.Net.HttpListener();
+            listener.Prefixes.Add(url);
+            listener.Start();
+            Task.Run(async () =>
+            {
+                while (listener.IsListening)
+                {
+                    try
+                    {
+                        var c = await listener.GetContextAsync();
+                        byte[] page = Encoding.ASCII.GetBytes("No forecast here");
+                        if (withLength) c.Response.ContentLength64 = page.Length; else c.Response.SendChunked = true;
+                        c.Response.OutputStream.Write(page);
+                        c.Response.Close();
+                    }
+                    catch { }
+                }
+            });
+            string server = Environment.GetEnvironmentVariable("SQUID_SERVER");
+            Environment.SetEnvironmentVariable("SQUID_SERVER", url.TrimEnd('/'));
+            return new AppHost.Undo(() =>
+            {
+                Environment.SetEnvironmentVariable("SQUID_SERVER", server);
+                listener.Stop();
+            });
+        }
+
         static XElement RequestXml(ServerLog.Hit h) => XElement.Parse(Uri.UnescapeDataString(h.Text.Substring(h.Text.IndexOf("&xml=") + 5)));
 
         // The request's page button (Save, Download, Download with Iridium).
@@ -404,6 +439,18 @@ namespace Squid.Tests
                 Thread.Sleep(1500);
                 Assert.Equal(2, log.Hits("/squidmobile/gribrequest.php").Count);
                 Assert.DoesNotContain(GribFile.All.ToList(), f => f.queryID == id);
+
+                // Paused, then cancelled: the download ends there, with no file and nothing more asked.
+                paused = 0;
+                CommonDownload.pBarMove -= pause;
+                pause = At(0);
+                CommonDownload.pBarMove += pause;
+                var download = AppHost.OnUI(() => Controller.DownloadQuery(Controller.CurrentQuery, false));
+                AppHost.WaitFor(() => paused > 0 && Progress() != null && ProgressButton(0).Text == Translate.Resume, "the pause");
+                AppHost.OnUI(() => Tap(ProgressButton(1)));
+                Assert.True(download.Wait(TimeSpan.FromSeconds(10)), "the cancelled download still waits");
+                Assert.Equal((3, 1), (log.Hits("/squidmobile/gribrequest.php").Count, log.Hits("/squidmobile/resumedownload.php").Count));
+                Assert.DoesNotContain(GribFile.All.ToList(), f => f.queryID == id);
             }
             finally
             {
@@ -472,7 +519,7 @@ namespace Squid.Tests
             AppHost.Ready();
             var prefs = Prefs();
             using var log = new ServerLog();
-            int id = -1;
+            int id = -1, larger = -1;
             try
             {
                 AppHost.OnUI(() =>
@@ -499,9 +546,41 @@ namespace Squid.Tests
                 Assert.Equal("World", (string)RequestXml(all[post]).Element("area").Attribute("name"));
                 string path = Path.Combine(Constants.GribPath, AppHost.OnUI(() => GribFile.All.Single(f => f.queryID == id).filename));
                 AppHost.WaitFor(() => SquidMultipleFiles.Instance.ListOfLoadedGribFiles.ContainsKey(path), "the file to be loaded");
+
+                // Cancel tapped twice during the transfer of a larger one: it ends with no file.
+                int total = 0;
+                bool cancelled = false;
+                Exception tapped = null;
+                CommonDownload.PBarIncreaseDelegate twice = (p, m) =>
+                {
+                    if (m == null && total == 0)
+                        total = p;
+                    else if (m == null && p > 0 && p < total && !cancelled)
+                    {
+                        cancelled = true;
+                        try { AppHost.OnUI(() => { Tap(ProgressButton(1)); Tap(ProgressButton(1)); }); } catch (Exception e) { tapped = e; }
+                    }
+                };
+                CommonDownload.pBarMove += twice;
+                try
+                {
+                    page = OpenOn(60, -40, 20, 20);
+                    AppHost.OnUI(() => Click(page.FindByName<Button>("all")));
+                    Press(page, Translate.DownloadIridium);
+                    larger = AppHost.OnUI(() => Controller.CurrentQuery.id);
+                    AppHost.WaitFor(() => cancelled && Progress() == null, "the download to be cancelled", 60);
+                }
+                finally
+                {
+                    CommonDownload.pBarMove -= twice;
+                }
+                Assert.Null(tapped);
+                Thread.Sleep(1500);
+                Assert.DoesNotContain(GribFile.All.ToList(), f => f.queryID == larger);
             }
             finally
             {
+                Cleanup(larger, prefs);
                 Cleanup(id, prefs);
             }
         }
@@ -602,6 +681,19 @@ namespace Squid.Tests
                 Assert.Equal(new[] { ("Europe", 200), ("Mediterranean", 403) }, posts.Select(h => ((string)RequestXml(h).Element("area").Attribute("name"), h.Status)));
                 AppHost.WaitFor(() => GribFile.All.Any(f => f.queryID == id), "the Europe file");
                 Assert.StartsWith("Europe_20", AppHost.OnUI(() => GribFile.All.Single(f => f.queryID == id).filename));
+
+                // A server answering with an error page: one with no file name is kept as error.txt; one of
+                // no announced length ends in the download problem message.
+                string error = Path.Combine(Constants.GribPath, "error.txt");
+                using (ErrorPages(true))
+                    Assert.True(AppHost.OnUI(() => Controller.DownloadQuery(Controller.CurrentQuery, false)).Wait(TimeSpan.FromSeconds(30)), "the download still goes on");
+                Assert.Equal("No forecast here", File.ReadAllText(error));
+                File.Delete(error);
+                alerts = AppHost.Alerts.Count;
+                using (ErrorPages(false))
+                    Assert.True(AppHost.OnUI(() => Controller.DownloadQuery(Controller.CurrentQuery, false)).Wait(TimeSpan.FromSeconds(30)), "the download still goes on");
+                AppHost.WaitFor(() => AppHost.Alerts.Count > alerts, "the download problem");
+                Assert.Equal(Translate.Downloadproblem + ": Impossible to receive data.", AppHost.Alerts.Last());
             }
             finally
             {

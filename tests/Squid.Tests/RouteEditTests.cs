@@ -167,8 +167,13 @@ namespace Squid.Tests
                     Assert.Equal(3, saved.points.Count);
                     Assert.Empty(edit.current);
 
+                    // Loaded while a waypoint of the new path is selected: a waypoint added then goes at its end.
+                    AppHost.OnUI(() => { edit.AddWayPoint(44, -3); edit.Select(edit.current[0]); });
                     AppHost.OnUI(() => Tap(Find<TextButton>(Find<RouteView>(page, v => ((Route)v.BindingContext).Name == name))));
                     Assert.Equal(saved.points.Select(w => (w.lat, w.lng)), edit.current.Select(w => (w.lat, w.lng)));
+                    AppHost.OnUI(() => edit.AddWayPoint(43, -4));
+                    Assert.Equal((4, 43.0, (WayPoint)null), (edit.current.Count, edit.current.Last().lat, edit.selected));
+                    AppHost.OnUI(() => edit.RemoveWayPoint());
                     Assert.Equal(name, AppHost.OnUI(() => page.FindByName<Entry>("entName").Text));
 
                     var start = DateTime.Today.AddDays(2).AddHours(13.5);
@@ -292,6 +297,20 @@ namespace Squid.Tests
                     AppHost.OnUI(() => Tap(editor.FindByName<Button>("btnEdit")));
                     Enter("5.5");
                     AppHost.WaitFor(() => table.Image != null, "the polar table drawn");
+                    // On a screen of density 2 a column is as wide in DIPs: a tap in the third one picks it.
+                    float density = GaldeMex.Droid.DeviceInfo.Density;
+                    try
+                    {
+                        GaldeMex.Droid.DeviceInfo.Density = 2;
+                        var dense = AppHost.OnUI(() => new PolarTableView(edit.polar, () => { }, () => { }));
+                        AppHost.OnUI(() => dense.Draw(new DrawnCanvas(), new NGraphics.Rect(0, 0, 1400, 1400)));
+                        TapAt(dense.Content, 250, 48);
+                        Assert.Equal((edit.polar.origwindAngle.First(), edit.polar.origwindSpeedsKTS.ElementAt(2)), (edit.polar.selectedTWA, edit.polar.selectedTWS));
+                    }
+                    finally
+                    {
+                        GaldeMex.Droid.DeviceInfo.Density = density;
+                    }
                     TapAt(table.Content, 130, 48);
                     Assert.Equal((0.0, 4.0), (edit.polar.selectedTWA, edit.polar.selectedTWS));
                     AppHost.OnUI(() =>

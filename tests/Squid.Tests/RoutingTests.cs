@@ -161,6 +161,39 @@ namespace Squid.Tests
             var summary = AppHost.OnUI(() => Texts(Shown<RoadBookPage>()));
             Assert.Equal(path.Last().Distance / 1852, Nm(Row(summary, "Total Dist.  ")), 0.1);
             Assert.Equal("New path", Row(summary, Translate.Path + "  "));
+            // On a screen of density 2 the road book opens with the boat's row under its header, and each
+            // column is as wide in DIPs: the row's highlight runs through the columns at their widths.
+            float density = GaldeMex.Droid.DeviceInfo.Density;
+            var drawn = new DrawnCanvas();
+            RoadBookView book;
+            try
+            {
+                GaldeMex.Droid.DeviceInfo.Density = 2;
+                book = AppHost.OnUI(() => new RoadBookView(route));
+                AppHost.OnUI(() =>
+                {
+                    book.Draw(new DrawnCanvas(), new NGraphics.Rect(0, 0, 3000, 1200));
+                    book.Draw(drawn, new NGraphics.Rect(0, 0, 3000, 1200));
+                });
+            }
+            finally
+            {
+                GaldeMex.Droid.DeviceInfo.Density = density;
+            }
+            var highlight = drawn.Rectangles.Where(r => r.brush is NGraphics.SolidBrush b && b.Color.R == 211 && b.Color.G == 211).Select(r => r.frame).ToList();
+            var widths = (double[])typeof(RoadBookView).GetField("columnWidths", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(book);
+            double header = (double)typeof(RoadBookView).GetField("mainHeader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(book);
+            Assert.Equal(widths.Length, highlight.Count);
+            Assert.All(highlight, r => Assert.Equal(header * 2, r.Y, 3));
+            Assert.All(highlight.Zip(widths), c => Assert.Equal(c.Second * 2, c.First.Width, 3));
+
+            // An organised layout like the summary's, once emptied, shows none of its old items.
+            var organised = AppHost.OnUI(() => new XOrganized.XOrganizedLayout());
+            AppHost.OnUI(() => { foreach (var t in summary) organised.Children.Add(new Label { Text = t }); });
+            AppHost.WaitFor(() => ((AbsoluteLayout)organised.Content).Children.Count > 0, "the items laid out");
+            AppHost.OnUI(() => organised.Children.Clear());
+            System.Threading.Thread.Sleep(300);
+            Assert.Empty(AppHost.OnUI(() => ((AbsoluteLayout)organised.Content).Children.ToList()));
             AppHost.OnUI(() => Application.Current.MainPage.Navigation.PopModalAsync());
             AppHost.WaitFor(() => !Application.Current.MainPage.Navigation.ModalStack.Any(), "the road book to close");
 
