@@ -17,6 +17,21 @@ namespace Squid.Tests
 
         static Page Top() => Application.Current.MainPage.Navigation.ModalStack.LastOrDefault();
 
+        // The stand-in server's data copied to a folder of its own, changed there, and served until disposed.
+        static IDisposable ServedData(Action<string> change)
+        {
+            string data = SquidServer.Server.Data, copy = Directory.CreateTempSubdirectory("squid-data").FullName;
+            foreach (var f in Directory.GetFiles(data))
+                File.Copy(f, Path.Combine(copy, Path.GetFileName(f)));
+            change(copy);
+            SquidServer.Server.Data = copy;
+            return new AppHost.Undo(() =>
+            {
+                SquidServer.Server.Data = data;
+                Directory.Delete(copy, true);
+            });
+        }
+
         // The account page as the toolbox's user button opens it.
         static LoginPage OpenAccount()
         {
@@ -119,15 +134,13 @@ namespace Squid.Tests
 
             // A catalogue row that cannot be read leaves the other tables updated and its table's
             // version as stored, so that the row is asked for again.
-            string data = SquidServer.Server.Data, broken = Directory.CreateTempSubdirectory("squid-data").FullName;
-            try
+            using (ServedData(dir =>
             {
-                foreach (var f in Directory.GetFiles(data))
-                    File.Copy(f, Path.Combine(broken, Path.GetFileName(f)));
-                var catalog = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(data, "catalog.json")));
+                var catalog = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(Path.Combine(dir, "catalog.json")));
                 catalog["subscription"].AsArray().Add(System.Text.Json.Nodes.JsonNode.Parse("[\"x\", \"Broken\", \"\", 1]"));
-                File.WriteAllText(Path.Combine(broken, "catalog.json"), catalog.ToJsonString());
-                SquidServer.Server.Data = broken;
+                File.WriteAllText(Path.Combine(dir, "catalog.json"), catalog.ToJsonString());
+            }))
+            {
                 AppHost.OnUI(() =>
                 {
                     Model.All.RemoveAll(m => m.id == 3);
@@ -138,11 +151,6 @@ namespace Squid.Tests
                 Assert.True(AppHost.OnUI(() => Update.StartUpdate()).Wait(TimeSpan.FromSeconds(30)));
                 Assert.Contains(AppHost.OnUI(() => Model.All.ToList()), m => m.id == 3);
                 Assert.DoesNotContain(DBManager.LoadTable<UpdateVersion>(), v => v.TABLE_NAME == "subscription");
-            }
-            finally
-            {
-                SquidServer.Server.Data = data;
-                Directory.Delete(broken, true);
             }
             Assert.True(AppHost.OnUI(() => Update.StartUpdate()).Wait(TimeSpan.FromSeconds(30)));
 
@@ -177,25 +185,21 @@ namespace Squid.Tests
         public async Task RefusedTokenAndRefusedFreeAccountEndTheCheck()
         {
             AppHost.Ready();
-            string data = SquidServer.Server.Data, refusing = Directory.CreateTempSubdirectory("squid-data").FullName;
             try
             {
                 AppHost.OnUI(() => { CommonParam.Instance.TOKEN = "stale"; Controller.ResetLoginCheck(); });
                 bool refreshed = await AppHost.OnUI(() => Controller.LoggedIn()).WaitAsync(TimeSpan.FromSeconds(30));
                 Assert.Equal((false, "Backend reject"), (refreshed, Controller.LoginProblem));
 
-                foreach (var f in Directory.GetFiles(data))
-                    File.Copy(f, Path.Combine(refusing, Path.GetFileName(f)));
-                File.WriteAllText(Path.Combine(refusing, "accounts.json"), "[{\"email\":\"skipper@example.org\",\"password\":\"skipper\"}]");
-                SquidServer.Server.Data = refusing;
-                AppHost.OnUI(() => { CommonParam.Instance.EMAIL = null; CommonParam.Instance.TOKEN = null; Controller.ResetLoginCheck(); MainPage.Instance.CheckLogin(); });
-                AppHost.WaitFor(() => Top() is LoginPage, "the login page after the free account is refused");
-                Assert.False(AppHost.OnUI(Controller.DirectLoggedIn));
+                using (ServedData(dir => File.WriteAllText(Path.Combine(dir, "accounts.json"), "[{\"email\":\"skipper@example.org\",\"password\":\"skipper\"}]")))
+                {
+                    AppHost.OnUI(() => { CommonParam.Instance.EMAIL = null; CommonParam.Instance.TOKEN = null; Controller.ResetLoginCheck(); MainPage.Instance.CheckLogin(); });
+                    AppHost.WaitFor(() => Top() is LoginPage, "the login page after the free account is refused");
+                    Assert.False(AppHost.OnUI(Controller.DirectLoggedIn));
+                }
             }
             finally
             {
-                SquidServer.Server.Data = data;
-                Directory.Delete(refusing, true);
                 AppHost.OnUI(() => { if (Top() is LoginPage p) p.Navigation.PopModalAsync(); });
                 Assert.True(await AppHost.OnUI(() => Controller.CheckLogin(null, null, false)).WaitAsync(TimeSpan.FromSeconds(30)));
                 AppHost.WaitFor(() => !Application.Current.MainPage.Navigation.ModalStack.Any(), "the login page to close");

@@ -103,6 +103,29 @@ namespace Squid.Tests
             return new Undo(() => OnUI(() => SquidShared.UserSub.All.Remove(sub)));
         }
 
+        // The view made on a screen of density 2 and drawn twice (the second time settled), with what
+        // its second drawing drew.
+        public static (T view, DrawnCanvas drawn) DrawnAtDensity2<T>(Func<T> make, double width, double height) where T : NControl.Abstractions.NControlView
+        {
+            float density = GaldeMex.Droid.DeviceInfo.Density;
+            try
+            {
+                GaldeMex.Droid.DeviceInfo.Density = 2;
+                return OnUI(() =>
+                {
+                    var view = make();
+                    var drawn = new DrawnCanvas();
+                    view.Draw(new DrawnCanvas(), new NGraphics.Rect(0, 0, width, height));
+                    view.Draw(drawn, new NGraphics.Rect(0, 0, width, height));
+                    return (view, drawn);
+                });
+            }
+            finally
+            {
+                GaldeMex.Droid.DeviceInfo.Density = density;
+            }
+        }
+
         public static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "data", name);
 
         public static void Tap(View v) => v.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(v);

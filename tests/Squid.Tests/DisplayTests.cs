@@ -262,22 +262,7 @@ namespace Squid.Tests
                 var numbers = Graph();
                 Assert.Equal(0, Count(numbers, Green) + Count(numbers, Violet));
                 // On a screen of density 2 the number of every step is drawn, the first one under the header too.
-                float density = GaldeMex.Droid.DeviceInfo.Density;
-                var drawn = new DrawnCanvas();
-                try
-                {
-                    GaldeMex.Droid.DeviceInfo.Density = 2;
-                    var dense = AppHost.OnUI(() => new GraphView(displays));
-                    AppHost.OnUI(() =>
-                    {
-                        dense.Draw(new DrawnCanvas(), new NGraphics.Rect(0, 0, 1400, 800));
-                        dense.Draw(drawn, new NGraphics.Rect(0, 0, 1400, 800));
-                    });
-                }
-                finally
-                {
-                    GaldeMex.Droid.DeviceInfo.Density = density;
-                }
+                var drawn = DrawnAtDensity2(() => new GraphView(displays), 1400, 800).drawn;
                 Assert.Equal(3, drawn.Texts.Count(t => t.frame.X > 240 && double.TryParse(t.text, out _)));
                 Choose("PRMSL", "noneTool");
                 Assert.All(displays, d => Assert.Equal(VisualStyle.none, d.vstyle));

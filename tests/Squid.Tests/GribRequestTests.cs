@@ -372,6 +372,19 @@ namespace Squid.Tests
 
         // The progress panel the download shows on the globe, and its Pause/Resume and Cancel buttons.
         static SquidProgress Progress() => MainPage.Instance.FindByName<RelativeLayout>("OverlayBase").Children.OfType<SquidProgress>().LastOrDefault();
+        // Runs act once, with the bytes received, when the transfer is under way (the first report is the length).
+        static CommonDownload.PBarIncreaseDelegate UnderWay(Action<int> act)
+        {
+            int total = 0, done = 0;
+            return (p, m) =>
+            {
+                if (m == null && total == 0)
+                    total = p;
+                else if (m == null && p > 0 && p < total && Interlocked.Exchange(ref done, 1) == 0)
+                    act(p);
+            };
+        }
+
         static TextButton ProgressButton(int i) => ((StackLayout)((StackLayout)Progress().Content).Children[2]).Children.OfType<TextButton>().ElementAt(i);
 
         // Job 4: Pause on the progress panel during the transfer stops it without a file; Resume asks
@@ -384,18 +397,12 @@ namespace Squid.Tests
             var prefs = Prefs();
             using var log = new ServerLog();
             int paused = 0, id = -1;
-            // Taps a progress button once the transfer is under way (the first report is the length).
-            CommonDownload.PBarIncreaseDelegate At(int button)
+            // Taps a progress button once the transfer is under way.
+            CommonDownload.PBarIncreaseDelegate At(int button) => UnderWay(p =>
             {
-                int total = 0;
-                return (p, m) =>
-                {
-                    if (m == null && total == 0)
-                        total = p;
-                    else if (m == null && p > 0 && p < total && Interlocked.CompareExchange(ref paused, p, 0) == 0)
-                        AppHost.OnUI(() => Tap(ProgressButton(button)));
-                };
-            }
+                paused = p;
+                AppHost.OnUI(() => Tap(ProgressButton(button)));
+            });
             CommonDownload.PBarIncreaseDelegate pause = At(0);
             try
             {
@@ -548,19 +555,13 @@ namespace Squid.Tests
                 AppHost.WaitFor(() => SquidMultipleFiles.Instance.ListOfLoadedGribFiles.ContainsKey(path), "the file to be loaded");
 
                 // Cancel tapped twice during the transfer of a larger one: it ends with no file.
-                int total = 0;
                 bool cancelled = false;
                 Exception tapped = null;
-                CommonDownload.PBarIncreaseDelegate twice = (p, m) =>
+                CommonDownload.PBarIncreaseDelegate twice = UnderWay(p =>
                 {
-                    if (m == null && total == 0)
-                        total = p;
-                    else if (m == null && p > 0 && p < total && !cancelled)
-                    {
-                        cancelled = true;
-                        try { AppHost.OnUI(() => { Tap(ProgressButton(1)); Tap(ProgressButton(1)); }); } catch (Exception e) { tapped = e; }
-                    }
-                };
+                    cancelled = true;
+                    try { AppHost.OnUI(() => { Tap(ProgressButton(1)); Tap(ProgressButton(1)); }); } catch (Exception e) { tapped = e; }
+                });
                 CommonDownload.pBarMove += twice;
                 try
                 {

@@ -298,19 +298,9 @@ namespace Squid.Tests
                     Enter("5.5");
                     AppHost.WaitFor(() => table.Image != null, "the polar table drawn");
                     // On a screen of density 2 a column is as wide in DIPs: a tap in the third one picks it.
-                    float density = GaldeMex.Droid.DeviceInfo.Density;
-                    try
-                    {
-                        GaldeMex.Droid.DeviceInfo.Density = 2;
-                        var dense = AppHost.OnUI(() => new PolarTableView(edit.polar, () => { }, () => { }));
-                        AppHost.OnUI(() => dense.Draw(new DrawnCanvas(), new NGraphics.Rect(0, 0, 1400, 1400)));
-                        TapAt(dense.Content, 250, 48);
-                        Assert.Equal((edit.polar.origwindAngle.First(), edit.polar.origwindSpeedsKTS.ElementAt(2)), (edit.polar.selectedTWA, edit.polar.selectedTWS));
-                    }
-                    finally
-                    {
-                        GaldeMex.Droid.DeviceInfo.Density = density;
-                    }
+                    var dense = AppHost.DrawnAtDensity2(() => new PolarTableView(edit.polar, () => { }, () => { }), 1400, 1400).view;
+                    TapAt(dense.Content, 250, 48);
+                    Assert.Equal((edit.polar.origwindAngle.First(), edit.polar.origwindSpeedsKTS.ElementAt(2)), (edit.polar.selectedTWA, edit.polar.selectedTWS));
                     TapAt(table.Content, 130, 48);
                     Assert.Equal((0.0, 4.0), (edit.polar.selectedTWA, edit.polar.selectedTWS));
                     AppHost.OnUI(() =>

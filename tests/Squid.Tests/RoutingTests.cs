@@ -163,23 +163,7 @@ namespace Squid.Tests
             Assert.Equal("New path", Row(summary, Translate.Path + "  "));
             // On a screen of density 2 the road book opens with the boat's row under its header, and each
             // column is as wide in DIPs: the row's highlight runs through the columns at their widths.
-            float density = GaldeMex.Droid.DeviceInfo.Density;
-            var drawn = new DrawnCanvas();
-            RoadBookView book;
-            try
-            {
-                GaldeMex.Droid.DeviceInfo.Density = 2;
-                book = AppHost.OnUI(() => new RoadBookView(route));
-                AppHost.OnUI(() =>
-                {
-                    book.Draw(new DrawnCanvas(), new NGraphics.Rect(0, 0, 3000, 1200));
-                    book.Draw(drawn, new NGraphics.Rect(0, 0, 3000, 1200));
-                });
-            }
-            finally
-            {
-                GaldeMex.Droid.DeviceInfo.Density = density;
-            }
+            var (book, drawn) = DrawnAtDensity2(() => new RoadBookView(route), 3000, 1200);
             var highlight = drawn.Rectangles.Where(r => r.brush is NGraphics.SolidBrush b && b.Color.R == 211 && b.Color.G == 211).Select(r => r.frame).ToList();
             var widths = (double[])typeof(RoadBookView).GetField("columnWidths", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(book);
             double header = (double)typeof(RoadBookView).GetField("mainHeader", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(book);
