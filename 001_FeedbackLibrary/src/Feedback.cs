@@ -25,10 +25,8 @@ namespace FeedbackLibrary
 
                 var line = e.StackTrace.Split("\n").Any(t => t.Contains(erroModel.ApplicationName)) ? e.StackTrace.Split("\n").First(t => t.Contains(erroModel.ApplicationName)) : "Not specified";
 
-                var line2 = line.Split(" in ").Last();
-
                 erroModel.Stacktrace = e.StackTrace;
-                erroModel.TargetedLine = line2;
+                erroModel.TargetedLine = line.Split(" in ").Last();
                 erroModel.ExceptionRaised = e.GetType().ToString();
 
                  string json = JsonConvert.SerializeObject(erroModel);
