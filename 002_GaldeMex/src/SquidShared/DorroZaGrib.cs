@@ -28,7 +28,7 @@ namespace SquidShared
             List<DateTime> listOfSteps = new List<DateTime>();
             for (int i = 0; i < this.GribInput.GetRecordCount(); i++)
             {
-                DateTime currentDateTime = ConversionUnits.GetDateTimeFromSeconds((long)this.GribInput.getRunTime() + this.GribInput.GetRecord(i).getForcastTime() * 3600);
+                DateTime currentDateTime = ConversionUnits.GetDateTimeFromSeconds(this.GribInput.getRunTime() + this.GribInput.GetRecord(i).getForcastTime() * 3600);
                 if (!listOfSteps.Contains(currentDateTime))
                 {
                     listOfSteps.Add(currentDateTime);
@@ -167,9 +167,7 @@ namespace SquidShared
             
             int positionLon = (int)Math.Floor(deltaLon / longResolution);
 
-            int[] returnedCoordinates = { positionLat, positionLon };
-
-            return returnedCoordinates;
+            return new int[] { positionLat, positionLon };
         }
 
         public int GetPositionDataWithCoordinates(double latitude, double longitude)
@@ -179,9 +177,7 @@ namespace SquidShared
             {
                 return -1;
             }
-            int position = arrayLatLon[0]* this.GribInput.getDataMatrixXSize() + arrayLatLon[1];
-
-            return position;
+            return arrayLatLon[0]* this.GribInput.getDataMatrixXSize() + arrayLatLon[1];
         }
 
         //Get the meteogram of a band for specific coordinates
@@ -205,7 +201,7 @@ namespace SquidShared
 
                 GribRecord record = records.Find(x =>
                 {
-                    if (ConversionUnits.GetDateTimeFromSeconds((long)this.GribInput.getRunTime() + x.getForcastTime() * 3600) == step)
+                    if (ConversionUnits.GetDateTimeFromSeconds(this.GribInput.getRunTime() + x.getForcastTime() * 3600) == step)
                     {
                         if (x.getBandTypeLabel().ToUpper().Equals(variable.Param1))
                         {
@@ -226,7 +222,7 @@ namespace SquidShared
                     {
                         double value2 = records.Find(x =>
                         {
-                            if (ConversionUnits.GetDateTimeFromSeconds((long)GribInput.getRunTime() + x.getForcastTime() * 3600) == step)
+                            if (ConversionUnits.GetDateTimeFromSeconds(GribInput.getRunTime() + x.getForcastTime() * 3600) == step)
                             {
                                 if (x.getBandTypeLabel().ToUpper().Equals(variable.Param2))
                                 {
@@ -261,12 +257,12 @@ namespace SquidShared
         {
             List<GribRecord> records = this.GetListOfRecordByBandType(variable);
 
-            GribRecord record = records.Find(x => ConversionUnits.GetDateTimeFromSeconds((long)GribInput.getRunTime() + x.getForcastTime() * 3600) == step && GetVariableFromRecord(x).Equals(variable) && x.getBandTypeLabel().ToUpper().Equals(variable.Param1));
+            GribRecord record = records.Find(x => ConversionUnits.GetDateTimeFromSeconds(GribInput.getRunTime() + x.getForcastTime() * 3600) == step && GetVariableFromRecord(x).Equals(variable) && x.getBandTypeLabel().ToUpper().Equals(variable.Param1));
             GribRecord record2 = null;
 
             if (variable.HasTwoParam)
             {
-                record2 = records.Find(x => ConversionUnits.GetDateTimeFromSeconds((long)GribInput.getRunTime() + x.getForcastTime() * 3600) == step && GetVariableFromRecord(x).Equals(variable) && x.getBandTypeLabel().ToUpper().Equals(variable.Param2));
+                record2 = records.Find(x => ConversionUnits.GetDateTimeFromSeconds(GribInput.getRunTime() + x.getForcastTime() * 3600) == step && GetVariableFromRecord(x).Equals(variable) && x.getBandTypeLabel().ToUpper().Equals(variable.Param2));
             }
 
             float[] values = record == null ? null : record.getValues();
