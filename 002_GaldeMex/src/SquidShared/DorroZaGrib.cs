@@ -84,8 +84,8 @@ namespace SquidShared
             List<GribRecord> records = new List<GribRecord>();
             for (int i = 0; i < this.GribInput.GetRecordCount(); i++)
             {
-                Variable record = GetVariableFromRecord(this.GribInput.GetRecord(i));
-                if (band == null || band.Equals(record))
+                Variable variable = GetVariableFromRecord(this.GribInput.GetRecord(i));
+                if (band == null || band.Equals(variable))
                 {
                     records.Add(this.GribInput.GetRecord(i));
                 }
@@ -117,14 +117,14 @@ namespace SquidShared
         #region Get direction & speed
         public static double GetDirection(double vgrd, double ugrd)
         {
-            double calc = 270 - Math.Atan(vgrd / ugrd) * 180.0 / Math.PI % 360;
+            double direction = 270 - Math.Atan(vgrd / ugrd) * 180.0 / Math.PI % 360;
 
             if (ugrd < 0)
             {
-                calc -= 180;
+                direction -= 180;
             }
 
-            return calc;
+            return direction;
         }
 
         public static double GetSpeed(double vgrd, double ugrd)
@@ -284,13 +284,13 @@ namespace SquidShared
                 double latitude = GribInput.getUpperLeftLatitude() - (0.5 + i / GribInput.getDataMatrixXSize()) * GribInput.getLatResolution();
                 //Convert negative longitude
                 double longitude = (GribInput.getUpperLeftLongitude() > 180 ? GribInput.getUpperLeftLongitude() - 360 : GribInput.getUpperLeftLongitude()) + (i % GribInput.getDataMatrixXSize() + 0.5) * GribInput.getLongResolution();
-                int x = i / GribInput.getDataMatrixXSize();
-                int y = i % GribInput.getDataMatrixXSize();
+                int yIndex = i / GribInput.getDataMatrixXSize();
+                int xIndex = i % GribInput.getDataMatrixXSize();
 
                 double v = values[i];
                 if (v == -9999)
                 {
-                    returnedValues[x, y] = new FormatedDataItem(latitude, longitude);
+                    returnedValues[yIndex, xIndex] = new FormatedDataItem(latitude, longitude);
                 }
                 else
                 {
@@ -299,11 +299,11 @@ namespace SquidShared
                         double v2 = values2[i];
                         double speed = GetSpeed(v, v2);
                         double direction = variable.Param1.ToUpper().StartsWith("V") ? GetDirection(v, v2) : GetDirection(v2, v);
-                        returnedValues[x, y] = new FormatedDataItem(latitude, longitude, speed, direction);
+                        returnedValues[yIndex, xIndex] = new FormatedDataItem(latitude, longitude, speed, direction);
                     }
                     else
                     {
-                        returnedValues[x, y] = new FormatedDataItem(latitude, longitude, v);
+                        returnedValues[yIndex, xIndex] = new FormatedDataItem(latitude, longitude, v);
                     }
                 }
             }
@@ -317,12 +317,12 @@ namespace SquidShared
 
             for (int i = 0; i < this.GribInput.GetRecordCount(); i++)
             {
-                Variable record = GetVariableFromRecord(this.GribInput.GetRecord(i));
+                Variable variable = GetVariableFromRecord(this.GribInput.GetRecord(i));
 
                 //Not the same speed for each parameter of a wind, so the record has to exist in database to be added
-                if (record != null && !returnedBandList.Contains(record) && Catalog.ListOfExistingBand.Contains(record))
+                if (variable != null && !returnedBandList.Contains(variable) && Catalog.ListOfExistingBand.Contains(variable))
                 {
-                    returnedBandList.Add(record);
+                    returnedBandList.Add(variable);
                 }
             }
             return returnedBandList;
