@@ -98,8 +98,7 @@ namespace SquidShared
 
         public Meteogram GetMeteogram(double latitude, double longitude, Variable variable, List<DateTime> listOfSteps)
         {
-            Meteogram result = GribFile.GetMeteogram(latitude, longitude, variable, listOfSteps);
-            return result;
+            return GribFile.GetMeteogram(latitude, longitude, variable, listOfSteps);
         }
 
         public Meteogram GetMeteogram(string fileName, double latitude, double longitude, Variable variable, List<DateTime> listOfSteps)
@@ -185,11 +184,11 @@ namespace SquidShared
         ConcurrentDictionary<Variable, FormatedDataValues> LoadFormatedValues(DateTime step)
         {
             var result = new ConcurrentDictionary<Variable, FormatedDataValues>();
-            foreach (var t in ListOfAvailableVariable)
+            foreach (var variable in ListOfAvailableVariable)
             {
-                var dataValues = new FormatedDataValues(t, GribFile);
-                dataValues.Values = GribFile.GetFormatedDataValues(t, step);
-                result.GetOrAdd(t, dataValues);
+                var dataValues = new FormatedDataValues(variable, GribFile);
+                dataValues.Values = GribFile.GetFormatedDataValues(variable, step);
+                result.GetOrAdd(variable, dataValues);
             }
             return result;
         }
@@ -237,8 +236,8 @@ namespace SquidShared
         public bool CheckPossiblePreviousStep()
         {
             var current = ListOfSteps.FindIndex((item) => (item == CurrentStep));
-            int nextStepIndice = current - 1;
-            return nextStepIndice < ListOfSteps.Count && nextStepIndice >= 0;
+            int previousStepIndice = current - 1;
+            return previousStepIndice < ListOfSteps.Count && previousStepIndice >= 0;
         }
 
         public ConcurrentDictionary<Variable, FormatedDataValues> GetCopyOfDicFormatedDataValues()
