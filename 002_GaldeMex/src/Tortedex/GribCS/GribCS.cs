@@ -378,17 +378,17 @@ namespace Tortedex.GribCS
             int bufferSize = checked(System.Runtime.InteropServices.Marshal.SizeOf(dataCount) * dataCount);
             _decodedData = new int[dataCount];
             System.IntPtr outf = System.Runtime.InteropServices.Marshal.AllocCoTaskMem(bufferSize);
-            int s;
+            int status;
             try
             {
-                s = JpcDecoder.dec_jpeg2000(streamBuf, streamBuf.Length, ref outf);
+                status = JpcDecoder.dec_jpeg2000(streamBuf, streamBuf.Length, ref outf);
                 Marshal.Copy(outf, _decodedData, 0, dataCount);
             }
             finally
             {
                 System.Runtime.InteropServices.Marshal.FreeCoTaskMem(outf);
             }
-            if (s != 0) _decodedData = null;
+            if (status != 0) _decodedData = null;
             return _decodedData;
         }
     }
