@@ -168,8 +168,7 @@ namespace SquidShared
 			{
 				action = (string value, T inObject) =>
 				{
-					float v = float.Parse(value, GaldeMex.Constants.jsonSettings.Culture);
-					inAction.Invoke(v, inObject);
+					inAction.Invoke(float.Parse(value, GaldeMex.Constants.jsonSettings.Culture), inObject);
 				}
 			};
 
@@ -212,9 +211,7 @@ namespace SquidShared
 		{
 			try
 			{
-				var mapper = mappers[item.GetType().Name + "-" + key];
-
-				mapper.Map(item, data);
+				mappers[item.GetType().Name + "-" + key].Map(item, data);
 			}
 			catch
 			{

@@ -148,9 +148,7 @@ namespace SquidShared
 			System.Console.WriteLine("Updating " + tableName);
 			foreach (var t in items)
 			{
-				var item = t as JContainer;
-
-				GetItem(tableName, item);
+				GetItem(tableName, t as JContainer);
 			}
 		}
 
@@ -172,17 +170,17 @@ namespace SquidShared
 			if (dict.ContainsKey("version"))
 			{
 				int v = int.Parse(dict["version"]);
-				var updateToken = ISquidTable<UpdateVersion>.All.Where(t => t.TABLE_NAME == tableName).FirstOrDefault();
+				var tableVersion = ISquidTable<UpdateVersion>.All.Where(t => t.TABLE_NAME == tableName).FirstOrDefault();
 
-				if (updateToken == null)
+				if (tableVersion == null)
 				{
-					updateToken = new UpdateVersion() { TABLE_NAME = tableName, NUMBER_LAST_MOD = v };
-					ISquidTable<UpdateVersion>.All.Add(updateToken);
+					tableVersion = new UpdateVersion() { TABLE_NAME = tableName, NUMBER_LAST_MOD = v };
+					ISquidTable<UpdateVersion>.All.Add(tableVersion);
 				}
 				else
 				{
-					if (v > updateToken.NUMBER_LAST_MOD)
-						updateToken.NUMBER_LAST_MOD = v;
+					if (v > tableVersion.NUMBER_LAST_MOD)
+						tableVersion.NUMBER_LAST_MOD = v;
 				}
 
 
@@ -190,9 +188,7 @@ namespace SquidShared
 
 			int id = int.Parse(dict["id"]);
 
-			var presav = JSONMapping.GetProcessMethod(tableName);
-
-			presav.Invoke(id, op, dict);
+			JSONMapping.GetProcessMethod(tableName).Invoke(id, op, dict);
 
 			updatedField++;
 		}
