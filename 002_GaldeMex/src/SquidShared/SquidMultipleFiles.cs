@@ -118,11 +118,11 @@ namespace SquidShared
 			RaiseStartHeavyLoadEvent();
 			if (!ListOfLoadedRoutingFiles.ContainsKey(filePath))
 			{
-				SquidRoutingFile tmp = new SquidRoutingFile(filePath);
-				ListOfLoadedRoutingFiles.Add(filePath, tmp);
+				SquidRoutingFile routingFile = new SquidRoutingFile(filePath);
+				ListOfLoadedRoutingFiles.Add(filePath, routingFile);
 				SelectedFile = filePath;
 				// Track this one
-				Tracked = tmp;
+				Tracked = routingFile;
 				UpdateAvailableSteps();
 				RaiseCurrentFileLoadedChangedEvent(SelectedFile);
 			}
@@ -139,8 +139,7 @@ namespace SquidShared
 			RaiseStartHeavyLoadEvent();
 			if (!ListOfLoadedTraceFiles.ContainsKey(filePath))
 			{
-				SquidTraceFile tmp = new SquidTraceFile(filePath);
-				ListOfLoadedTraceFiles.Add(filePath, tmp);
+				ListOfLoadedTraceFiles.Add(filePath, new SquidTraceFile(filePath));
 				SelectedFile = filePath;
 				RaiseCurrentFileLoadedChangedEvent(SelectedFile);
 			}
@@ -171,7 +170,7 @@ namespace SquidShared
 				{
 					if (!ListOfLoadedGribFiles.ContainsKey(f))
 					{
-						DorroZaGribManager tmp = new DorroZaGribManager(f);
+						DorroZaGribManager manager = new DorroZaGribManager(f);
 						// if the grib already loaded a grib of the same model in the generator, remove it
 
 						// Very very ugly code to manage the very special case of ICON model (base does not work)
@@ -180,13 +179,13 @@ namespace SquidShared
 							// An older grid of the same base model is dropped unless it belongs to
 							// this same batch. Loading a later run of a model therefore replaces
 							// the earlier one, while several files of one batch stay side by side.
-							if (ListOfLoadedGribFiles[k].BaseModel != null && ListOfLoadedGribFiles[k].BaseModel == tmp.BaseModel &&
+							if (ListOfLoadedGribFiles[k].BaseModel != null && ListOfLoadedGribFiles[k].BaseModel == manager.BaseModel &&
 								!filepath.Contains(ListOfLoadedGribFiles[k].FilePath))
 							{
 								ListOfLoadedGribFiles.Remove(k);
 							}
-							else if (ListOfLoadedGribFiles[k].BaseModel != tmp.BaseModel &&
-							Catalog.ModelType(ListOfLoadedGribFiles[k].BaseModel) == Catalog.ModelType(tmp.BaseModel))
+							else if (ListOfLoadedGribFiles[k].BaseModel != manager.BaseModel &&
+							Catalog.ModelType(ListOfLoadedGribFiles[k].BaseModel) == Catalog.ModelType(manager.BaseModel))
 							{
 								// A grid of a different base model but the same model type stays
 								// loaded, but its display list is emptied, so it draws nothing
@@ -194,7 +193,7 @@ namespace SquidShared
 								ListOfLoadedGribFiles[k].ListOfDisplay.Clear();
 							}
 						}
-						ListOfLoadedGribFiles.Add(f, tmp);
+						ListOfLoadedGribFiles.Add(f, manager);
 					}
 				}
 				// changes the current chosen file
@@ -570,9 +569,7 @@ namespace SquidShared
 			{
 				// When there are no steps, GetCloserStep returns null, and reading Value throws.
 				// The catch turns that into a false result.
-				DateTime? tmp = GetCloserStep(newStep);
-
-				return ChangeCurrentStep(tmp.Value);
+				return ChangeCurrentStep(GetCloserStep(newStep).Value);
 			}
 			catch
 			{ }

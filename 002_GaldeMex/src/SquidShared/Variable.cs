@@ -84,8 +84,7 @@ namespace SquidShared
 
 		public ColorGradient GetGradient() {
 			List<int> gradientRef = Display.All.Where(t => t.ID_VAR_FK == id).Select(t => t.ID_TYPE_FK).ToList();
-			ColorGradient gradient = ColorGradient.All.Where(t => gradientRef.Contains(t.ID_DISPLAY_TYPE_FK)).FirstOrDefault();
-			return gradient;
+			return ColorGradient.All.Where(t => gradientRef.Contains(t.ID_DISPLAY_TYPE_FK)).FirstOrDefault();
 		}
 
     }
