@@ -307,8 +307,7 @@ namespace SquidShared
         /// <returns>Return an ByteArray that represent the request that will be sent to the server. All sensible informations are include</returns>
         public Byte[] turnStringRequestTobyte(string requestResumeId, string req)
         {
-            string xml = req;
-            string fullRequestString = getPrestashopCredentials() + requestResumeId + "&xml=" + Uri.EscapeUriString(xml);
+            string fullRequestString = getPrestashopCredentials() + requestResumeId + "&xml=" + Uri.EscapeUriString(req);
             return Encoding.ASCII.GetBytes(fullRequestString.ToCharArray());
         }
 
@@ -446,7 +445,7 @@ namespace SquidShared
         private void getFileFromResponse(string caption, WebResponse response, Stream remoteStream, Boolean withInit = false)
         {
             Byte[] buffreader = new Byte[2048]; //2 ko
-            int offsettemp = 0;
+            int bytesRead = 0;
 
             this.remoteStream = remoteStream;
             this.response = response;
@@ -474,17 +473,17 @@ namespace SquidShared
 
             while ((CurrentOffset < CurrentFileContents.Length) && !stopDownload)
             {
-                offsettemp = this.remoteStream.Read(buffreader, 0, buffreader.Length);
+                bytesRead = this.remoteStream.Read(buffreader, 0, buffreader.Length);
                 if (stopDownload)
                 {
                     break;
                 }
-                if (offsettemp == 0)
+                if (bytesRead == 0)
                 {
                     throw new Exception();
                 }
-                Array.Copy(buffreader, 0, CurrentFileContents, CurrentOffset, offsettemp);
-                CurrentOffset = CurrentOffset + offsettemp;
+                Array.Copy(buffreader, 0, CurrentFileContents, CurrentOffset, bytesRead);
+                CurrentOffset = CurrentOffset + bytesRead;
                 pBarMove(Convert.ToInt32(CurrentOffset), null);
             }
 
@@ -507,7 +506,7 @@ namespace SquidShared
         private string[] getDownloadedFileName(WebResponse response, string caption)
         {
             string fileName = (response.Headers["Content-Disposition"] ?? "").StartsWith("attachment; filename=") ? response.Headers["Content-Disposition"].Substring("attachment; filename=".Length) : "error.txt";
-            string mdpHash = response.Headers["Content-MD5"];
+            string md5Hash = response.Headers["Content-MD5"];
 
             if (Path.GetExtension(fileName).Equals(".bz2"))
             {
@@ -526,10 +525,10 @@ namespace SquidShared
                 fileName = string.Format("{0}_{1}.grb2", caption.Replace(' ', '_'), DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"));
             }
 
-            return new string[] { fileName , mdpHash };
+            return new string[] { fileName , md5Hash };
         }
 
-        public static Boolean alwaysGoodCertificate(object sender, X509Certificate certificate, X509Chain chain, System.Net.Security.SslPolicyErrors policyErrors)
+        public static Boolean isGoodCertificate(object sender, X509Certificate certificate, X509Chain chain, System.Net.Security.SslPolicyErrors policyErrors)
         {
             return policyErrors == System.Net.Security.SslPolicyErrors.None;
         }
