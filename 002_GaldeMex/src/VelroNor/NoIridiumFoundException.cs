@@ -48,8 +48,7 @@ namespace VelroNor
                 var content = new StringContent(soapString, Encoding.UTF8, "text/xml");
                 using (var response = await client.PostAsync(GaldeMex.Constants.Server("http://iridiumgo.lan/sdk/sdk.php"), content))
                 {
-                    var resulting = await response.Content.ReadAsStringAsync();
-                    return resulting;
+                    return await response.Content.ReadAsStringAsync();
                 }
             }
         }
@@ -65,20 +64,20 @@ namespace VelroNor
         {
             XDocument xmlDoc = XDocument.Parse(response);
 
-            foreach(XElement def in xmlDoc.Descendants())
+            foreach(XElement element in xmlDoc.Descendants())
             {
-                if(def.Name == "status")
+                if(element.Name == "status")
                 {
-                    var els = def.Descendants();
-                    var eln = els.Where(t => t.Name == "name").First().Value;
-                    var elv = els.Where(t => t.Name == "value").First().Value;
-                    if (Status.ContainsKey(eln))
+                    var children = element.Descendants();
+                    var name = children.Where(t => t.Name == "name").First().Value;
+                    var value = children.Where(t => t.Name == "value").First().Value;
+                    if (Status.ContainsKey(name))
                     {
-                        Status[eln] = elv;
+                        Status[name] = value;
                     }
                     else
                     {
-                        Status.Add(eln, elv);
+                        Status.Add(name, value);
                     }
                 }
             }
@@ -86,7 +85,7 @@ namespace VelroNor
 
         string ConstructGetStatusRequest(string type)
         {
-            string pl = 
+            return 
 string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?>
    					 <s:Envelope xmlns:s=""http://schemas.xmlsoap.org/soap/envelope/"">
         				<s:Body>
@@ -105,7 +104,6 @@ string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?>
 							</getStatus>
         				</s:Body>
     				</s:Envelope>", Login, Password, type);
-            return pl;
         }
 
         async Task<string> GetVersionAsync()
@@ -118,7 +116,7 @@ string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?>
 
         string ConstructGetVersionRequest()
         {
-            string pl =
+            return
 @"<?xml version=""1.0"" encoding=""utf-8""?>
    					 <s:Envelope xmlns:s=""http://schemas.xmlsoap.org/soap/envelope/"">
         				<s:Body>
@@ -126,8 +124,6 @@ string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?>
             				</getVersion>
         				</s:Body>
     				</s:Envelope>";
-
-            return pl;
         }
 
         string ParseGetVersionResponse(string response)
@@ -147,7 +143,7 @@ string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?>
 
         string ConstructPerformTaskConnectRequest(string restrictedIP, bool withDNS)
         {
-            string pl =
+            return
 string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?>
    					 <s:Envelope xmlns:s=""http://schemas.xmlsoap.org/soap/envelope/"">
         				<s:Body>
@@ -184,8 +180,6 @@ string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?>
     </performTask>
         				</s:Body>
     				</s:Envelope>", Login, Password, restrictedIP, withDNS?"true":"false");
-
-            return pl;
         }
 
         async Task PerformTaskDisconnectAsync()
@@ -196,7 +190,7 @@ string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?>
 
         string ConstructPerformTaskDisconnectRequest()
         {
-            string pl =
+            return
 string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?>
    					 <s:Envelope xmlns:s=""http://schemas.xmlsoap.org/soap/envelope/"">
         				<s:Body>
@@ -219,8 +213,6 @@ string.Format(@"<?xml version=""1.0"" encoding=""utf-8""?>
 
         				</s:Body>
     				</s:Envelope>", Login, Password);
-
-            return pl;
         }
 
         async Task<int> GetInternetStatus()
