@@ -36,8 +36,7 @@ namespace NGraphicsExt
         public static IImageCanvas OverlayCanvas(Size size)
         {
             // Create result
-            var resultCanvas = Platforms.Current.CreateImageCanvas(size, 1, true);
-            return resultCanvas;
+            return Platforms.Current.CreateImageCanvas(size, 1, true);
         }
 
 

@@ -91,13 +91,13 @@ namespace XOrganized
                             widths[i] = 0;
                             for (int j = i; j < Children.Count; j += rowCount)
                             {
-                                int col = j / rowCount;
-                                Children[j].MinimumHeightRequest = heights[col];
+                                int row = j / rowCount;
+                                Children[j].MinimumHeightRequest = heights[row];
                                 Children[j].HeightRequest = -1;
                                 Children[j].WidthRequest = -1;
                                 Size size = Children[j].GetSizeRequest(Width, Height).Request;
                                 widths[i] = Math.Max(widths[i], size.Width);
-                                heights[col] = Math.Max(heights[col], size.Height);
+                                heights[row] = Math.Max(heights[row], size.Height);
                             }
                         }
 
