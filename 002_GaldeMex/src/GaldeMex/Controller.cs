@@ -921,9 +921,9 @@ namespace GaldeMex
             }
             // Files from earlier runs are deleted so the coming download replaces them.
             CurrentQuery.LastUsed = DateTime.Now;
-            foreach (var q in CurrentQuery.GribList)
+            foreach (var file in CurrentQuery.GribList)
             {
-                DeleteGrib(q);
+                DeleteGrib(file);
             }
             DBManager.SaveTable<Query>();
         }
@@ -943,9 +943,9 @@ namespace GaldeMex
             else
             {
                 CurrentQuery.LastUsed = DateTime.Now;
-                foreach (var q in CurrentQuery.GribList)
+                foreach (var file in CurrentQuery.GribList)
                 {
-                    DeleteGrib(q);
+                    DeleteGrib(file);
                 }
                 DBManager.SaveTable<Query>();
             }
@@ -1076,12 +1076,12 @@ namespace GaldeMex
                         {
                             if (coversAll == true)
                             {
-                                double queryLatRange = queryArea.seLon - queryArea.nwLon;
-                                double queryLongRange = queryArea.nwLat - queryArea.seLat;
-                                double resultLatRange = result.seLon - result.nwLon;
-                                double resultLongRange = result.nwLat - result.seLat;
-                                bool okRange = Math.Abs(Math.Abs(resultLatRange / queryLatRange) - 1.0) < 0.1 &&
-                                    Math.Abs(Math.Abs(resultLongRange / queryLongRange) - 1.0) < 0.1;
+                                double queryLongRange = queryArea.seLon - queryArea.nwLon;
+                                double queryLatRange = queryArea.nwLat - queryArea.seLat;
+                                double resultLongRange = result.seLon - result.nwLon;
+                                double resultLatRange = result.nwLat - result.seLat;
+                                bool okRange = Math.Abs(Math.Abs(resultLongRange / queryLongRange) - 1.0) < 0.1 &&
+                                    Math.Abs(Math.Abs(resultLatRange / queryLatRange) - 1.0) < 0.1;
                                 if (okRange == true)
                                 {
                                     toRet.Add(t);
@@ -1186,8 +1186,7 @@ namespace GaldeMex
                 // 8270 bytes.
                 double nbPoints = (int)(Math.Abs(query.LatitudeNW - query.LatitudeSE) / query.model.PRECISION) *
                     (int)(Math.Abs(query.LongitudeSE - query.LongitudeNW) / query.model.PRECISION);
-                double estimate = nbPoints * nbStep * Math.Pow(nbVariables, 1.1) * taillePoint;
-                return estimate;
+                return nbPoints * nbStep * Math.Pow(nbVariables, 1.1) * taillePoint;
             }
             catch
             {
@@ -1306,7 +1305,7 @@ namespace GaldeMex
         {
             if (variables != null && variables.Count > 0)
             {
-                return String.Join(", ", variables.Distinct().Select(t => (t).CleanName));
+                return String.Join(", ", variables.Distinct().Select(t => t.CleanName));
             }
             return null;
         }
