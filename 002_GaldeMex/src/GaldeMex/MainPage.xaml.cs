@@ -305,12 +305,12 @@ namespace GaldeMex
                 try
                 {
                     Controller.ImportedFile = null;
-                    List<string> tmp = new List<string>();
-                    tmp.Add(imported);
+                    List<string> toLoad = new List<string>();
+                    toLoad.Add(imported);
                     if (imported.ToLower().EndsWith(".grb2"))
                     {
                         Controller.CleanUpGrib();
-                        SquidMultipleFiles.Instance.AddGrib(tmp);
+                        SquidMultipleFiles.Instance.AddGrib(toLoad);
                     }
                     else if (imported.ToLower().EndsWith(".pol"))
                     {
@@ -466,8 +466,7 @@ namespace GaldeMex
 
         public void ShowAreaEditor(bool isGenerated)
         {
-            var tmp = new BoxEditorOverlay();
-            boxOver = tmp;
+            boxOver = new BoxEditorOverlay();
             if (compassOver != null)
                 SwitchCompass();
             glView.Overlays.Add(boxOver);
@@ -642,9 +641,9 @@ namespace GaldeMex
 
         public void DismissPopup()
         {
-            foreach (var tmp in this.popupItems)
+            foreach (var item in this.popupItems)
             {
-                this.OverlayBase.Children.Remove(tmp);
+                this.OverlayBase.Children.Remove(item);
             }
             this.popupItems.Clear();
         }
