@@ -97,7 +97,7 @@ namespace GaldeMex.Droid
 
         private static void AndroidEnvironment_UnhandledExceptionRaiser(object sender, Android.Runtime.RaiseThrowableEventArgs e)
         {
-            Feedback.SendFeedback((Exception)e.Exception);
+            Feedback.SendFeedback(e.Exception);
         }
 
         private static void UnobservedTaskException(object sender, System.Threading.Tasks.UnobservedTaskExceptionEventArgs e)

@@ -40,7 +40,6 @@ namespace GaldeMex.Droid
                 string name = null;
                 try
                 {
-                    ContentResolver resolver = ContentResolver;
                     ICursor returnCursor = ContentResolver.Query(Intent.Data, new String[] { IOpenableColumns.DisplayName }, null, null, null);
                     returnCursor.MoveToFirst();
                     int columnIndex = returnCursor.GetColumnIndex(IOpenableColumns.DisplayName);
