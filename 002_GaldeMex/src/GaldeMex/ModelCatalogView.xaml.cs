@@ -14,7 +14,7 @@ namespace GaldeMex
             lblName.Text = inModel.CleanName;
             lblDescription.Text = string.Format(Translate.Resolution, inModel.PRECISION);
             lblVars.Text = string.Join("\n", inModel.Variables.Select(t => t.CleanName));
-            lblAreas.Text = string.Join("\n", ((IEnumerable<Area>)inModel.ModelAreas).Select(t => t.areaName + "\n\t" + GetAreaLabel(t)));
+            lblAreas.Text = string.Join("\n", inModel.ModelAreas.Select(t => t.areaName + "\n\t" + GetAreaLabel(t)));
 
             if (inModel.StepList.Count() >= 2)
             {

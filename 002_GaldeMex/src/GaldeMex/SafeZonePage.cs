@@ -59,8 +59,7 @@ namespace GaldeMex
 
         private void UpdatePadding()
         {
-            Thickness Offsets = XSafeZoneHelper.GetSafeThickness(Top,Bottom,Left,Right);
-            Padding = Offsets;
+            Padding = XSafeZoneHelper.GetSafeThickness(Top,Bottom,Left,Right);
         }
 
         private bool Top = true;

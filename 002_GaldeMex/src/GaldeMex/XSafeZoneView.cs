@@ -52,8 +52,7 @@ namespace GaldeMex
 
         public void UpdatePadding()
         {
-            var padding = XSafeZoneHelper.GetSafeThickness(Top, Bottom, Left, Right);
-            base.Padding = padding;
+            base.Padding = XSafeZoneHelper.GetSafeThickness(Top, Bottom, Left, Right);
         }
     }
 }
