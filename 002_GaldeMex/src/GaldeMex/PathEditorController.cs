@@ -441,15 +441,13 @@ namespace GaldeMex
         {
             if (selected == null)
             {
-                var tmp = new WayPoint() { lat = inLat, lng = inLng };
-                current.Add(tmp);
+                current.Add(new WayPoint() { lat = inLat, lng = inLng });
             }
             else
             {
                 if (current.IndexOf(selected) == 0)
                 {
-                    var tmp = new WayPoint() { lat = inLat, lng = inLng };
-                    current.Insert(0, tmp);
+                    current.Insert(0, new WayPoint() { lat = inLat, lng = inLng });
                     selected = null;
                 }
                 else
@@ -467,11 +465,11 @@ namespace GaldeMex
                     double lon3 = lon1 + Math.Atan2(BY, Math.Cos(lat1) + BX);
 
 
-                    double lng = GLWorldView.WorldProjection.ToDegreesD(lat3);
+                    double newLat = GLWorldView.WorldProjection.ToDegreesD(lat3);
                     double newLng = GLWorldView.WorldProjection.ToDegreesD(lon3);
-                    var tmp = new WayPoint() { lat = lng, lng = newLng };
-                    current.Insert(ind, tmp);
-                    selected = tmp;
+                    var midPoint = new WayPoint() { lat = newLat, lng = newLng };
+                    current.Insert(ind, midPoint);
+                    selected = midPoint;
                 }
             }
             Rename();
@@ -538,7 +536,7 @@ namespace GaldeMex
             var last = Controller.BoatControl.recentSpeed.LastOrDefault();
             if (last != null)
             {
-                AddWayPoint((double)last.lat, (double)last.lng);
+                AddWayPoint(last.lat, last.lng);
             }
         }
         public void SaveRoute()
@@ -576,7 +574,7 @@ namespace GaldeMex
         }
         public List<Model> GetAvailableModels(VariableRepresentation inRep)
         {
-            List<Model> wm = new List<Model>();
+            List<Model> models = new List<Model>();
             foreach (var model in ISquidTable<Model>.All)
             {
                 if (model.Active != null && model.Active.isOkForSquidMobile)
@@ -602,14 +600,14 @@ namespace GaldeMex
                             }
                             if (inTheArea)
                             {
-                                wm.Add(model);
+                                models.Add(model);
                                 break;
                             }
                         }
                     }
                 }
             }
-            return wm.OrderBy(t => t.Active.DisplayIndex).ToList();
+            return models.OrderBy(t => t.Active.DisplayIndex).ToList();
         }
         public void ComputeRoute(bool useIridium)
         {
