@@ -78,8 +78,8 @@ namespace GaldeMex
                         if (pathName.Contains("Placemark:Point:coordinates"))
                         {
                             var nums = reader.Value.Split(',').Select(t => t.Trim()).Select(t => double.Parse(t, PathEditorController.formatInfo)).ToList();
-                            latestMark.lat = (double)nums[1];
-                            latestMark.lng = (double)nums[0];
+                            latestMark.lat = nums[1];
+                            latestMark.lng = nums[0];
 
                             if (start == null)
                             {
@@ -208,8 +208,8 @@ namespace GaldeMex
                 return model;
             }
 
-            var hasPolar = (gribs.Variables.Where(t => t.Representations.Contains(VariableRepresentation.Barb)).FirstOrDefault() != null);
-            if (hasPolar && WindFactor > 0)
+            var hasWind = (gribs.Variables.Where(t => t.Representations.Contains(VariableRepresentation.Barb)).FirstOrDefault() != null);
+            if (hasWind && WindFactor > 0)
             {
                 return gribs.CleanName + " " + string.Format(Translate.PolarLimited, (WindFactor * 100).ToString("0"));
             }
