@@ -143,7 +143,7 @@ namespace GaldeMex
 
             // Make sure max > min + 30
             if (sender == sldrMinTWA && (Controller.PathEdit.maxTWA < Controller.PathEdit.minTWA + 25))
-                sldrMaxTWA.Value = ((double)Controller.PathEdit.minTWA + 30.0 - 90) / 90.0;
+                sldrMaxTWA.Value = (Controller.PathEdit.minTWA + 30.0 - 90) / 90.0;
             if (sender == sldrMaxTWA && Controller.PathEdit.minTWA > Controller.PathEdit.maxTWA - 25)
                 sldrMinTWA.Value = (Controller.PathEdit.maxTWA - 30.0) / 90.0;
 

@@ -27,7 +27,7 @@ namespace GaldeMex
             sqF.Content = lineS;
             sqF.Padding = 0;
             sqF.BackgroundColor = Color.FromRgba(255,255,255,190);
-            lineS.Padding = (int)(Device.Idiom == TargetIdiom.Phone ? 2 : 5);
+            lineS.Padding = Device.Idiom == TargetIdiom.Phone ? 2 : 5;
             vertS.Children.Add(sqF);
         }
         public RoadBookSummary(SquidRoutingFile file, bool noFilename)
