@@ -109,10 +109,10 @@ namespace GaldeMex
             columnInit = refColumnInit + inDrag.XEnd - inDrag.X;
             rowInit = refRowInit + inDrag.YEnd - inDrag.Y;
 
-            var mintime = allTimes.Count * rowHeight;
+            var totalHeight = allTimes.Count * rowHeight;
             var totalWidth = columnWidths.Sum();
-            if (rowInit < -mintime + rowHeight)
-                rowInit = -mintime + rowHeight;
+            if (rowInit < -totalHeight + rowHeight)
+                rowInit = -totalHeight + rowHeight;
 
             if (columnInit < -totalWidth)
                 columnInit = -totalWidth;
@@ -470,7 +470,7 @@ namespace GaldeMex
                 }
             }
 
-            double k = Math.Max(10, (mainHeader) - (wordSplit.Count) * 20);
+            double titleY = Math.Max(10, (mainHeader) - (wordSplit.Count) * 20);
             foreach (var item in wordSplit)
             {
                 double w2 = (FastTextDraw.GetSize(canvas, item, labelFont).Width / screenFactor) + 10;
@@ -482,15 +482,15 @@ namespace GaldeMex
                 FastTextDraw.TextOnPoint(
                     canvas,
                     (headerWidth + columnStart + width / 2) * screenFactor,
-                    (k + 10) * screenFactor, item, labelFont, todayPen);
-                k += 20;
+                    (titleY + 10) * screenFactor, item, labelFont, todayPen);
+                titleY += 20;
             }
             canvas.DrawLine((headerWidth + columnStart + width) * screenFactor, 0,
                         (headerWidth + columnStart + width) * screenFactor, rect.Height,
                         Colors.Black.WithAlpha(0.5), 1 * screenFactor);
             columnStart += width;
-            if (k > mainHeader)
-                mainHeader = k;
+            if (titleY > mainHeader)
+                mainHeader = titleY;
         }
 
         private void DrawTimeHeaders(ICanvas canvas, Rect rect)
