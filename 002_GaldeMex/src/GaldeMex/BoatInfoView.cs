@@ -148,20 +148,20 @@ namespace GaldeMex
 				GenerateItem(vertS, infoT);
 			}
 
-			var closeBTN = new TextButton
+			var roadBookBTN = new TextButton
 			{
 				Text = Translate.RoadBook,
 				HorizontalOptions = LayoutOptions.Center,
 				VerticalOptions = LayoutOptions.End,
 				TextColor = Constants.kMainColorDarkColor
 			};
-			closeBTN.Clicked += (sender, e) =>
+			roadBookBTN.Clicked += (sender, e) =>
 			{
 				// The route log opens for whatever file is tracked at click time, not at
 				// construction.
 				SquidPage.Show(MainPage.Instance, new RoadBookPage(SquidShared.SquidMultipleFiles.Instance.Tracked), Translate.RoadBook);
 			};
-			vertS.Children.Add(closeBTN);
+			vertS.Children.Add(roadBookBTN);
 
 			// This fills the rows once at construction, but only if a file is already tracked.
 			Update();

@@ -179,15 +179,15 @@ namespace GaldeMex
 			WayPoint movingWp = Controller.PathEdit.movingMark != null ? Controller.PathEdit.movingMark : selWp;
 			WayPoint nextWp = null;
 
-			int idx = Controller.PathEdit.current.IndexOf(Controller.PathEdit.selected) - 1;
-			if (idx >= 0)
+			int prevIndex = Controller.PathEdit.current.IndexOf(Controller.PathEdit.selected) - 1;
+			if (prevIndex >= 0)
 			{
-				prevWp = Controller.PathEdit.current[idx];
+				prevWp = Controller.PathEdit.current[prevIndex];
 			}
-			int idx2 = Controller.PathEdit.current.IndexOf(Controller.PathEdit.selected) + 1;
-			if (idx2 < Controller.PathEdit.current.Count)
+			int nextIndex = Controller.PathEdit.current.IndexOf(Controller.PathEdit.selected) + 1;
+			if (nextIndex < Controller.PathEdit.current.Count)
 			{
-				nextWp = Controller.PathEdit.current[idx2];
+				nextWp = Controller.PathEdit.current[nextIndex];
 			}
 			string unit = "";
 			try
