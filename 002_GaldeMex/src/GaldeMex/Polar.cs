@@ -29,9 +29,9 @@ namespace GaldeMex
         public void AddTWA(double TWA)
         {
             Dictionary<double, double> values = new Dictionary<double, double>();
-            foreach (var old in origwindSpeedsKTS)
+            foreach (var speed in origwindSpeedsKTS)
             {
-                values.Add(old,0);
+                values.Add(speed,0);
             }
             origKTS.Add(TWA, values);
             origwindAngle = origKTS.Keys.OrderBy(t => t).ToList();
@@ -50,9 +50,9 @@ namespace GaldeMex
 
         public void AddTWS(double TWS)
         {
-            foreach (var tmp in origwindAngle)
+            foreach (var angle in origwindAngle)
             {
-                origKTS[tmp].Add(TWS, 0);
+                origKTS[angle].Add(TWS, 0);
             }
 
             origwindSpeedsKTS.Add(TWS);
@@ -66,10 +66,10 @@ namespace GaldeMex
                 selectedTWS = -1;
             if (origwindSpeedsKTS.Contains(TWS))
                 origwindSpeedsKTS.Remove(TWS);
-            foreach (var tmp in origwindAngle)
+            foreach (var angle in origwindAngle)
             {
-                if (origKTS[tmp].ContainsKey(TWS))
-                    origKTS[tmp].Remove(TWS);
+                if (origKTS[angle].ContainsKey(TWS))
+                    origKTS[angle].Remove(TWS);
             }
         }
 

@@ -14,7 +14,7 @@ namespace GaldeMex
 		double angleSpacing = 40;
 		double font;
 		double labelFont;
-		Polar file;
+		Polar polar;
 		double screenFactor = 1;
 		double rowHeight = 40;
 		double columnWidthBase = 60;
@@ -22,10 +22,10 @@ namespace GaldeMex
 		Action updatePage;
 		Action modify;
 
-		public PolarTableView(Polar inFile, Action inUpdate, Action inModify)
+		public PolarTableView(Polar inPolar, Action inUpdate, Action inModify)
 		{
 			FastTextDraw.Reset();
-			file = inFile;
+			polar = inPolar;
 			updatePage = inUpdate;
 			modify = inModify;
 			screenFactor = GaldeMex.Droid.DeviceInfo.Density;
@@ -85,11 +85,11 @@ namespace GaldeMex
 			columnInit = refColumnInit + inDrag.XEnd - inDrag.X;
 			rowInit = refRowInit + inDrag.YEnd - inDrag.Y;
 
-			var heightFile = file.origwindAngle.Count * rowHeight;
-			var widthFile = file.origKTS.Values.First().Keys.Count * columnWidthBase;
+			var tableHeight = polar.origwindAngle.Count * rowHeight;
+			var tableWidth = polar.origKTS.Values.First().Keys.Count * columnWidthBase;
 
-			if (rowInit < -heightFile + rowHeight) rowInit = -heightFile + rowHeight;
-			if (columnInit < -widthFile) columnInit = -widthFile;
+			if (rowInit < -tableHeight + rowHeight) rowInit = -tableHeight + rowHeight;
+			if (columnInit < -tableWidth) columnInit = -tableWidth;
 			if (columnInit > 0) columnInit = 0;
 			if (rowInit > 0) rowInit = 0;
 
@@ -117,20 +117,20 @@ namespace GaldeMex
 
 			try 
 			{
-				file.selectedTWA = file.origwindAngle.ElementAt(row);
+				polar.selectedTWA = polar.origwindAngle.ElementAt(row);
 			}
 			catch
 			{
-				file.selectedTWA = -1;
+				polar.selectedTWA = -1;
 			}
 
 			try 
 			{
-				file.selectedTWS = file.origwindSpeedsKTS.ElementAt(col);
+				polar.selectedTWS = polar.origwindSpeedsKTS.ElementAt(col);
 			}
 			catch
 			{
-				file.selectedTWS = -1;
+				polar.selectedTWS = -1;
 			}
 		}
 
@@ -147,7 +147,7 @@ namespace GaldeMex
 			columnWidth = columnWidthBase;
 			header = rowHeight;
 
-			for (int a = 0; a < file.origwindSpeedsKTS.Count; a++) 
+			for (int a = 0; a < polar.origwindSpeedsKTS.Count; a++) 
 			{
 				if (columnStart > rect.Width) break;
 				if (columnStart + columnWidth > 0) DrawColumn(a, canvas, rect);
@@ -158,20 +158,20 @@ namespace GaldeMex
 		void DrawColumn(int idx, ICanvas canvas, Rect rect) 
 		{
 			var rowStart = rowInit + header;
-			var tws = file.origwindSpeedsKTS.ElementAt(idx);
+			var tws = polar.origwindSpeedsKTS.ElementAt(idx);
 			Pen pen;
 
-			if (tws == file.selectedTWS) pen = Pens.Red;
+			if (tws == polar.selectedTWS) pen = Pens.Red;
 			else pen = Pens.Black;
 
-			foreach (var twa in file.origwindAngle)
+			foreach (var twa in polar.origwindAngle)
 			{
 				if (rowStart + rowHeight >= header && (rowStart + rowHeight) * screenFactor < rect.Height) 
 				{
-					var strval = file.origKTS[twa][tws].ToString("0.0");
+					var strval = polar.origKTS[twa][tws].ToString("0.0");
 					Pen pen2;
 
-					if (twa == file.selectedTWA) pen2 = Pens.Red;
+					if (twa == polar.selectedTWA) pen2 = Pens.Red;
 					else pen2 = pen;
 
 					FastTextDraw.TextOnPoint(canvas, (headerWidth + columnStart + columnWidth / 2) * screenFactor, (rowStart + rowHeight / 2 + 5) * screenFactor, strval, font, pen2);
@@ -193,7 +193,7 @@ namespace GaldeMex
 
 			var rowStart = rowInit + header;
 
-			foreach (var twa in file.origwindAngle)
+			foreach (var twa in polar.origwindAngle)
 			{
 				if (rowStart * screenFactor > rect.Height) break;
 				if (rowStart > header) canvas.DrawLine(0, rowStart * screenFactor, rect.Width, rowStart * screenFactor, Colors.Black.WithAlpha(0.5), 1 * screenFactor);

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using System.Linq;
 using NGraphics;
 using NControl;
 using NControl.Abstractions;
@@ -114,8 +113,8 @@ namespace GaldeMex
                 for (double W = -1; W <= 1; W += 0.25)
                 {
                     string unit = "";
-                    double windS = UserPreferencesConvertedValues.ConvertToPreferred("m/s", polar.maxSpeed * Math.Abs(W) * this.effectiveScaleFactor, out unit);
-                    TextNextToPoint(canvas, zeroX - 5 * screenFactor, zeroY - diam * W, ($"{windS:F1}{unit}"), font, Pens.Black, true);
+                    double boatSpeed = UserPreferencesConvertedValues.ConvertToPreferred("m/s", polar.maxSpeed * Math.Abs(W) * this.effectiveScaleFactor, out unit);
+                    TextNextToPoint(canvas, zeroX - 5 * screenFactor, zeroY - diam * W, ($"{boatSpeed:F1}{unit}"), font, Pens.Black, true);
                 }
 
 
