@@ -22,8 +22,7 @@ namespace GaldeMex
                     inVariable.Converter = Identity;
                 }
 
-                var g = inVariable.GetGradient();
-                levelGradients.Add(inVariable, g.Colors.OrderBy(t => t.VAL).Select(t => inVariable.Converter(t.VAL)).ToArray());
+                levelGradients.Add(inVariable, inVariable.GetGradient().Colors.OrderBy(t => t.VAL).Select(t => inVariable.Converter(t.VAL)).ToArray());
 
                 precomputedGradients.Add(inVariable, new Dictionary<int, Tuple<Color, int, double>>());
                 var consideredColors = inVariable.GetGradient().Colors.OrderBy(t => inVariable.Converter(t.VAL)).ToList();
@@ -31,15 +30,15 @@ namespace GaldeMex
 
                 var startValue = consideredColors.Select(t => inVariable.Converter(t.VAL)).First();
 
-                var gradientError = 3999.0 / (consideredColors.Select(t => inVariable.Converter(t.VAL)).Last() - startValue);
-                mappingGradients.Add(inVariable, new Tuple<double, double>(startValue, gradientError));
+                var gradientScale = 3999.0 / (consideredColors.Select(t => inVariable.Converter(t.VAL)).Last() - startValue);
+                mappingGradients.Add(inVariable, new Tuple<double, double>(startValue, gradientScale));
 
                 ColVal previous = consideredColors[0];
                 int gradientMaxIndex = consideredColors.Count() - 1;
                 int gradientIndex = 0;
                 for (int i = 0; i < gradientSize; i++)
                 {
-                    var thisValue = (double)i / gradientError + startValue;
+                    var thisValue = i / gradientScale + startValue;
 
                     // Check if we keep the lower end color
                     if (inVariable.Converter(consideredColors[0].VAL) < thisValue && consideredColors.Count > 1)
@@ -49,8 +48,8 @@ namespace GaldeMex
                         gradientIndex++;
                     }
 
-                    var qq = Math.Abs(inVariable.Converter(previous.VAL) - inVariable.Converter(consideredColors[0].VAL));
-                    double ratio = qq == 0 ? 1 : Math.Abs(thisValue - inVariable.Converter(consideredColors[0].VAL)) / qq;
+                    var colorSpan = Math.Abs(inVariable.Converter(previous.VAL) - inVariable.Converter(consideredColors[0].VAL));
+                    double ratio = colorSpan == 0 ? 1 : Math.Abs(thisValue - inVariable.Converter(consideredColors[0].VAL)) / colorSpan;
 
                     var valueR = previous.R * ratio + consideredColors[0].R * (1 - ratio);
                     var valueG = previous.G * ratio + consideredColors[0].G * (1 - ratio);
@@ -85,8 +84,8 @@ namespace GaldeMex
         {
             var g = precomputedGradients[inVar];
             double startValue = mappingGradients[inVar].Item1;
-            double error = mappingGradients[inVar].Item2;
-            int index = (int)((value - startValue) * error);
+            double scale = mappingGradients[inVar].Item2;
+            int index = (int)((value - startValue) * scale);
 
             if (index < 0)
             {
@@ -202,8 +201,7 @@ namespace GaldeMex
                 var val1 = t.Value * ratiolat + tx2.Value * (1 - ratiolat);
                 var val2 = tx.Value * ratiolat + t2x.Value * (1 - ratiolat);
 
-                var val = val1 * ratiolng + val2 * (1 - ratiolng);
-                return val;
+                return val1 * ratiolng + val2 * (1 - ratiolng);
             }
             catch (Exception e)
             {
