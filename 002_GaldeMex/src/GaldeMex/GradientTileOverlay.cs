@@ -82,7 +82,7 @@ namespace GaldeMex
 				for (int i = 0; i < internalSize * internalSize * 4; i += 4)
 				{
 					double x = (double)(i % (GradientTileOverlay.internalSize * 4)) / (double)((GradientTileOverlay.internalSize - 1) * 4);
-					double y = (double)((int)(i / (GradientTileOverlay.internalSize * 4))) / (double)(GradientTileOverlay.internalSize - 1);
+					double y = (double)(i / (GradientTileOverlay.internalSize * 4)) / (double)(GradientTileOverlay.internalSize - 1);
 
 					var geo = WorldProjection.TextureToWorld(description, x, y);
 					var col = Get(geo.Item1, geo.Item2);

@@ -149,21 +149,21 @@ namespace GaldeMex
             {
                 Compute(description);
 
-                foreach (var segment in Segments.Keys)
+                foreach (var level in Segments.Keys)
                 {
-                    var ops = Segments[segment].GetPath();
+                    var ops = Segments[level].GetPath();
 
                     if (ops.Count() > 0)
                     {
                         canvas.DrawPath(
                             ops,
-                            GetPen(segment, false, description.IsDetailed),
+                            GetPen(level, false, description.IsDetailed),
                             null);
                         canvas.DrawPath(
                             ops,
-                            GetPen(segment, true, description.IsDetailed),
+                            GetPen(level, true, description.IsDetailed),
                             null);
-                        Segments[segment].Clear();
+                        Segments[level].Clear();
 
                     }
                 }

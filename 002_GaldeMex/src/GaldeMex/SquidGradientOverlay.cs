@@ -20,7 +20,7 @@ namespace GaldeMex
                 maxLng += 360;
             while (maxLng > minLng + 360)
                 maxLng -= 360;
-            Get = GetValue;
+            Get = GetColor;
             OverlayHelper.LoadGradient(inValues.Variable);
         }
 
@@ -29,7 +29,7 @@ namespace GaldeMex
             return OverlayHelper.GetRoundedValue(lat, lng, values);
         }
 
-        private Color? GetValue(double lat, double lng)
+        private Color? GetColor(double lat, double lng)
         {
             var value = GetRoundedValue(lat, lng);
             if (value == null)
