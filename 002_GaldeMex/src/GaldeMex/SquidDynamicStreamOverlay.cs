@@ -89,20 +89,20 @@ namespace GaldeMex
             buffer.CleanCanvas();
 
 
-            bool requiresuUpdate = true;
+            bool viewUnchanged = true;
             if (currentZoom != lastZoom)
             {
                 lastZoom = currentZoom;
-                requiresuUpdate = false;
+                viewUnchanged = false;
             }
             Tuple<double, double> loc = engine.GetLocation();
             if (loc.Item1 != lastLoc.Item1 || loc.Item2 != lastLoc.Item2)
             {
                 lastLoc = loc;
-                requiresuUpdate = false;
+                viewUnchanged = false;
             }
 
-            if (requiresuUpdate)
+            if (viewUnchanged)
             {
                 buffer.DrawImage(buffer2.GetImage(), area, 0.95);
             }
@@ -127,8 +127,8 @@ namespace GaldeMex
 				}
 			}
 
-			Pen lazyPen = withGradient || !isDetailed || isVector ? Pens.White : Pens.Black;
-            buffer.DrawPath(ops, lazyPen.WithWidth(factor), null);
+			Pen streamPen = withGradient || !isDetailed || isVector ? Pens.White : Pens.Black;
+            buffer.DrawPath(ops, streamPen.WithWidth(factor), null);
 
 			// draw buffer
 			canvas.DrawImage(buffer.GetImage(), area);

@@ -54,20 +54,20 @@ namespace GaldeMex
 				lastZoom = -1; // the new buffer is drawn
             }
 
-			bool requiresuUpdate = true;
+			bool viewUnchanged = true;
 			if (currentZoom != lastZoom)
 			{
 				lastZoom = currentZoom;
-				requiresuUpdate = false;
+				viewUnchanged = false;
 			}
 			Tuple<double, double> loc = engine.GetLocation();
 			if (loc.Item1 != lastLoc.Item1 || loc.Item2 != lastLoc.Item2)
 			{
 				lastLoc = loc;
-				requiresuUpdate = false;
+				viewUnchanged = false;
 			}
             // draw in buffer
-            if (!requiresuUpdate)
+            if (!viewUnchanged)
             {
                 buffer.CleanCanvas();
 				List<PathOp> ops = new List<PathOp>();
@@ -125,9 +125,9 @@ namespace GaldeMex
                     lastZoom = -1;
                 }
 
-                Pen lazyPen = withGradient || !isDetailed || isVector ? Pens.White : Pens.Black;
+                Pen streamPen = withGradient || !isDetailed || isVector ? Pens.White : Pens.Black;
 
-            buffer.DrawPath(ops, lazyPen.WithWidth(factor));
+            buffer.DrawPath(ops, streamPen.WithWidth(factor));
             }
             // draw buffer
             canvas.DrawImage(buffer.GetImage(), area,1);
