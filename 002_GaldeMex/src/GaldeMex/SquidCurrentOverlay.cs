@@ -51,13 +51,12 @@ namespace GaldeMex
 		public override void DrawItem(FormatedDataItem value, double x, double y, ICanvas canvas, bool isDetailed)
 		{
 			var col = colorLight;
-			var bottomC = bottomDark;
 			if (!isDirectionOnly && isColored && isDetailed)
 			{
 				col = OverlayHelper.GetColor(values.Variable, value.Value).Value;
 			}
 				
-			DrawArrow(value, x, y, canvas, bottomC, 5, 2);
+			DrawArrow(value, x, y, canvas, bottomDark, 5, 2);
 			DrawArrow(value, x, y, canvas, col, 3, 0);
 		}
 

@@ -34,7 +34,6 @@ namespace GaldeMex
         public override void DrawItem(FormatedDataItem value, double x, double y, ICanvas canvas, bool isDetailed)
         {
             var colorItem = colorLight;
-            var darkColorItem = bottomDark;
             if (isColored)
             {
                 colorItem = OverlayHelper.GetColor(values.Variable, value.Value).Value;
@@ -43,7 +42,7 @@ namespace GaldeMex
             double windGridRadian = value.Direction * Math.PI / 180;
             double windSpeedKts = ConversionUnits.Speed_MPS_to_KTS(value.Value);
 
-            DrawBarb(canvas, windSpeedKts, windGridRadian, x, y, new Pen(darkColorItem, 3));
+            DrawBarb(canvas, windSpeedKts, windGridRadian, x, y, new Pen(bottomDark, 3));
             DrawBarb(canvas, windSpeedKts, windGridRadian, x, y, new Pen(colorItem, 2));
         }
 
