@@ -6,12 +6,12 @@ namespace GaldeMex
 {
 	public static class FastTextDraw
 	{
-		static Dictionary<double, Dictionary<string, Size>> dict;
+		static Dictionary<double, Dictionary<string, Size>> textSizes;
 		static Dictionary<double, Font> fonts;
 
 		public static void Reset() 
 		{
-			dict = new Dictionary<double, Dictionary<string, Size>>();
+			textSizes = new Dictionary<double, Dictionary<string, Size>>();
 			fonts = new Dictionary<double, Font>();
 		}
 
@@ -20,15 +20,15 @@ namespace GaldeMex
 			if (!fonts.ContainsKey(inFontSize)) 
 			{
 				fonts.Add(inFontSize, new Font("ArialMT", inFontSize));
-				dict.Add(inFontSize, new Dictionary<string, Size>());
+				textSizes.Add(inFontSize, new Dictionary<string, Size>());
 			}
 
-			if (!dict[inFontSize].ContainsKey(inText)) 
+			if (!textSizes[inFontSize].ContainsKey(inText)) 
 			{
-				dict[inFontSize].Add(inText, canvas.MeasureText(inText, fonts[inFontSize]));
+				textSizes[inFontSize].Add(inText, canvas.MeasureText(inText, fonts[inFontSize]));
 			}
 
-			return dict[inFontSize][inText];
+			return textSizes[inFontSize][inText];
 		}
 
 		public static void TextNextToPoint(ICanvas canvas, double x, double y, string inText, double inFontSize, Pen inPen, bool isLeft) 

@@ -57,9 +57,9 @@ namespace GaldeMex
 
 
             double startLng = Math.Min(coords.Item2, coords.Item4);
-            bool negativeSpacing = startLng < 0;
+            bool negativeStart = startLng < 0;
             startLng = (int)(startLng / degs) * degs;
-            if (negativeSpacing)
+            if (negativeStart)
             {
                 startLng -= degs;
             }

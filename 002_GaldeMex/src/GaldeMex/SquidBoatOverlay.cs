@@ -27,7 +27,7 @@ namespace GaldeMex
 		{
 			try
 			{
-				double current = 20 * factor;
+				double boatSize = 20 * factor;
 
 		        RecordPoint LastOne = Controller.BoatControl.recentSpeed.LastOrDefault();
 				if (LastOne != null)
@@ -68,19 +68,19 @@ namespace GaldeMex
 					engine.CoordToControl(ref cx, ref cy, factor);
 
                     heading = Controller.BoatControl.lastHeading / 180 * Math.PI;
-                    double dx = -Math.Cos(heading) * current;
-                    double dy = Math.Sin(heading) * current;
+                    double dx = -Math.Cos(heading) * boatSize;
+                    double dy = Math.Sin(heading) * boatSize;
                     speed = Controller.BoatControl.lastSpeed;
 
                     double lineFactor = 4.5;
 
                     if (Device.Idiom == TargetIdiom.Tablet)
                     {
-                        DrawSegment(false, 0, ops, cx, cy, cx + dy * lineFactor, cy + dx * lineFactor, area.Width, area.Height,current*lineFactor);
+                        DrawSegment(false, 0, ops, cx, cy, cx + dy * lineFactor, cy + dx * lineFactor, area.Width, area.Height,boatSize*lineFactor);
                     }
                     else
                     {
-                        DrawSegment(false, 0, ops, cx, cy, cx + dy * lineFactor, cy + dx * lineFactor, area.Width, area.Height, current * lineFactor);
+                        DrawSegment(false, 0, ops, cx, cy, cx + dy * lineFactor, cy + dx * lineFactor, area.Width, area.Height, boatSize * lineFactor);
                     }
                     canvas.DrawPath(ops, NGraphics.Pens.White.WithWidth(4));
                     canvas.DrawPath(ops, NGraphics.Pens.Blue.WithWidth(2));
