@@ -48,8 +48,8 @@ namespace GLWorldView
 
         protected void Process()
         {
-            rot = Matrix4.Mult(Matrix4.CreateRotationX((float)WorldProjection.ToRadians((float)lat)),
-                                    Matrix4.CreateRotationY(-(float)WorldProjection.ToRadians((float)lng)));
+            rot = Matrix4.Mult(Matrix4.CreateRotationX(WorldProjection.ToRadians((float)lat)),
+                                    Matrix4.CreateRotationY(-WorldProjection.ToRadians((float)lng)));
         }
 
         protected void AddVertex(GlobalObjectGeometry shape, int idx, double x, double y)
