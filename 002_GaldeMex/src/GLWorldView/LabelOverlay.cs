@@ -61,12 +61,12 @@ namespace GLWorldView
 
             Rects.Clear();
             int cpt = 0;
-            foreach (var arr in Labels)
+            foreach (var label in Labels)
             {
-                var symbolWidth = GetSymbolWidth(arr.Item4)*factor;
+                var symbolWidth = GetSymbolWidth(label.Item4)*factor;
 
-                double lon = arr.Item3;
-                double lat = arr.Item2;
+                double lon = label.Item3;
+                double lat = label.Item2;
 
                 if (engine.CoordToControl(ref lon, ref lat, factor))
                 {
@@ -82,9 +82,9 @@ namespace GLWorldView
                     double labelEx;
                     double labelEy;
 
-                    var roots = canvas.MeasureText(arr.Item1, font).Width + 5;
-                    labelSx = realSymbolRect.Center.X - roots / 2;
-                    labelEx = realSymbolRect.Center.X + roots / 2;
+                    var labelWidth = canvas.MeasureText(label.Item1, font).Width + 5;
+                    labelSx = realSymbolRect.Center.X - labelWidth / 2;
+                    labelEx = realSymbolRect.Center.X + labelWidth / 2;
 
                     var move = 20 * factor;
                     labelSy = realSymbolRect.Position.Y + realSymbolRect.Height + move;
@@ -108,11 +108,11 @@ namespace GLWorldView
 
                     if (foundOne == false)
                     {
-                        if (!IsADownloadedArea(arr.Item2, arr.Item3)) //no area
+                        if (!IsADownloadedArea(label.Item2, label.Item3)) //no area
                         {
-                            DrawSymbol(arr.Item4, canvas, rect);
+                            DrawSymbol(label.Item4, canvas, rect);
                             
-                            canvas.DrawText(arr.Item1, labelRectangle, font, TextAlignment.Center, penLabel, brushLabel);
+                            canvas.DrawText(label.Item1, labelRectangle, font, TextAlignment.Center, penLabel, brushLabel);
                         }
                         
                         Rects.Add(realRect);
