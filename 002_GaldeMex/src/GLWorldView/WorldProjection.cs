@@ -5,9 +5,9 @@ namespace GLWorldView
 {
     public static class WorldProjection
     {
-        public static bool TileContains(TileDescription desription, float inLat, float inLng)
+        public static bool TileContains(TileDescription description, float inLat, float inLng)
         {
-            var asWorld = TileToWorld(desription);
+            var asWorld = TileToWorld(description);
 
             if (asWorld.Item3 > inLat) return false;
             if (asWorld.Item1 < inLat) return false;
@@ -46,9 +46,9 @@ namespace GLWorldView
 
         public static Tuple<float, float> TextureToWorld(TileDescription inTileDesc,double deltaX, double deltaY)
         {
-            double xdeg = inTileDesc.x + deltaX;
+            double tileX = inTileDesc.x + deltaX;
             var lat = Math.PI - 2 * Math.PI * (inTileDesc.y + deltaY) / Math.Pow(2, inTileDesc.z);
-            double lon = xdeg / Math.Pow(2, inTileDesc.z) * 360.0 - 180.0;
+            double lon = tileX / Math.Pow(2, inTileDesc.z) * 360.0 - 180.0;
             lat = 180/Math.PI * Math.Atan(Math.Sinh(lat));
             return new Tuple<float, float>((float)lat, (float)lon);
         }
@@ -138,9 +138,9 @@ namespace GLWorldView
 
         public static Vector3 ProjectV(float inLat, float inLng)
         {
-            var shft = Project(inLat, inLng);
+            var projected = Project(inLat, inLng);
 
-            return new Vector3(shft.Item1, shft.Item2, shft.Item3);
+            return new Vector3(projected.Item1, projected.Item2, projected.Item3);
         }
 
         public static Tuple<float, float> Unproject(float x, float y, float z)
