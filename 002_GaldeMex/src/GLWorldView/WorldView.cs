@@ -181,7 +181,7 @@ namespace GLWorldView
 				glWorld.ForceRedraw();
 			};
 
-			var g = new Grid
+			var grid = new Grid
 			{
 				VerticalOptions = LayoutOptions.FillAndExpand,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -203,9 +203,9 @@ namespace GLWorldView
 				InputTransparent = true
 			};
 
-			g.Children.Add(xtouch, 0, 0);
-			g.Children.Add(view, 0, 0);
-			g.Children.Add(
+			grid.Children.Add(xtouch, 0, 0);
+			grid.Children.Add(view, 0, 0);
+			grid.Children.Add(
 				new StackLayout
 				{
 				    Orientation = StackOrientation.Vertical,
@@ -218,11 +218,11 @@ namespace GLWorldView
 							Children = { targetImage }}
 					},
 				}, 0,0);
-			g.Children.Add(overlay, 0, 0);
+			grid.Children.Add(overlay, 0, 0);
 
 			view.InputTransparent = true;
 
-			Content = g;
+			Content = grid;
 
 			Device.StartTimer(new TimeSpan(0, 0, 0, 0, 100), RenderLoop);
 		}
