@@ -175,8 +175,7 @@ namespace GLWorldView
                 var areaDir = documents.Replace("MapCache", "Area");
                 var folderPath = System.IO.Path.Combine(areaDir, toArea);
                 Directory.CreateDirectory(folderPath);
-                var newPath =System.IO.Path.Combine(documents.Replace("MapCache", "Area/" + toArea), GetTileFileName(tileDesc, intermediateTile, variant, "."));
-                return newPath;
+                return System.IO.Path.Combine(documents.Replace("MapCache", "Area/" + toArea), GetTileFileName(tileDesc, intermediateTile, variant, "."));
             }
             return System.IO.Path.Combine(documents, GetTileFileName(tileDesc, intermediateTile, variant,"."));
         }
