@@ -235,14 +235,14 @@ namespace GLWorldView
 
                 if (valid[currentIndex])
                 {
-                    int yy = 0;
-                    if (indexes.TryRemove(keys[currentIndex], out yy))
+                    int removedIndex = 0;
+                    if (indexes.TryRemove(keys[currentIndex], out removedIndex))
                     {
                         if (data[currentIndex] is IDisposable)
                         {
                             ((IDisposable) data[currentIndex]).Dispose();
                         }
-                        if (yy != currentIndex)
+                        if (removedIndex != currentIndex)
                         {
                             throw new Exception("That was bad...");
                         }
@@ -379,12 +379,12 @@ namespace GLWorldView
                     return;
                 }
 
-                int wouldBeOk = 0;
+                int skipped = 0;
                 while (valid[currentIndex] && !isDeletable(keys[currentIndex]))
                 {
                     currentIndex = (currentIndex + 1) % capacity;
-                    wouldBeOk++;
-                    if (wouldBeOk > capacity - 2)
+                    skipped++;
+                    if (skipped > capacity - 2)
                     {
                         //Unable to add :(
                         return;
