@@ -624,7 +624,7 @@ namespace GLWorldView
                 GL.UniformMatrix4(LocalTransformUniform, false, ref rotMat);
                 GlobalObjectGeometry obj = aPath.GetShape(WorldZoom);
                 GL.BufferData(BufferTarget.ArrayBuffer, (IntPtr)(obj.actualSize * sizeof(float)), obj.data, BufferUsage.StaticDraw);
-                GL.LineWidth((float)aPath.GetLineWidth(WorldZoom));
+                GL.LineWidth(aPath.GetLineWidth(WorldZoom));
                 GL.DrawArrays(obj.mode, 0, obj.actualSize / 9);
                 CheckGLState();
             }
@@ -1454,7 +1454,7 @@ namespace GLWorldView
             }
             await Task.WhenAll(tasks);
             await DownloadParents(visibleTiles);
-            AreaDownloadsPage.MoveProgress((float)1);
+            AreaDownloadsPage.MoveProgress(1);
         }
 
         private async Task DownloadParents(IEnumerable<Tuple<int,int,int>> tilesDown)
@@ -2045,8 +2045,7 @@ namespace GLWorldView
                 GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)TextureMagFilter.Linear);
                 GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapS, (int)All.MirroredRepeat);
                 GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureWrapT, (int)All.MirroredRepeat);
-                byte[] VertexData = TextureBuffer[DataBuffer];
-                GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.Rgba, TileTextureSize, TileTextureSize, 0, PixelFormat.Rgba, PixelType.UnsignedByte, VertexData);
+                GL.TexImage2D(TextureTarget.Texture2D, 0, PixelInternalFormat.Rgba, TileTextureSize, TileTextureSize, 0, PixelFormat.Rgba, PixelType.UnsignedByte, TextureBuffer[DataBuffer]);
                 CheckGLState();
             }
             else
@@ -2290,7 +2289,7 @@ namespace GLWorldView
             Tuple<float, float> right = ScreenToCoord(ControlWidth, y);
             float xLeft = WorldProjection.WorldToTileTex(left, TileZoomLevel).Item1;
             float xRight = WorldProjection.WorldToTileTex(right, TileZoomLevel).Item1;
-            return (float)Math.Max(Math.Abs(xLeft - xRight), 1);
+            return Math.Max(Math.Abs(xLeft - xRight), 1);
         }
 
         private float GetTileCount()
