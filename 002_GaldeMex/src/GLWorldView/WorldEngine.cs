@@ -171,15 +171,15 @@ namespace GLWorldView
             BlankTile.isLoaded = true;
         }
 
-        private bool CheckIfDeletable(TileDescription inTileDesc, int isForced)
+        private bool CheckIfDeletable(TileDescription inTileDesc, int forceLevel)
         {
-            if (isForced >= 4)
+            if (forceLevel >= 4)
             {
                 Console.WriteLine("Deleting close stuff !!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!!");
                 return true;
             }
 
-            if (isForced < 3)
+            if (forceLevel < 3)
             {
                 if (downloadsWeb.IsInList(inTileDesc) || downloadsFile.IsInList(inTileDesc) || downloadsOverlay.IsInList(inTileDesc))
                 {
@@ -225,7 +225,7 @@ namespace GLWorldView
                 return true;
             }
 
-            if (isForced >= 1)
+            if (forceLevel >= 1)
             {
                 isFullyLoaded = true;
                 if (inTileDesc.z > TileZoomLevel)
@@ -244,14 +244,14 @@ namespace GLWorldView
                     return true;
                 }
 
-                if (isForced >= 2)
+                if (forceLevel >= 2)
                 {
                     if (inTileDesc.z < TileZoomLevel && numChildren == 0)
                     {
                         return true;
                     }
 
-                    if (isForced >= 3)
+                    if (forceLevel >= 3)
                     {
                         if (!UseFullTiles.ContainsKey(new Tuple<int, int, int>(inTileDesc.x, inTileDesc.y, inTileDesc.z)))
                         {
@@ -478,9 +478,9 @@ namespace GLWorldView
             }
             catch { }
 
-            double power = Math.Min(Math.Abs(CenterLng - left), Math.Abs(CenterLng - right));
-            left = Math.Max(left, CenterLng - power);
-            right = Math.Min(right, CenterLng + power);
+            double halfWidth = Math.Min(Math.Abs(CenterLng - left), Math.Abs(CenterLng - right));
+            left = Math.Max(left, CenterLng - halfWidth);
+            right = Math.Min(right, CenterLng + halfWidth);
 
             if (top > 90) { top = 90; }
             if (bottom > 90) { bottom = 90; }
@@ -1133,23 +1133,23 @@ namespace GLWorldView
 
         private Tuple<TileDescription, float, float, float> GetParentWithDelta(TileDescription tileDesc)
         {
-            Tuple<float, float, float, float> desc1 = WorldProjection.TileToWorld(tileDesc);
+            Tuple<float, float, float, float> bounds = WorldProjection.TileToWorld(tileDesc);
 
-            float lng = (desc1.Item4 + desc1.Item2) / 2;
-            float lat = (desc1.Item1 + desc1.Item3) / 2;
+            float lng = (bounds.Item4 + bounds.Item2) / 2;
+            float lat = (bounds.Item1 + bounds.Item3) / 2;
 
-            Tuple<int, int> desc2 = WorldProjection.WorldToTile(lng, lat, tileDesc.z - 1);
+            Tuple<int, int> parentTile = WorldProjection.WorldToTile(lng, lat, tileDesc.z - 1);
 
-            Tuple<float, float> desc3 = WorldProjection.WorldToTexture(lng, lat, desc2.Item1, desc2.Item2, tileDesc.z - 1, true);
-            TileDescription desc4 = new TileDescription();
-            desc4.type = tileDesc.type;
-            desc4.x = desc2.Item1;
-            desc4.y = desc2.Item2;
-            desc4.z = tileDesc.z - 1;
+            Tuple<float, float> texCoord = WorldProjection.WorldToTexture(lng, lat, parentTile.Item1, parentTile.Item2, tileDesc.z - 1, true);
+            TileDescription parent = new TileDescription();
+            parent.type = tileDesc.type;
+            parent.x = parentTile.Item1;
+            parent.y = parentTile.Item2;
+            parent.z = tileDesc.z - 1;
 
-            return new Tuple<TileDescription, float, float, float>(desc4,
-                                                                   desc3.Item1 > 0.5 ? 0.5f : 0f,
-                                                                   desc3.Item2 > 0.5 ? 0.5f : 0f,
+            return new Tuple<TileDescription, float, float, float>(parent,
+                                                                   texCoord.Item1 > 0.5 ? 0.5f : 0f,
+                                                                   texCoord.Item2 > 0.5 ? 0.5f : 0f,
                                                                    0.5f);
         }
 
@@ -1408,11 +1408,11 @@ namespace GLWorldView
             return result;
         }
 
-        public async void DownloadArea(AreaDownloadFile areaName)
+        public async void DownloadArea(AreaDownloadFile areaFile)
         {
-            toArea = areaName.id + "";
+            toArea = areaFile.id + "";
             stop = false;
-            List<Tuple<int, int, int>> visibleTiles = areaName.firstTiles;
+            List<Tuple<int, int, int>> visibleTiles = areaFile.firstTiles;
 
             List<Task> tasks = new List<Task>();
             foreach (Tuple<int, int, int> tt in visibleTiles)
@@ -2257,12 +2257,12 @@ namespace GLWorldView
             }
 
             var todo = UseFullTiles.Keys.Where(t => UseFullTiles[t]);
-            double radius = 1 << 15 - TileZoomLevel;
+            double power = 1 << 15 - TileZoomLevel;
 
-            double minX = todo.Select(t => t.Item1).Min() * radius;
-            double maxX = todo.Select(t => t.Item1).Max() * radius;
-            double minY = todo.Select(t => t.Item2).Min() * radius;
-            double maxY = todo.Select(t => t.Item2).Max() * radius;
+            double minX = todo.Select(t => t.Item1).Min() * power;
+            double maxX = todo.Select(t => t.Item1).Max() * power;
+            double minY = todo.Select(t => t.Item2).Min() * power;
+            double maxY = todo.Select(t => t.Item2).Max() * power;
 
             UsefullBounds = new Tuple<double, double, double, double>(minX, maxX, minY, maxY);
 
@@ -2480,7 +2480,7 @@ namespace GLWorldView
 
         private void WalkGeneration()
         {
-            bool firstPass = false;
+            bool done = false;
             bool allTileFound = false;
             do
             {
@@ -2502,20 +2502,20 @@ namespace GLWorldView
                 }
                 else
                 {
-                    firstPass = true;
+                    done = true;
                 }
                 if (TileZoomLevel <= 2)
                 {
                     TileZoomLevel = 3;
-                    firstPass = true;
+                    done = true;
                 }
                 if (TileZoomLevel > 12)
                 {
                     TileZoomLevel = 12;
-                    firstPass = true;
+                    done = true;
                 }
             }
-            while (!firstPass);
+            while (!done);
         }
 
         private void WalkGenerateSubTile(int x, int y)
@@ -2692,9 +2692,9 @@ namespace GLWorldView
                 GL.UseProgram(locShaderProgram);
                 CheckGLState();
 
-                int cSampler, dSampler;
-                cSampler = GL.GetUniformLocation(locShaderProgram, "sTexture");
-                dSampler = GL.GetUniformLocation(locShaderProgram, "oTexture");
+                int textureSampler, overlaySampler;
+                textureSampler = GL.GetUniformLocation(locShaderProgram, "sTexture");
+                overlaySampler = GL.GetUniformLocation(locShaderProgram, "oTexture");
                 TransformUniform = GL.GetUniformLocation(locShaderProgram, "TransformMatrix");
                 ViewPortUniform = GL.GetUniformLocation(locShaderProgram, "ViewPortMatrix");
                 LocalTransformUniform = GL.GetUniformLocation(locShaderProgram, "LocalMatrix");
@@ -2704,8 +2704,8 @@ namespace GLWorldView
                 TexTransformUniform[0] = GL.GetUniformLocation(locShaderProgram, "TexTrans");
                 TexTransformUniform[1] = GL.GetUniformLocation(locShaderProgram, "OverTrans");
                 CheckGLState();
-                GL.Uniform1(cSampler, 0);
-                GL.Uniform1(dSampler, 1);
+                GL.Uniform1(textureSampler, 0);
+                GL.Uniform1(overlaySampler, 1);
                 CheckGLState();
 
                 for (int i = 0; i < 96; i++)
