@@ -496,7 +496,7 @@ namespace GLWorldView
             return new Tuple<double, double, double, double>(top, left, bottom, right);
         }
 
-        static Size canvasSize = new Size(256, 256);
+        static Size canvasSize = new Size(TileTextureSize, TileTextureSize);
         static Rect canvasRect = new Rect(canvasSize);
 
         public void ForceRedraw()
@@ -1607,7 +1607,7 @@ namespace GLWorldView
                                 string overlayCache = WorldMapProvider.GetTileFullFileName(tileDesc, true, 2, toArea);
                                 if (result.Length > 334)
                                 {
-                                    NGraphics.IImageCanvas baseCanvas = NGraphics.Platforms.Current.CreateImageCanvas(new NGraphics.Size(256), 1, true);
+                                    NGraphics.IImageCanvas baseCanvas = NGraphics.Platforms.Current.CreateImageCanvas(new NGraphics.Size(TileTextureSize), 1, true);
                                     IImage baseImg = NGraphics.Platforms.Current.LoadImage(mainCache);
                                     Rect theRect = new Rect(new NGraphics.Point(0, 0), baseCanvas.Size);
                                     baseCanvas.DrawImage(baseImg, theRect, 1);
@@ -1767,7 +1767,7 @@ namespace GLWorldView
                                         string overlayCache = WorldMapProvider.GetTileFullFileName(tileDesc, true, 2, null);
                                         if (result.Length > 334)
                                         {
-                                            NGraphics.IImageCanvas baseCanvas = NGraphics.Platforms.Current.CreateImageCanvas(new NGraphics.Size(256), 1, true);
+                                            NGraphics.IImageCanvas baseCanvas = NGraphics.Platforms.Current.CreateImageCanvas(new NGraphics.Size(TileTextureSize), 1, true);
                                             NGraphics.IImage baseImg = NGraphics.Platforms.Current.LoadImage(mainCache);
                                             Rect theRect = new Rect(new NGraphics.Point(0, 0), baseCanvas.Size);
                                             baseCanvas.DrawImage(baseImg, theRect, 1);
