@@ -79,7 +79,6 @@ namespace GaldeMex
         {
             try
             {
-                var previousHour = SquidPreferences.Instance.GetString(PreferenceItem.Key_SelectedSteps);
                 switch (SquidPreferences.Instance.GetString(PreferenceItem.Key_SelectedSteps))
                 {
                     case "24":
@@ -182,9 +181,7 @@ namespace GaldeMex
 
         private void AddNewViewInStack(Query query)
         {
-            QueryView v = new QueryView { BindingContext = query };
-
-            stkViewSearch.Children.Add(v);
+            stkViewSearch.Children.Add(new QueryView { BindingContext = query });
         }
 
         public bool SaveView()
@@ -296,8 +293,7 @@ namespace GaldeMex
 			(sender as Button).BackgroundColor = Constants.kMainColorDarkColor;
             if (pckModelName.SelectedIndex != -1)
             {
-                StepsPage _stepsPage = new StepsPage(ParentPage);
-                SquidPage.Show(this.ParentPage, _stepsPage, Translate.Selectyoursteps, Translate.OK);
+                SquidPage.Show(this.ParentPage, new StepsPage(ParentPage), Translate.Selectyoursteps, Translate.OK);
             }
             else
             {
@@ -500,8 +496,7 @@ namespace GaldeMex
                 stackButtons.IsVisible = true;
             }
 
-            string _name = query.Name;
-            entName.Text = _name;
+            entName.Text = query.Name;
 
             if (query.model == null)
             {
