@@ -196,7 +196,6 @@ namespace GaldeMex
             }
             catch(Exception)
             {
-                string[] shortNames = new string[] { };
             }
 
             foreach (AreaDownloadFile file in ISquidTable<AreaDownloadFile>.All.Where(x=>!x.isDeleted))
@@ -222,19 +221,19 @@ namespace GaldeMex
 
                     loading.Content = loadingStack;
                     queriesList.Children.Add(loading);
-                    var gestureDone = new TapGestureRecognizer();
+                    var gestureDelete = new TapGestureRecognizer();
 
-                    gestureDone.Tapped += async (s, e) =>
+                    gestureDelete.Tapped += async (s, e) =>
                     {
                         var id = file.id.ToString();
                         DBManager.SaveTable<AreaDownloadFile>();
-                        if (await DeleteFromMemory(id.ToString())){
+                        if (await DeleteFromMemory(id)){
                             queriesList.Children.Remove(loading);
                             WorldEngine.Instance.DeleteCache();
                         }
                     };
 
-                    loadingX.GestureRecognizers.Add(gestureDone);
+                    loadingX.GestureRecognizers.Add(gestureDelete);
                 }
                 else
                 {
@@ -255,14 +254,14 @@ namespace GaldeMex
                     };
 
                     loadingStack.Children.Add(loadingX);
-                    IconLabel loadingOther = new IconLabel
+                    IconLabel loadingResume = new IconLabel
                     {
                         Text = "fa-refresh",
                         TextColor = Constants.kMainColorDarkColor,
                         FontSize = 18,
                     };
                     loadingStack.Children.Add(loadingName);
-                    loadingStack.Children.Add(loadingOther);
+                    loadingStack.Children.Add(loadingResume);
 
                     progress = new ProgressBar
                     {
@@ -283,12 +282,12 @@ namespace GaldeMex
 
                     fileId = file.id;
 
-                    var gestureDone = new TapGestureRecognizer();
+                    var gestureDelete = new TapGestureRecognizer();
 
-                    gestureDone.Tapped += async (s, e) =>
+                    gestureDelete.Tapped += async (s, e) =>
                     {
                         var id = file.id.ToString();
-                        if (await DeleteFromMemory(id.ToString()))
+                        if (await DeleteFromMemory(id))
                         {
                             queriesList.Children.Remove(loading);
                             DBManager.SaveTable<AreaDownloadFile>();
@@ -297,7 +296,7 @@ namespace GaldeMex
                         }
                     };
 
-                    loadingX.GestureRecognizers.Add(gestureDone);
+                    loadingX.GestureRecognizers.Add(gestureDelete);
 
                     var gestureResume = new TapGestureRecognizer();
 
@@ -310,7 +309,7 @@ namespace GaldeMex
                         DownloadArea();
                     };
 
-                    loadingOther.GestureRecognizers.Add(gestureResume);
+                    loadingResume.GestureRecognizers.Add(gestureResume);
                 }
             }
             this.Content = content;
@@ -374,8 +373,8 @@ namespace GaldeMex
             }
 
             var id = download.id.ToString();
-            var gestureDone = new TapGestureRecognizer();
-            gestureDone.Tapped += async (s, e) =>
+            var gestureDelete = new TapGestureRecognizer();
+            gestureDelete.Tapped += async (s, e) =>
             {
                 var wantToDelete = false;
                 Device.BeginInvokeOnMainThread(async () =>
@@ -390,7 +389,7 @@ namespace GaldeMex
                         await Task.Delay(3000);
                         try
                         {
-                            WorldEngine.Instance.DeleteArea(id.ToString());
+                            WorldEngine.Instance.DeleteArea(id);
                             ISquidTable<AreaDownloadFile>.All.Where(x => x.id.ToString() == id).First().isDeleted = true;
                             DBManager.SaveTable<AreaDownloadFile>();
                         }
@@ -405,28 +404,27 @@ namespace GaldeMex
                 });
             };
 
-            loadingX.GestureRecognizers.Add(gestureDone);
+            loadingX.GestureRecognizers.Add(gestureDelete);
 
             WorldEngine.Instance.DownloadArea(download);
             SaveArea.IsEnabled = false;
         }
 
-        async Task<bool> DeleteFromMemory(string name)
+        async Task<bool> DeleteFromMemory(string id)
         {
-            var wantToDelete = false;
-            wantToDelete = await MainPage.Instance.DisplayAlert(Translate.DeleteAreaPopUpTitle,
+            var wantToDelete = await MainPage.Instance.DisplayAlert(Translate.DeleteAreaPopUpTitle,
                 Translate.DeleteAreaPopUpQuestion,
                 Translate.YES, Translate.NO);
             if (wantToDelete)
             {
                 try
                 {
-                    WorldEngine.Instance.DeleteArea(name);
-                    ISquidTable<AreaDownloadFile>.All.Where(x => x.id.ToString() == name).First().isDeleted = true;
+                    WorldEngine.Instance.DeleteArea(id);
+                    ISquidTable<AreaDownloadFile>.All.Where(x => x.id.ToString() == id).First().isDeleted = true;
                 }
                 catch (Exception)
                 {
-                    ISquidTable<AreaDownloadFile>.All.Where(x => x.id.ToString() == name).First().isDeleted = true;
+                    ISquidTable<AreaDownloadFile>.All.Where(x => x.id.ToString() == id).First().isDeleted = true;
                 }
                 DBManager.SaveTable<AreaDownloadFile>();
 
