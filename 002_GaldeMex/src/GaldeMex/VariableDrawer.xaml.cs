@@ -191,9 +191,9 @@ namespace GaldeMex
                                 Label lbl = new Label() { Text = v.CleanName };
                                 stacklay.Children.Add(lbl);
 
-                                GaldeMex.GraphicTemplates.SquidSwitch dependingSwitch1 = null;
-                                GaldeMex.GraphicTemplates.SquidSwitch dependingSwitch2 = null;
-                                GaldeMex.GraphicTemplates.SquidSwitch dependingSwitch3 = null;
+                                SquidSwitch streamLinesSwitch = null;
+                                SquidSwitch gradientSwitch = null;
+                                SquidSwitch dynamicStreamSwitch = null;
                                 foreach (var rep in GetReps(v))
                                 {
                                     var stkGrib = new StackLayout() { Orientation = StackOrientation.Horizontal, Padding = new Thickness(0, 0, 5, 0) };
@@ -224,17 +224,17 @@ namespace GaldeMex
                                         btn.HeightRequest = 40;
                                         btn.HorizontalOptions = LayoutOptions.EndAndExpand;
                                         btn.VerticalOptions = LayoutOptions.Center;
-                                        btn.Clicked += (sender, e) => ManageBtn(manager, v, rep, (Button)sender, sw);
+                                        btn.Clicked += (sender, e) => ManageIsoBtn(manager, v, rep, (Button)sender, sw);
                                     }
 
                                     if (rep == VariableRepresentation.DirectGradient)
                                     {
-                                        dependingSwitch2 = sw;
+                                        gradientSwitch = sw;
                                     }
 
                                     if (rep == VariableRepresentation.StreamLines)
                                     {
-                                        dependingSwitch1 = sw;
+                                        streamLinesSwitch = sw;
                                         var btn = new Button();
                                         UpdateDensityButtonTxt(v.viewDensity, btn);
                                         stkGrib.Children.Add(btn);
@@ -252,7 +252,7 @@ namespace GaldeMex
 
                                     if (rep == VariableRepresentation.DynamicStream)
                                     {
-                                        dependingSwitch3 = sw;
+                                        dynamicStreamSwitch = sw;
                                     }
 
                                     stacklay.Children.Add(stkGrib);
@@ -260,13 +260,13 @@ namespace GaldeMex
 
                                 container.Content = stacklay;
                                 VariableContainer.Children.Add(container);
-                                if (dependingSwitch1 != null && dependingSwitch2 != null)
+                                if (streamLinesSwitch != null && gradientSwitch != null)
                                 {
-                                    BindSwitches(dependingSwitch1, dependingSwitch2);
+                                    BindSwitches(streamLinesSwitch, gradientSwitch);
                                 }
-                                if (dependingSwitch3 != null && dependingSwitch2 != null)
+                                if (dynamicStreamSwitch != null && gradientSwitch != null)
                                 {
-                                    BindSwitches(dependingSwitch3, dependingSwitch2);
+                                    BindSwitches(dynamicStreamSwitch, gradientSwitch);
                                 }
                             }
                         }
@@ -373,7 +373,7 @@ namespace GaldeMex
             }
         }
 
-        void ManageBtn(DorroZaGribManager manager, Variable variable, VariableRepresentation rep, Button btn, SquidSwitch sw)
+        void ManageIsoBtn(DorroZaGribManager manager, Variable variable, VariableRepresentation rep, Button btn, SquidSwitch sw)
         {
             variable.isoSpacing = (variable.isoSpacing + 100) % 500;
             UpdateIsoButtonTxt(variable.isoSpacing, btn);
