@@ -110,7 +110,7 @@ namespace GaldeMex
 		/// </summary>
 		public void UpdateList()
 		{
-			Dictionary<Variable, List<DorroZaGribManager>> list = new Dictionary<Variable, List<DorroZaGribManager>>();
+			Dictionary<Variable, List<DorroZaGribManager>> filesByVariable = new Dictionary<Variable, List<DorroZaGribManager>>();
 
 			bool hidden = true;
 
@@ -143,35 +143,35 @@ namespace GaldeMex
 
 					foreach (Variable v in file.ListOfDisplay.Where(t => t.Value != null && t.Value.Count > 0).Select(t => t.Key))
 					{
-						if (!list.ContainsKey(v))
+						if (!filesByVariable.ContainsKey(v))
 						{
-							list.Add(v, new List<DorroZaGribManager>());
+							filesByVariable.Add(v, new List<DorroZaGribManager>());
 						}
 
-						if (!list[v].Contains(file))
-							list[v].Add(file);
+						if (!filesByVariable[v].Contains(file))
+							filesByVariable[v].Add(file);
 					}
 
 					if (currentMode == InfoMode.AllVariables)
 					{
 						foreach (Variable v in file.ListOfAvailableVariable)
 						{
-							if (!list.ContainsKey(v))
+							if (!filesByVariable.ContainsKey(v))
 							{
-								list.Add(v, new List<DorroZaGribManager>());
+								filesByVariable.Add(v, new List<DorroZaGribManager>());
 							}
 
-							if (!list[v].Contains(file))
-								list[v].Add(file);
+							if (!filesByVariable[v].Contains(file))
+								filesByVariable[v].Add(file);
 						}
 					}
 				}
 
 				if (currentMode != InfoMode.Nothing)
 				{
-					foreach (Variable v in list.Keys.Where(t => t.Active != null && t.Active.isOkForSquidMobile).OrderBy(t => t.Active.DisplayIndex).ToList())
+					foreach (Variable v in filesByVariable.Keys.Where(t => t.Active != null && t.Active.isOkForSquidMobile).OrderBy(t => t.Active.DisplayIndex).ToList())
 					{
-						foreach (DorroZaGribManager grib in list[v])
+						foreach (DorroZaGribManager grib in filesByVariable[v])
 						{
 							VariableInfoView view;
 
@@ -185,7 +185,7 @@ namespace GaldeMex
 								view = new VariableInfoView();
 							}
 
-							view.Bind(v, grib, list[v].Count() > 1);
+							view.Bind(v, grib, filesByVariable[v].Count() > 1);
 
 							visibleViews.Add(view);
 							stkVariables.Children.Add(view);
