@@ -127,14 +127,14 @@ namespace GaldeMex
 
 		public async void OpenAreaDownloads(object sender, EventArgs e)
 		{
-			bool isTooLarge;
+			bool isGeneratedArea;
 
 			if (Controller.CurrentQuery == null || MainPage.Instance.boxOver == null)
 			{
 				var area = MainPage.Instance.glView.GetArea();
-				double ctc = (area.Item1 + area.Item3) / 2;
-				Controller.GenerateQuery(Math.Min(ctc + 45, Math.Max(ctc - 45, area.Item1)), area.Item2, Math.Min(ctc + 45, Math.Max(ctc - 45, area.Item3)), area.Item4);
-				isTooLarge = true;
+				double centerLatitude = (area.Item1 + area.Item3) / 2;
+				Controller.GenerateQuery(Math.Min(centerLatitude + 45, Math.Max(centerLatitude - 45, area.Item1)), area.Item2, Math.Min(centerLatitude + 45, Math.Max(centerLatitude - 45, area.Item3)), area.Item4);
+				isGeneratedArea = true;
 			}
 			else
 			{
@@ -142,12 +142,12 @@ namespace GaldeMex
 				{
 					Controller.CurrentQuery.LongitudeSE -= 360;
 				}
-				isTooLarge = false;
+				isGeneratedArea = false;
 			}
 
 			MainPage.Instance.HideAreaEditor();
 
-			SquidPage.Show(MainPage.Instance, new AreaDownloadsPage(isTooLarge), Translate.DownloadMapArea);
+			SquidPage.Show(MainPage.Instance, new AreaDownloadsPage(isGeneratedArea), Translate.DownloadMapArea);
 		}
 
 		public async void QuickRoutingMode(object sender, EventArgs e)
