@@ -423,21 +423,21 @@ namespace GaldeMex
                         bool managed = man.ListOfDisplay.ContainsKey(vari) && (man.ListOfDisplay[vari].Count > 0) && (availableColors.Count > 0);
 
                         // Init Meteogram.
-                        VariableInfoView i = new VariableInfoView();
-                        i.Bind(vari, man, false);
-                        GraphDisplay myDisp = new GraphDisplay(i, met, managed, GetScale(vari));
+                        VariableInfoView infoView = new VariableInfoView();
+                        infoView.Bind(vari, man, false);
+                        GraphDisplay myDisp = new GraphDisplay(infoView, met, managed, GetScale(vari));
                         displays.Add(myDisp);
-                        stkVariables.Children.Add(i);
+                        stkVariables.Children.Add(infoView);
                         if (managed)
-                            i.myColor = GetNextColor();
-                        i.Update(InfoMode.AllVariables, position.Item1, position.Item2, currentDate);
+                            infoView.myColor = GetNextColor();
+                        infoView.Update(InfoMode.AllVariables, position.Item1, position.Item2, currentDate);
                         var gestureRecognizer = new TapGestureRecognizer();
                         gestureRecognizer.Tapped += (s, e) =>
                         {
                             Select(myDisp);
                         };
-                        i.GestureRecognizers.Add(gestureRecognizer);
-                        i.Select(managed);
+                        infoView.GestureRecognizers.Add(gestureRecognizer);
+                        infoView.Select(managed);
                     }
                 }
                 graph.Invalidate();
@@ -506,14 +506,14 @@ namespace GaldeMex
                         break;
                 }
 
-                var m = selected.info.vari.Active.chartMode;
-                if (but == barsTool && !m.Contains("histogram"))
+                var chartMode = selected.info.vari.Active.chartMode;
+                if (but == barsTool && !chartMode.Contains("histogram"))
                     but.IsVisible = false;
-                if (but == colorTool && !m.Contains("color"))
+                if (but == colorTool && !chartMode.Contains("color"))
                     but.IsVisible = false;
-                if (but == plotTool && !m.Contains("line"))
+                if (but == plotTool && !chartMode.Contains("line"))
                     but.IsVisible = false;
-                if (but == numericTool && !m.Contains("numeric"))
+                if (but == numericTool && !chartMode.Contains("numeric"))
                     but.IsVisible = false;
 
                 but.TranslationY = newY;
