@@ -142,9 +142,9 @@ namespace GaldeMex
         public void SetStackVisibility(string entry, object sender)
         {
 
-            var kvp = dicStack.FirstOrDefault(x => x.Key == entry).Value;
+            var stack = dicStack.FirstOrDefault(x => x.Key == entry).Value;
             var btn = (ImageButton)sender;
-            if (kvp.IsVisible)
+            if (stack.IsVisible)
             {
                 btn.Source = ImageSource.FromFile("expand.png");
             }
@@ -152,7 +152,7 @@ namespace GaldeMex
             {
                 btn.Source = ImageSource.FromFile("hide.png");
             }
-            kvp.IsVisible = !kvp.IsVisible;
+            stack.IsVisible = !stack.IsVisible;
         }
         public void PreClose()
         {
