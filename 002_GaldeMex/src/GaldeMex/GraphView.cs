@@ -51,8 +51,7 @@ namespace GaldeMex
 
 		public void HandleTouch(XTouch.XTouchEvent inTouch)
 		{
-			var touchType = inTouch.touchType;
-			switch (touchType)
+			switch (inTouch.touchType)
 			{
 				case XTouch.XTouchType.Tap:
 					HandleTap((XTouch.XTouchTapEvent)inTouch);
@@ -84,14 +83,14 @@ namespace GaldeMex
 				rowInit = refRowInit + inDrag.YEnd - inDrag.Y;
 
 				var rowsHeight = allTimes.Count * rowHeight;
-				var columnWidth = displays.Where(t => t.vstyle == VisualStyle.numeric).Count() * this.columnWidth;
+				var columnsWidth = displays.Where(t => t.vstyle == VisualStyle.numeric).Count() * this.columnWidth;
 				if(rowInit < -rowsHeight + rowHeight)
 				{
 					rowInit = -rowsHeight + rowHeight;
 				}
-				if (columnInit < -columnWidth + this.columnWidth)
+				if (columnInit < -columnsWidth + this.columnWidth)
 				{
-					columnInit = -columnWidth + this.columnWidth;
+					columnInit = -columnsWidth + this.columnWidth;
 				}
 				if(columnInit > 0)
 				{
@@ -111,9 +110,9 @@ namespace GaldeMex
 					refStart = start;
 				}
 				var offset = -(inDrag.XEnd - inDrag.X) * screenFactor / hourThickness;
-				var ti = end - start;
+				var inter = end - start;
 				start = refStart.AddHours(offset);
-				end = refStart.AddHours(offset).Add(ti);
+				end = refStart.AddHours(offset).Add(inter);
 				CheckTimeFrame();
 			}
 			Invalidate();
@@ -121,29 +120,29 @@ namespace GaldeMex
 
 		void CheckTimeFrame()
 		{
-			var ti = (end - start).TotalHours;
+			var inter = (end - start).TotalHours;
 			var origInter = (origEnd - origStart).TotalHours;
-			if (ti > origInter * 1.5)
+			if (inter > origInter * 1.5)
 			{
-				ti = origInter * 1.5;
+				inter = origInter * 1.5;
 			}
 			if (start < origStart.AddHours(-origInter * 0.25))
 			{
 				start = origStart.AddHours(-origInter * 0.25);
 			}
-			if (start.AddHours(ti) > origEnd.AddHours(origInter * 0.25))
+			if (start.AddHours(inter) > origEnd.AddHours(origInter * 0.25))
 			{
-				start = origEnd.AddHours(origInter * 0.25 - ti);
+				start = origEnd.AddHours(origInter * 0.25 - inter);
 			}
-			end = start.AddHours(ti);
+			end = start.AddHours(inter);
 		}
 
 		void HandleTap(XTouch.XTouchTapEvent inTouch)
 		{
 			if (!isTextMode)
 			{
-				var tmp = SquidMultipleFiles.Instance.GetCloserGRIBStep(GetPositionDate(inTouch.X * screenFactor, lastRect));
-				selected = tmp.HasValue ? tmp.Value : selected;
+				var closerStep = SquidMultipleFiles.Instance.GetCloserGRIBStep(GetPositionDate(inTouch.X * screenFactor, lastRect));
+				selected = closerStep.HasValue ? closerStep.Value : selected;
 				TimeChanged?.Invoke(selected);
 				Invalidate();
 			}
@@ -257,17 +256,17 @@ namespace GaldeMex
 		{
 			columnStart = columnInit;
 
-			var lst = displays.Where(t => t.vstyle == VisualStyle.numeric).ToList();
-			if (lst.Count != previousItms)
+			var numericDisplays = displays.Where(t => t.vstyle == VisualStyle.numeric).ToList();
+			if (numericDisplays.Count != previousItms)
 			{
-				previousItms = lst.Count;
+				previousItms = numericDisplays.Count;
 				mainHeader = 0;
 				previousMainHeader = 0;
 				columnWidth = 30;
 				previousColumnWidth = 0;
 			}
 
-			foreach (var itm in lst)
+			foreach (var itm in numericDisplays)
 			{
 				DrawColumn(itm, canvas, rect);
 			}
@@ -291,11 +290,11 @@ namespace GaldeMex
 			{
 				if (y * screenFactor >= (mainHeader - rowHeight) * screenFactor && y * screenFactor < rect.Height)
 				{
-					var tmp = itm.meteo.MeteogramList.Where(t => t.Step == tm).FirstOrDefault();
-					if (tmp != null && tmp.IsDefined)
+					var item = itm.meteo.MeteogramList.Where(t => t.Step == tm).FirstOrDefault();
+					if (item != null && item.IsDefined)
 					{
 						var val = UserPreferencesConvertedValues.ConvertToPreferred(itm.info.vari.Unit,
-							tmp.Value, out unit);
+							item.Value, out unit);
 						var str = Math.Round(val, 1).ToString();
 						if (str.Length > 4)
 						{
@@ -309,9 +308,9 @@ namespace GaldeMex
 							{
 								dirKey = "deg inv";
 							}
-							var unit1 = "";
-							var dir1 = UserPreferencesConvertedValues.ConvertToPreferred(dirKey,tmp.Direction, out unit1);
-							dir = " " + Math.Round(dir1).ToString() + "°";
+							var dirUnit = "";
+							var dirValue = UserPreferencesConvertedValues.ConvertToPreferred(dirKey,item.Direction, out dirUnit);
+							dir = " " + Math.Round(dirValue).ToString() + "°";
 						}
 						var size = FastTextDraw.GetSize(canvas, str, font);
 						var tempWidth = size.Width / screenFactor+30;
@@ -323,7 +322,7 @@ namespace GaldeMex
 						var isArrow = false;
 						try
 						{
-							color = OverlayHelper.GetColor(itm.info.vari, tmp.Value);
+							color = OverlayHelper.GetColor(itm.info.vari, item.Value);
 						}
 						catch { }
 						if(color == null && (itm.info.vari.HasTwoParam || itm.info.vari.Unit == "deg"))
@@ -369,26 +368,26 @@ namespace GaldeMex
 					0, (headerWidth + columnStart+ columnWidth-2) * screenFactor,
 					mainHeader * screenFactor),
 					null, Brushes.White);
-			var lst2 = itm.info.vari.CleanName.Split(' ').Select(t => t.Trim()).ToList();
-			lst2.Add("(" + itm.info.sourceName + ")");
+			var titleLines = itm.info.vari.CleanName.Split(' ').Select(t => t.Trim()).ToList();
+			titleLines.Add("(" + itm.info.sourceName + ")");
 
-			var maxL = lst2.Select(t => t.Length).Max();
-			for (var i = 0; i < lst2.Count - 1; i++)
+			var maxLength = titleLines.Select(t => t.Length).Max();
+			for (var i = 0; i < titleLines.Count - 1; i++)
 			{
-				if (lst2[i].Length + 1 + lst2[i + 1].Length <= maxL+2)
+				if (titleLines[i].Length + 1 + titleLines[i + 1].Length <= maxLength+2)
 				{
-					lst2[i] = lst2[i] + " " + lst2[i + 1];
-					lst2.RemoveAt(i + 1);
+					titleLines[i] = titleLines[i] + " " + titleLines[i + 1];
+					titleLines.RemoveAt(i + 1);
 					i--;
 				}
 			}
-			lst2.Add(unit);
+			titleLines.Add(unit);
 
 
-			var tmpMainHeader = Math.Max(10, mainHeader - lst2.Count * 20);
-			foreach (var itm2 in lst2)
+			var tmpMainHeader = Math.Max(10, mainHeader - titleLines.Count * 20);
+			foreach (var titleLine in titleLines)
 			{
-				var size = FastTextDraw.GetSize(canvas, itm2, labelFont);
+				var size = FastTextDraw.GetSize(canvas, titleLine, labelFont);
 				var tempWidth = size.Width / screenFactor + 10;
 				if (tempWidth > columnWidth)
 				{
@@ -396,7 +395,7 @@ namespace GaldeMex
 				}
 
 				FastTextDraw.TextOnPoint(canvas, (headerWidth + columnStart + columnWidth / 2) * screenFactor,
-								(tmpMainHeader + 10) * screenFactor, itm2, labelFont, todayPen);
+								(tmpMainHeader + 10) * screenFactor, titleLine, labelFont, todayPen);
 				tmpMainHeader += 20;
 			}
 
@@ -562,12 +561,12 @@ namespace GaldeMex
 				                         unit, labelFont, todayPen, isLeft);
 			foreach (var val in allValues)
 			{
-				var first = topZone + height - height * GetYAxis((val-min) / (max-min) * (scale.max - scale.min) + scale.min, scale);
-				if (first <= height + topZone && first > 10)
+				var valueY = topZone + height - height * GetYAxis((val-min) / (max-min) * (scale.max - scale.min) + scale.min, scale);
+				if (valueY <= height + topZone && valueY > 10)
 				{
-					FastTextDraw.TextNextToPoint(canvas, x + factor, first, val.ToString(), labelFont, thinGridPen, isLeft);
-					lines.Add(new MoveTo(x + factor2, first));
-					lines.Add(new LineTo(x, first));
+					FastTextDraw.TextNextToPoint(canvas, x + factor, valueY, val.ToString(), labelFont, thinGridPen, isLeft);
+					lines.Add(new MoveTo(x + factor2, valueY));
+					lines.Add(new LineTo(x, valueY));
 				}
 			}
 			scale.tickStart = x;
@@ -792,11 +791,11 @@ namespace GaldeMex
 		void DrawDirectionArrow(ICanvas canvas, double x, double y, double direction, double length, Pen myPen, bool isInverted)
 		{
 			var lines = new List<PathOp>();
-			double or = ((isInverted ? (direction + 180) % 360 : direction) - 90) / 180 * Math.PI;
-			var x1 = Math.Cos(or) * length;
-			var y1 = Math.Sin(or) * length;
-			var x2 = Math.Cos(or + Math.PI / 2) * length * 0.3;
-			var y2 = Math.Sin(or + Math.PI / 2) * length * 0.3;
+			double angle = ((isInverted ? (direction + 180) % 360 : direction) - 90) / 180 * Math.PI;
+			var x1 = Math.Cos(angle) * length;
+			var y1 = Math.Sin(angle) * length;
+			var x2 = Math.Cos(angle + Math.PI / 2) * length * 0.3;
+			var y2 = Math.Sin(angle + Math.PI / 2) * length * 0.3;
 			lines.Add(new MoveTo(x - x1, y - y1));
 			lines.Add(new LineTo(x + x1, y + y1));
 			lines.Add(new MoveTo(x + x1 / 2 - x2, y + y1 / 2 - y2));
@@ -903,8 +902,8 @@ namespace GaldeMex
 			var inter = (end - start).TotalHours;
 			hourThickness = (rect.Width - leftMargin - rightMargin) / inter;
 			timeSpacing = (Int32)Math.Max(1, hourSpacing / hourThickness);
-			var tmp = timeSpacingVals.Where(t => timeSpacing <= t).FirstOrDefault();
-			timeSpacing = Math.Max(timeSpacing, tmp);
+			var standardSpacing = timeSpacingVals.Where(t => timeSpacing <= t).FirstOrDefault();
+			timeSpacing = Math.Max(timeSpacing, standardSpacing);
 			var asked = timeSpacing * 2;
 			var hourFloat = (start - start.Date).TotalHours;
 			var startHour = -(hourFloat - Math.Floor(hourFloat)) * hourThickness - hourThickness * (start.Hour % timeSpacing) + leftMargin;
