@@ -27,7 +27,9 @@ namespace SquidShared
             string file = FileOf<T>();
             lock (fileLock)
             {
-                File.WriteAllText(file, JsonConvert.SerializeObject(data, Constants.jsonSettings));
+                // A save lands whole or leaves the previous content: written beside the table, then moved over it.
+                File.WriteAllText(file + ".tmp", JsonConvert.SerializeObject(data, Constants.jsonSettings));
+                File.Move(file + ".tmp", file, true);
             }
         }
 
